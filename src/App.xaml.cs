@@ -1,0 +1,8 @@
+namespace BackingTrackWorkstation {
+
+    /// <summary>
+    /// App
+    /// </summary>
+    public partial class App : System.Windows.Application {
+    }
+}

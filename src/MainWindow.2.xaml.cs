@@ -1,0 +1,87 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Navigation;
+using System.Windows.Threading;
+
+namespace BackingTrackWorkstation
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+            lblAppVersion.Content = "Version: Beta " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+        }
+
+        private void cmdPerformanceModeSingleScreen_Click(object sender, RoutedEventArgs e)
+        {
+            // Disabled first so a second click cannot open another performance window before this
+            // one closes.
+            cmdPerformanceModeSingleScreen.IsEnabled = false;
+            dorrivioWinPerformanceMain winPerfromance = new dorrivioWinPerformanceMain();
+            Close();
+            winPerfromance.Show();
+        }
+
+        private void cmdEditMode_Click(object sender, RoutedEventArgs e)
+        {
+            // Disabled first so a second click cannot open another editor window before this one
+            // closes.
+            cmdEditMode.IsEnabled = false;
+            dorrivioWinEditMain winBTWEdit = new dorrivioWinEditMain();
+            Close();
+            winBTWEdit.Show();
+        }
+
+        private void cmdQuit_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void winMain_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+        }
+
+        private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
+        {
+            // .NET 8 defaults UseShellExecute to false, and a URL cannot be started without the
+            // shell.
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
+            e.Handled = true;
+        }
+
+        private void winMain_Loaded(object sender, RoutedEventArgs e)
+        {
+            String[] cmdParms = Environment.GetCommandLineArgs();
+
+            // Index 0 is the program path. The first song or setlist argument wins and any later
+            // ones are ignored. EndsWith is case-sensitive, so "SONG.BTS" is not opened.
+            for (int i = 0; i < cmdParms.Length; i++)
+            {
+                // Check for BTW extensions being passed in
+                if (cmdParms[i].EndsWith(dorrivioBTWConstants.BTWSongFileExt))
+                {
+                    dorrivioWinEditMain winEditMain = new dorrivioWinEditMain();
+                    winEditMain.Show();
+                    winEditMain.LoadBTWSongFile(cmdParms[i]);
+                    Close();  // We don't need this window anymore since we are loading the song
+                    break;  // THIS MUST BE THE LAST STATEMENT OF THE FUNCTION OR ELSE WE ARE ACCESSING THE FORM AFTER ITS BEEN CLOSED BY ABOVE
+                }
+                else if (cmdParms[i].EndsWith(dorrivioBTWConstants.BTWSetlistFileExt))
+                {
+                    dorrivioWinPerformanceMain winPerfMain = new dorrivioWinPerformanceMain();
+                    winPerfMain.Show();
+                    winPerfMain.LoadSetlistFile(cmdParms[i]);
+                    Close();  // We don't need this window anymore since we are loading the setlist
+                    break;  // THIS MUST BE THE LAST STATEMENT OF THE FUNCTION OR ELSE WE ARE ACCESSING THE FORM AFTER ITS BEEN CLOSED BY ABOVE
+                }
+            }
+
+        }
+    }
+}
