@@ -162,7 +162,7 @@ namespace BackingTrackWorkstation
 			// This uses the enum values passed in to determine which of the platform type's
 			// button indexes is appropriate.
 
-			if (gpButton == dorrivioGamepadButton.PLAY)  // PLAY is on the A button (1)
+			if (gpButton == dorrivioGamepadButton.START)  // PLAY is on the A button (1)
 			{
 				// DirectInput button indexes are zero-based, so 1 here is the second physical
 				// button.
