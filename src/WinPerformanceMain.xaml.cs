@@ -908,6 +908,12 @@ namespace BackingTrackWorkstation
 
         public void TextFileLoaded(string filename)
         {
+            // Auto-fit and invert run from RTFTimer1 once the new text has been laid out.
+            if (dorrivioSetlist1.AutoFitTextToWidth || dorrivioSetlist1.InvertTextColors)
+            {
+                stkRTFStatus.Visibility = Visibility.Visible;
+                RTFTimer1.Start();
+            }
         }
 
         private bool loadRTF(string filename)
@@ -993,7 +999,7 @@ namespace BackingTrackWorkstation
             //
 
             RichTextBox rtfbox;
-            if (AppConfig.IsRTFPopOutWindowShownEM)
+            if (AppConfig.IsRTFPopOutWindowShownPM)
             {
                 rtfbox = rtfBox1;
             }

@@ -590,6 +590,8 @@ namespace BackingTrackWorkstation
             mnuUndo.Header = "Undo Set List Change";
             mnuUndo.IsEnabled = true;
 
+            SetlistSaveNeeded(true);
+
             SelectedSetlistSongIndex = new int[numSel];
             for (int i = 0; i < numSel; i++)
             {
@@ -667,6 +669,8 @@ namespace BackingTrackWorkstation
             undoMode = dorrivioUndoMode.Setlist;
             mnuUndo.Header = "Undo Set List Change";
             mnuUndo.IsEnabled = true;
+
+            SetlistSaveNeeded(true);
 
             SelectedSetlistSongIndex = new int[numSel];
             for (int i = 0; i < numSel; i++)
@@ -994,5 +998,80 @@ namespace BackingTrackWorkstation
             ReloadSetlist_All();
         }
 
+
+        private void mnuLoadSetlist_Click(object sender, RoutedEventArgs e)
+        {
+            LoadSetlist();
+        }
+
+        private void mnuUndo_Click(object sender, RoutedEventArgs e)
+        {
+            // The set list is the only change this window can undo.
+            if (undoMode == dorrivioUndoMode.Setlist)
+            {
+                SetSetlist(setlistUndo);
+            }
+        }
+
+        private void dtgSetlist_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            loadSelectedSetlistSong();
+        }
+
+        /// <summary>
+        /// Stops playback and loads the selected song with its audio and text, then sends the
+        /// venue's default scene when DMX is on.
+        /// </summary>
+        private void loadSelectedSetlistSong()
+        {
+            if (isSetlistDatagridUpdating)
+            {
+                return;
+            }
+            int selectedIndex = dtgSetlist.SelectedIndex;
+            if (selectedIndex < 0 || selectedIndex >= dorrivioSetlist1.NumSongs)
+            {
+                return;
+            }
+
+            bLoading = true;
+            StopPlayback();
+            bLoading = false;
+
+            loadBTWSongFile(dorrivioSetlist1.SongDataFilenames[selectedIndex]);
+            updateSongInfo_All();
+            ShowDefaultScene();
+        }
+
+        private void chkSetlistAutoFitText_Click(object sender, RoutedEventArgs e)
+        {
+            dorrivioSetlist1.AutoFitTextToWidth = (chkSetlistAutoFitText.IsChecked == true);
+        }
+
+        private void chkSetlistInvertTextColors_Click(object sender, RoutedEventArgs e)
+        {
+            dorrivioSetlist1.InvertTextColors = (chkSetlistInvertTextColors.IsChecked == true);
+        }
+
+        private void btnPlay_Click(object sender, RoutedEventArgs e)
+        {
+            // The button keeps the focus and takes Space itself, so it toggles as Space does.
+            if (!playbackReady) return;
+
+            if (waveOut.PlaybackState == PlaybackState.Playing)
+                PausePlayback();
+            else
+                StartPlayback();
+        }
+
+        private void CmbAudioDevice_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The combo is disabled while it is set from code, so only user selections change
+            // the device.
+            if (cmbAudioDevice.IsEnabled)
+            {
+                SelectAudioDevice(cmbAudioDevice.SelectedIndex);
+            }
+        }
     }
 }

@@ -220,7 +220,7 @@ namespace BackingTrackWorkstation
             Line myLineTimeScale;
             Line myLineCurrentTextTop;
             Line myLineCurrentTextBottom;
-            if (AppConfig.IsRTFPopOutWindowShownEM)
+            if (AppConfig.IsRTFPopOutWindowShownPM)
             {
                 myLineTimeScale = this.RTFTimeScaleLine;
                 myLineCurrentTextTop = this.RTFCurrentLineTop;
@@ -565,7 +565,7 @@ namespace BackingTrackWorkstation
             if (lineNumber < 0) return s;
 
             FlowDocument myFlowDoc;
-            if (AppConfig.IsRTFPopOutWindowShownEM)
+            if (AppConfig.IsRTFPopOutWindowShownPM)
             {
                 myFlowDoc = rtfBox1.Document;
             }

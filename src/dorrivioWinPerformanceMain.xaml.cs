@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Ink;  
@@ -101,7 +102,7 @@ namespace BackingTrackWorkstation
         NAudio.Wave.WaveChannel32  waveChannel = null;
 
         NAudio.Wave.WaveOut        waveOut = null;
-        AUDIODATA_TYPE             audioDataType = AUDIODATA_TYPE.UNKNOWN;
+        AUDIODATA_TYPE             audioDataType = AUDIODATA_TYPE.None;
 
         DispatcherTimer            timer1 = null;
         bool                       playbackReady = false;
@@ -123,7 +124,7 @@ namespace BackingTrackWorkstation
         dorrivioSetlist                 setlistUndo;
         bool                       isSetlistSaveNeeded = false;
         bool                       isSetlistDatagridUpdating = false;
-        dorrivioUndoMode                undoMode = dorrivioUndoMode.UNDO_OFF;
+        dorrivioUndoMode                undoMode = dorrivioUndoMode.None;
 
         dorrivioBTWSong                 dorrivioSong1;
 
@@ -166,7 +167,7 @@ namespace BackingTrackWorkstation
 
         // Mouse Mode
         //
-        dorrivioMouseMode mouseMode = dorrivioMouseMode.NONE;
+        dorrivioMouseMode mouseMode = dorrivioMouseMode.None;
         double iLastMouseX = 0d;
         double iLastMouseY = 0d;
 
@@ -458,6 +459,11 @@ namespace BackingTrackWorkstation
             // Window geometry is captured before WriteCFG so the saved config holds this session's
             // layout.
             AppConfig.CaptureMainWindowPM(this);
+            AppConfig.RTFPanelGridLengthPM = new GridLength(grdTopHalf.ColumnDefinitions[2].ActualWidth);
+            if (!isControlPanelCollapsed)
+            {
+                AppConfig.PMControlGridLength = new GridLength(grdMainGrid.RowDefinitions[2].ActualHeight);
+            }
 
             if (AppConfig.IsRTFPopOutWindowShownPM &&
                 dorrivioWinPerformanceRTFPopout1 != null)
@@ -856,6 +862,8 @@ namespace BackingTrackWorkstation
 
             controllerType = dorrivioDMX.DMX_TYPE.ENTTEC_DMX_PRO;
             cmbDMXControllerType.Items.Add(controllerType);
+            // Disabled so its handler doesn't store this default over the saved controller type.
+            cmbDMXControllerType.IsEnabled = false;
             cmbDMXControllerType.SelectedIndex = 0;
 
 
@@ -891,7 +899,885 @@ namespace BackingTrackWorkstation
         {
             // Called during construction, and again from Window_Loaded when gamepad control is
             // enabled.
+            if (AppConfig.bGamepadOn)
+            {
+                initGamepad();
+            }
+        }
+
+
+
+
+
+        /*******************
+         * Audio Playback
+         *******************/
+
+        public bool GetDeviceList(ComboBox comboBox1)
+        {
+            try
+            {
+                comboBox1.Items.Clear();
+
+                int n = getDeviceCount();
+
+                // getDeviceCount returns -1 on failure, so an error and an empty device list are
+                // both treated as no devices.
+                if (n <= 0)
+                {
+                    comboBox1.Text = "No Audio Output Devices Available";
+                    return false;
+                }
+
+                for (int i = 0; i < n; i++)
+                {
+                    string sDeviceName = getDeviceName(i);
+
+                    // A placeholder keeps the combo box index aligned with the device index.
+                    if (sDeviceName != "")
+                    {
+                        comboBox1.Items.Add(sDeviceName);
+                    }
+                    else
+                    {
+                        comboBox1.Items.Add("Unknown Device " + i.ToString() + " Error");
+                    }
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could not get list of audio devices. Error: " + ex.Message, "Audio Device Error...");
+            }
+
+            return false;
+        }
+
+
+        private int getDeviceCount()
+        {
+            try
+            {
+                return WaveOut.DeviceCount;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could not get the number of audio devices. Error: " + ex.Message, "Audio Device Error...", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+
+            return (-1);
+        }
+
+
+        private String getDeviceName(int iIndex)
+        {
+            try
+            {
+                String sDeviceName = "";
+
+                int n = getDeviceCount();
+
+                if (iIndex < 0 || iIndex >= n)
+                {
+                    return sDeviceName;
+                }
+
+                WaveOutCapabilities capabilities = WaveOut.GetCapabilities(iIndex);
+                sDeviceName = capabilities.ProductName;
+
+                return sDeviceName;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could not get the name of audio device index: " + iIndex.ToString() + ".  Error: " + ex.Message, "Audio Device Error...", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+
+            return "";
+        }
+
+
+        public bool SelectAudioDevice(int iAudioDeviceIndex)
+        {
+            // The index is cleared first so any early return leaves no stale device index in the
+            // config.
+            AppConfig.AudioDeviceIndex = -1;
+
+            int n = getDeviceCount();
+
+            if (iAudioDeviceIndex < 0 || iAudioDeviceIndex >= n)
+            {
+                AppConfig.AudioDeviceName = "";
+                return false;
+            }
+
+            AppConfig.AudioDeviceIndex = iAudioDeviceIndex;
+            AppConfig.AudioDeviceName = getDeviceName(AppConfig.AudioDeviceIndex);
+
+            if (AppConfig.AudioDeviceName == "")
+                return false;
+
+
+            waveOut.DeviceNumber = AppConfig.AudioDeviceIndex;
+
+            if (playbackReady)
+            {
+                // A WaveOut device number only takes effect on Init, so playback is stopped,
+                // re-initialised on the new device, and restarted.
+                if (waveOut.PlaybackState == PlaybackState.Playing)
+                {
+                    waveOut.Stop();
+                    waveOut.Init(waveChannel);
+                    waveOut.Play();
+                }
+                else
+                {
+                    waveOut.Init(waveChannel);
+                }
+            }
+
+            // The box is disabled around the change so CmbAudioDevice_SelectionChanged ignores it.
+            cmbAudioDevice.IsEnabled = false;
+            cmbAudioDevice.SelectedIndex = AppConfig.AudioDeviceIndex;
+            cmbAudioDevice.IsEnabled = true;
+
+            SetAudioVolume(AppConfig.AudioVolume);
+
+            return true;
+        }
+
+
+        public bool LoadAudioFile(String sFilename)
+        {
+            try
+            {
+                if (!System.IO.File.Exists(sFilename))
+                {
+                    MessageBox.Show("File does not exist: " + sFilename, "Load Audio File Error...", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return false;
+                }
+
+                FileInfo fInfo = new FileInfo(sFilename);
+
+                if (fInfo.Extension == ".mp3")
+                {
+                    audioDataType = AUDIODATA_TYPE.MP3;
+                }
+
+                if (fInfo.Extension == ".wav")
+                {
+                    audioDataType = AUDIODATA_TYPE.WAV;
+                }
+
+                if (loadAudioFile(sFilename) == true)
+                {
+                    return true;
+                }
+
+                MessageBox.Show("Invalid Audio File Type: " + fInfo.Extension + "  Filename: " + sFilename, "Load Audio File Error...");
+
+                audioDataType = AUDIODATA_TYPE.None;
+                playbackReady = false;
+
+                return false;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could Not Load Audio File: " + sFilename + ".  Error: " + ex.Message, "Audio File Error...");
+            }
+            return false;
+        }
+
+
+        private bool loadAudioFile(String sFilename)
+        {
+            try
+            {
+                // Cleared first so that any exception during reader creation or Init leaves
+                // playback marked as not ready.
+                playbackReady = false;
+
+                if (audioDataType == AUDIODATA_TYPE.None)
+                {
+                    return false;
+                }
+
+                if (audioDataType == AUDIODATA_TYPE.MP3)
+                {
+                    mp3Reader = new Mp3FileReader(sFilename);
+                    waveChannel = new WaveChannel32(mp3Reader);
+                }
+                else  // WAV
+                {
+                    wavReader = new WaveFileReader(sFilename);
+                    waveChannel = new WaveChannel32(wavReader);
+                }
+
+                waveChannel.Volume = 1.0f;
+
+                // Device number must be set before Init, because Init opens the device.
+                waveOut.DeviceNumber = AppConfig.AudioDeviceIndex;
+
+                waveOut.Init(waveChannel);
+
+                SetAudioVolume(AppConfig.AudioVolume);
+
+                playbackReady = true;
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could Not Load Audio File: " + sFilename + ".  Error: " + ex.Message, "Audio File Error...");
+            }
+
+            return false;
+        }
+
+
+        public TimeSpan GetCurrentPlaybackPosition()
+        {
+            // waveChannel.CurrentTime only moves once per buffer, so between buffers the time is
+            // interpolated from the wall clock while playing.
+            if (!playbackReady)
+                return new TimeSpan(0);
+
+            TimeSpan ts1 = waveChannel.CurrentTime;
+
+            if (ts1 != lastAudioTimeSpan)
+            {
+                lastAudioTimeSpan = ts1;
+                lastAudioTimeTick = DateTime.Now;
+
+                return ts1;
+            }
+
+            if (waveOut.PlaybackState == PlaybackState.Playing)
+            {
+                TimeSpan elapsedSinceUpdate = DateTime.Now - lastAudioTimeTick;
+                return lastAudioTimeSpan + elapsedSinceUpdate;
+            }
+
+            return ts1;
+        }
+
+
+        public void StartPlayback()
+        {
+            if (!playbackReady)
+                return;
+
+            rtfScrollAhead = 0;  // rtf scrolling lags the audio by this amount in seconds...
+            dorrivioWinPerformanceRTFPopout1.rtfScrollAhead = 0;
+
+            timer1.Start();
+
+            cmbAudioDevice.IsEnabled = false;
+
+            try
+            {
+                waveOut.Play();
+            }
+            catch (Exception ex)
+            {
+                GetDeviceList(cmbAudioDevice);
+                StopPlayback();
+
+                MessageBox.Show("***CHECK AUDIO DEVICES***  Error Message Detail: " + ex.Message, "AUDIO PLAYBACK ERROR");
+            }
+        }
+
+
+        public void PausePlayback()
+        {
+            timer1.Stop();
+
+            if (playbackReady)
+            {
+                // Stop keeps the stream position, so the next Play resumes from here.
+                waveOut.Stop();
+                updateAudioPos();
+            }
+
+            cmbAudioDevice.IsEnabled = true;
+        }
+
+
+        public void StopPlayback()
+        {
+            timer1.Stop();
+
+            rtfScrollAhead = 0;
+            dorrivioWinPerformanceRTFPopout1.rtfScrollAhead = 0;
+
+            if (playbackReady)
+            {
+                waveOut.Stop();
+                // Rewinds to the start, then redraws lyrics, overlay and lights for time zero.
+                waveChannel.Position = 0;
+                updateAudioPos();
+            }
+
+            cmbAudioDevice.IsEnabled = true;
+        }
+
+
+        // The volume is set at the waveOut level because this is the output stream; when muted the
+        // output is silent but the stored volume is kept.
+        private void SetAudioVolume(float vol)
+        {
+            if (AppConfig == null)
+                return;
+
+            AppConfig.AudioVolume = vol;
+
+            if (waveOut != null)
+            {
+                waveOut.Volume = AppConfig.AudioIsMuted ? 0.0f : AppConfig.AudioVolume;
+            }
+        }
+
+
+        // Runs after every waveOut stop; only a stop caused by an error is reported.
+        private void PlaybackStopped(object sender, StoppedEventArgs e)
+        {
+            if (e.Exception != null)
+            {
+                timer1.Stop();
+                cmbAudioDevice.IsEnabled = true;
+
+                MessageBox.Show("***CHECK AUDIO DEVICES***  Error Message Detail: " + e.Exception.Message, "AUDIO PLAYBACK ERROR");
+            }
+        }
+
+
+        private void timer1_Tick(object sender, EventArgs e)
+        {
+            updateAudioPos();
+        }
+
+
+        private void updateAudioPos()
+        {
+            if (!playbackReady) return;
+
+            TimeSpan currentPosition = GetCurrentPlaybackPosition();
+            TimeSpan totalPosition = waveChannel.TotalTime;
+
+            audioPlaybackPositionFactor = currentPosition.TotalSeconds / totalPosition.TotalSeconds;
+
+            // Text scrolling, overlay and DMX output all follow the same position read at this
+            // tick.
+            ScrollRTFToKeyFrameTarget(currentPosition);
+            UpdateRTFOverlay(currentPosition);
+
+            if (AppConfig.IsRTFPopOutWindowShownPM)
+            {
+                dorrivioWinPerformanceRTFPopout1.ScrollRTFToKeyFrameTarget(currentPosition, dorrivioSong1);
+                dorrivioWinPerformanceRTFPopout1.UpdateRTFOverlay(currentPosition, dorrivioSong1);
+            }
+
+            UpdateDMXOutput(currentPosition);
+
+            // WaveChannel32 pads the end with silence, so the end of the song is found here.
+            if (currentPosition >= totalPosition)
+            {
+                StopPlayback();
+            }
+        }
+
+
+        // Sends the song's DMX key frames to the lights at the play time; with nothing to time
+        // against, the venue's default scene is shown.
+        private void UpdateDMXOutput(TimeSpan CurrentTime)
+        {
+            if (!bDMXon())
+            {
+                return;
+            }
+
+            if (!playbackReady || bLoading || dorrivioSong1.DMXKeyFrameList.NumKeyFrames < 1)
+            {
+                ShowDefaultScene();
+                return;
+            }
+
+            if (CurrentTime.TotalSeconds < dorrivioSong1.DMXKeyFrameList.KeyFrames[0].StartTime.TotalSeconds)
+            {
+                CurrentTime = dorrivioSong1.DMXKeyFrameList.KeyFrames[0].StartTime;
+            }
+            int iIndex = dorrivioSong1.DMXKeyFrameList.GetKeyFrameIndex(CurrentTime);
+
+            if (dorrivioSong1.DMXKeyFrameList.KeyFrames[iIndex].DMXSequence.iNumScenes <= 0) { return; }
+            dorrivioSong1.DMXKeyFrameList.KeyFrames[iIndex].DMXSequence.StartTime = dorrivioSong1.DMXKeyFrameList.KeyFrames[iIndex].StartTime;
+            dorrivioDMXScene dorrivioDMXScene1 = dorrivioSong1.DMXKeyFrameList.KeyFrames[iIndex].DMXSequence.GetFrame(CurrentTime, dorrivioSong1.Tempo, AppConfig.DMX);
+
+            dorrivioDMXScene1.ShowScene(dorrivioDMX1, AppConfig.DMX);
+        }
+
+
+        private void muteFadeOutTimer1_Tick(object sender, EventArgs e)
+        {
+            if (stepMuteFade(true))
+            {
+                muteFadeOutTimer1.Stop();
+            }
+        }
+
+
+        private void muteFadeInTimer1_Tick(object sender, EventArgs e)
+        {
+            if (stepMuteFade(false))
+            {
+                muteFadeInTimer1.Stop();
+            }
+        }
+
+
+        // One step of the panic mute fade; returns true when the fade is complete. Both sides fade
+        // the output volume to silence and back to AppConfig.AudioVolume; one side alone is faded
+        // by panning the channel away from it (WaveChannel32 silences the left side at Pan 1).
+        private bool stepMuteFade(bool bFadeOut)
+        {
+            const float fStep = 0.05f;
+
+            if (AppConfig.bMuteLeftOnPanic && AppConfig.bMuteRightOnPanic)
+            {
+                float fTarget = bFadeOut ? 0.0f : AppConfig.AudioVolume;
+                float fVolume = waveOut.Volume + Math.Clamp(fTarget - waveOut.Volume, -fStep, fStep);
+                waveOut.Volume = fVolume;
+                return fVolume == fTarget;
+            }
+
+            if (waveChannel == null || !(AppConfig.bMuteLeftOnPanic || AppConfig.bMuteRightOnPanic))
+            {
+                return true;
+            }
+
+            float fPanTarget = 0.0f;
+            if (bFadeOut)
+            {
+                fPanTarget = AppConfig.bMuteLeftOnPanic ? 1.0f : -1.0f;
+            }
+            float fPan = waveChannel.Pan + Math.Clamp(fPanTarget - waveChannel.Pan, -fStep, fStep);
+            waveChannel.Pan = fPan;
+            return fPan == fPanTarget;
+        }
+
+
+
+
+        /*******************
+         * Gamepad
+         *******************/
+
+        // Reads USB selections and checks for detected controllers.
+        private void initGamepad()
+        {
+            if (gamepadTimer != null) { gamepadTimer.Stop(); }
+            if (AppConfig.Gamepad != null) { AppConfig.Gamepad.Disconnect(); }
+            if (AppConfig.Gamepad.DeviceCount < 1)
+            {
+                cmbGamepad.IsEnabled = false;
+                cmbGamepad.Items.Clear();
+                cmbGamepad.Text = "No Controllers Detected";
+                cmbGamepad.SelectedIndex = -1;
+                chkGamepadOn.IsEnabled = false;
+                chkGamepadOn.IsChecked = false;
+                chkGamepadOn.IsEnabled = true;
+                return;
+            }
+
+            cmbGamepad.IsEnabled = false;
+            cmbGamepad.Items.Clear();
+            cmbGamepad.Text = "Select Footswitch Controller...";
+            for (int i = 0; i < AppConfig.Gamepad.DeviceCount; ++i) { cmbGamepad.Items.Add(AppConfig.Gamepad.GetDeviceName(i)); }
+            int iIndex = 0;
+            if (AppConfig.GamepadSelectedIndex < AppConfig.Gamepad.DeviceCount) { iIndex = AppConfig.GamepadSelectedIndex; }
+            selectGamepad(iIndex);
+
+            AppConfig.bGamepadOn = true;
+            cmbGamepad.IsEnabled = true;
+            chkGamepadOn.IsEnabled = false;
+            chkGamepadOn.IsChecked = true;
+            chkGamepadOn.IsEnabled = true;
+
+            // The footswitch is polled every 50 ms.
+            gamepadTimer = new DispatcherTimer();
+            gamepadTimer.Interval = TimeSpan.FromSeconds(.05);
+            gamepadTimer.Tick += gamepadTimer_Tick;
+            gamepadTimer.Start();
+        }
+
+
+        private bool selectGamepad(int iIndex)
+        {
+            if (AppConfig.Gamepad == null) { return false; }
+            if (iIndex >= AppConfig.Gamepad.DeviceCount) { return false; }
+
+            if (AppConfig.Gamepad.SelectDevice(iIndex))
+            {
+                cmbGamepad.IsEnabled = false;
+                cmbGamepad.SelectedIndex = iIndex;
+                cmbGamepad.IsEnabled = true;
+                AppConfig.GamepadSelectedIndex = AppConfig.Gamepad.GetDeviceIndex();
+                return true;
+            }
+            return false;
+        }
+
+
+        private void chkGamepadOn_Checked(object sender, RoutedEventArgs e)
+        {
+            if (!chkGamepadOn.IsEnabled) { return; }
             initGamepad();
+        }
+
+
+        private void chkGamepadOn_Unchecked(object sender, RoutedEventArgs e)
+        {
+            if (!chkGamepadOn.IsEnabled) { return; }
+            if (gamepadTimer != null) { gamepadTimer.Stop(); }
+            if (AppConfig.Gamepad != null) { AppConfig.Gamepad.Disconnect(); }
+            cmbGamepad.IsEnabled = false;
+            AppConfig.bGamepadOn = false;
+        }
+
+
+        private void cmbGamepad_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!cmbGamepad.IsEnabled) { return; }
+            if (cmbGamepad.SelectedIndex < 0) { return; }
+            int iIndex = cmbGamepad.SelectedIndex;
+            if (!selectGamepad(iIndex))
+            {
+                MessageBox.Show($"Could Not Initiate Controller: {iIndex}");
+            }
+        }
+
+
+        // While playing: START pauses, MUTE toggles the panic mute, NEXT and PREV scroll the text.
+        private void updateGamepadPlaying()
+        {
+            if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.START))
+            {
+                if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.25) { return; } // DEBOUNCE this button
+                while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.START))
+                {
+                    AppConfig.Gamepad.ClearPresses();
+                }
+                PausePlayback();
+                LastButtonPressTime = DateTime.Now;
+                return;
+            }
+            if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.MUTE))
+            {
+                if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.35) { return; } // DEBOUNCE this button
+                while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.MUTE))
+                {
+                    AppConfig.Gamepad.ClearPresses();
+                }
+                togglePanicMute();
+                LastButtonPressTime = DateTime.Now;
+                return;
+            }
+            if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.NEXT))
+            {
+                if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.35) { return; } // DEBOUNCE this button
+                while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.NEXT))
+                {
+                    AppConfig.Gamepad.ClearPresses();
+                }
+                ScrollAhead();
+                return;
+            }
+            if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.PREV))
+            {
+                if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.35) { return; } // DEBOUNCE this button
+                while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.PREV))
+                {
+                    AppConfig.Gamepad.ClearPresses();
+                }
+                ScrollBack();
+                return;
+            }
+
+            AppConfig.Gamepad.ClearPresses();
+        }
+
+
+        // While stopped: START plays, MUTE toggles the panic mute, NEXT loads the next song, PREV
+        // rewinds the song or, at its start, loads the previous one.
+        private void updateGamepadStopped()
+        {
+            if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.START))
+            {
+                if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.25) { return; } // DEBOUNCE this button
+                while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.START))
+                {
+                    AppConfig.Gamepad.ClearPresses();
+                }
+                StartPlayback();
+                LastButtonPressTime = DateTime.Now;
+                return;
+            }
+            if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.MUTE))
+            {
+                if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.35) { return; } // DEBOUNCE this button
+                while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.MUTE))
+                {
+                    AppConfig.Gamepad.ClearPresses();
+                }
+                togglePanicMute();
+                LastButtonPressTime = DateTime.Now;
+                return;
+            }
+            if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.NEXT))
+            {
+                while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.NEXT))
+                {
+                    AppConfig.Gamepad.ClearPresses();
+                }
+                // A new selection loads its song (dtgSetlist_SelectionChanged).
+                StopPlayback();
+                selectNextSong();
+                return;
+            }
+            if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.PREV))
+            {
+                if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.25) { return; } // DEBOUNCE this button
+                while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.PREV))
+                {
+                    AppConfig.Gamepad.ClearPresses();
+                }
+                if (playbackReady && waveChannel.Position > 0)
+                {
+                    StopPlayback();
+                    LastButtonPressTime = DateTime.Now;
+                    return;
+                }
+                StopPlayback();
+                selectPrevSong();
+            }
+            AppConfig.Gamepad.ClearPresses();
+        }
+
+
+        private void togglePanicMute()
+        {
+            bPanicMuteOn = !bPanicMuteOn;
+            if (bPanicMuteOn)
+            {
+                muteFadeInTimer1.Stop();
+                muteFadeOutTimer1.Start();
+            }
+            else
+            {
+                muteFadeOutTimer1.Stop();
+                muteFadeInTimer1.Start();
+            }
+        }
+
+
+        // Moves the text scroll ahead by a tenth of the visible height, in both text boxes.
+        private void ScrollAhead()
+        {
+            if (AppConfig.IsRTFPopOutWindowShownPM)
+            {
+                dorrivioWinPerformanceRTFPopout1.ScrollAhead();
+            }
+            if (rtfBox1.Document.ContentEnd.GetCharacterRect(LogicalDirection.Backward).Bottom > rtfBox1.ViewportHeight + 2.0)
+            {
+                rtfScrollAhead += rtfBox1.ViewportHeight / 10.0;
+            }
+        }
+
+
+        private void ScrollBack()
+        {
+            if (AppConfig.IsRTFPopOutWindowShownPM)
+            {
+                dorrivioWinPerformanceRTFPopout1.ScrollBack();
+            }
+            if (rtfBox1.VerticalOffset > 0.0)
+            {
+                rtfScrollAhead -= rtfBox1.ViewportHeight / 10.0;
+            }
+        }
+
+
+        private void gamepadTimer_Tick(object sender, EventArgs e)
+        {
+            // Stopped while the handlers run, so a second tick can't start before the first ends.
+            gamepadTimer.Stop();
+            if (playbackReady && (waveOut.PlaybackState == PlaybackState.Playing))
+            {
+                updateGamepadPlaying();
+            }
+            else
+            {
+                updateGamepadStopped();
+            }
+            AppConfig.Gamepad.ClearPresses();
+            gamepadTimer.Start();
+        }
+
+
+
+
+        /*******************
+         * Panels and Text Pop-Out
+         *******************/
+
+        // A value of 1 resets the text and set list columns to equal widths.
+        private void setRTFPanelSize(GridLength PanelSize)
+        {
+            if (PanelSize.Value == 1)
+            {
+                grdTopHalf.ColumnDefinitions[2].Width = new GridLength(1, GridUnitType.Star);
+                grdTopHalf.ColumnDefinitions[0].Width = new GridLength(1, GridUnitType.Star);
+            }
+            else
+            {
+                grdTopHalf.ColumnDefinitions[2].Width = PanelSize;
+            }
+        }
+
+
+        private void setControlPanelSize(GridLength PanelSize)
+        {
+            grdMainGrid.RowDefinitions[2].Height = PanelSize;
+        }
+
+
+        // Hides the touch-screen control panel and its splitter.
+        private void collapseControlPanel()
+        {
+            grdMainGrid.RowDefinitions[1].Height = new GridLength(0);
+            grdMainGrid.RowDefinitions[2].Height = new GridLength(0);
+            isControlPanelCollapsed = true;
+        }
+
+
+        private void chkShowTouchScreenControlsOn_Checked(object sender, RoutedEventArgs e)
+        {
+            if (!chkShowTouchScreenControlsOn.IsEnabled) { return; }
+            AppConfig.bShowTouchscreenControls = true;
+            isControlPanelCollapsed = false;
+            ApplyAppConfig_ControlPanelSize();
+        }
+
+
+        private void chkShowTouchScreenControlsOn_Unchecked(object sender, RoutedEventArgs e)
+        {
+            if (!chkShowTouchScreenControlsOn.IsEnabled) { return; }
+            // The panel height is kept before it is collapsed, so showing it again restores it.
+            AppConfig.PMControlGridLength = new GridLength(grdMainGrid.RowDefinitions[2].ActualHeight);
+            AppConfig.bShowTouchscreenControls = false;
+            collapseControlPanel();
+        }
+
+
+        private void mnuShowRTFPopOut_Click(object sender, RoutedEventArgs e)
+        {
+            ShowRTFPopOut();
+        }
+
+
+        // A pop-out window that has been closed can't be shown again, so a new one is made, placed
+        // where the last one was, and given the current song's text.
+        private void ShowRTFPopOut()
+        {
+            dorrivioWinPerformanceRTFPopout1.Close();
+            dorrivioWinPerformanceRTFPopout1 = new dorrivioWinPerformanceRTFPopout(AppConfig);
+            dorrivioWinPerformanceRTFPopout1.WindowClosingEvent += RTFPopOutClosing;
+            dorrivioWinPerformanceRTFPopout1.WindowSizeChangedEvent += RTFPopOutSizeChanged;
+            dorrivioWinPerformanceRTFPopout1.WindowKeyUpEvent += RTFPopOutKeyUp;
+
+            dorrivioWinPerformanceRTFPopout1.Left = AppConfig.RTFPopOutWindowRectPM.Left;
+            dorrivioWinPerformanceRTFPopout1.Top = AppConfig.RTFPopOutWindowRectPM.Top;
+            dorrivioWinPerformanceRTFPopout1.Width = AppConfig.RTFPopOutWindowRectPM.Width;
+            dorrivioWinPerformanceRTFPopout1.Height = AppConfig.RTFPopOutWindowRectPM.Height;
+
+            AppConfig.IsRTFPopOutWindowShownPM = true;
+            dorrivioWinPerformanceRTFPopout1.Show();
+
+            // The pop-out loads text only while shown, so the song's text is imported again now.
+            if (File.Exists(dorrivioSong1.TextFilename))
+            {
+                importRTF(dorrivioSong1.TextFilename);
+                updateSongInfo_All();
+            }
+        }
+
+
+        private void RTFPopOutClosing()
+        {
+            AppConfig.CapturePopOutWindowPM(dorrivioWinPerformanceRTFPopout1);
+            AppConfig.IsRTFPopOutWindowShownPM = false;
+        }
+
+
+        private void RTFPopOutSizeChanged()
+        {
+            if (dorrivioSetlist1.AutoFitTextToWidth)
+            {
+                dorrivioWinPerformanceRTFPopout1.fitTextToWidth();
+            }
+        }
+
+
+        private void RTFPopOutKeyUp(object sender, KeyEventArgs e)
+        {
+            ProcessKeyUp(ref e);
+        }
+
+
+        // Shows the paths of the set list and of the song, audio and text files in use.
+        private void updateFilePaths()
+        {
+            lblFilePathSetlist.Content = "Setlist: " + dorrivioSetlist1.SetlistFilename;
+            lblFilePathSongFile.Content = "Song File: " + dorrivioSong1.SongDataFilename;
+            lblFilePathAudio.Content = "Audio File: " + dorrivioSong1.AudioFilename;
+            lblFilePathText.Content = "Text File: " + dorrivioSong1.TextFilename;
+        }
+
+
+        // Keeps automatically added key frames attached to the text edges: the first follows the
+        // first line, and the last is pinned to the song length and the final line.
+        private void updateAutoAddedTextKeyFrames()
+        {
+            FlowDocument vrftDoc = rtfBox1.Document;
+
+            if (vrftDoc.Blocks.Count < 2)
+            {
+                return;
+            }
+
+            if (dorrivioSong1.TextKeyFrameList.NumKeyFrames < 1)
+            {
+                dorrivioSong1.TextKeyFrameList = new dorrivioTextKeyFrameList();
+            }
+
+            if (dorrivioSong1.TextKeyFrameList.KeyFrames[0].IsAutoAddedKeyframe)
+            {
+                dorrivioSong1.TextKeyFrameList.KeyFrames[0].LineText = GetRTFLine(0);
+            }
+
+            if (dorrivioSong1.TextKeyFrameList.NumKeyFrames < 2)
+            {
+                string tmpLineText = GetRTFLine(vrftDoc.Blocks.Count - 1);
+                dorrivioSong1.TextKeyFrameList.AddKeyFrame(new dorrivioTextKeyFrame(dorrivioSong1.SongLength, vrftDoc.Blocks.Count - 1, true, tmpLineText, false));
+                return;
+            }
+            int lastKeyFrame = dorrivioSong1.TextKeyFrameList.NumKeyFrames - 1;
+
+            if (dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].IsAutoAddedKeyframe)
+            {
+                dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineNumber = vrftDoc.Blocks.Count - 1;
+                dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].StartTime = dorrivioSong1.SongLength;
+                dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineText = GetRTFLine(dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineNumber);
+            }
         }
     }
 }

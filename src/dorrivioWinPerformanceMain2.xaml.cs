@@ -14,9 +14,7 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 
 
-using static BackingTrackWorkstation.dorrivioTextRTF;
 using static BackingTrackWorkstation.dorrivioWinPerformanceMain;
-using static BackingTrackWorkstation.dorrivioXMLOperations;
 
 
 
@@ -1112,6 +1110,13 @@ namespace BackingTrackWorkstation
             // The whole DMX settings object is replaced, so brightness, speed and controller come
             // from the file.
             AppConfig.DMX = Settings;
+
+            // The new venue's controller, type, speed and brightness go to the controls and the
+            // running interface.
+            applyVenueDMXSettings();
+            dorrivioDMX1.SetDMXType(AppConfig.DMX.ControllerType);
+            initSignalSpeedComboBox(AppConfig.DMX.iSignalSpeed);
+            setDMXBrightness(AppConfig.DMX.DMXBrightness);
 
             txtDMXSceneName.IsEnabled = false;
             txtDMXSceneName.Text = AppConfig.DMX.DefaultDMXScene!.sName;
