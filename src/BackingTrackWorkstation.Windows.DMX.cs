@@ -760,6 +760,30 @@ namespace BackingTrackWorkstation
         //COLOUR FUNCTION
         //--------------------------------------
 
+        /// <summary>
+        /// The colour the current scene gives the device's R, G and B channels. A colour channel
+        /// that lies beyond the device's channel count shows as 0.
+        /// </summary>
+        private System.Windows.Media.Color GetDMXDeviceColor(int iDeviceIndex)
+        {
+            System.Windows.Media.Color tmpColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
+            // Each colour channel index is checked against the channel count before the preset
+            // is read, so a bad channel setting cannot index past the array.
+            if (AppConfig.DMX.DMXDevice[iDeviceIndex].iRChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
+            {
+                tmpColor.R = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iRChannel];
+            }
+            if (AppConfig.DMX.DMXDevice[iDeviceIndex].iGChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
+            {
+                tmpColor.G = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iGChannel];
+            }
+            if (AppConfig.DMX.DMXDevice[iDeviceIndex].iBChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
+            {
+                tmpColor.B = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iBChannel];
+            }
+            return tmpColor;
+        }
+
         private void UpdateColorPicker(int iDeviceIndex)
         {
             // The button stays disabled unless the RGB box is ticked. The swatch is only updated
@@ -768,25 +792,7 @@ namespace BackingTrackWorkstation
             //RGB COLOR BUTTON
             if (AppConfig.DMX.DMXDevice[iDeviceIndex].bRGB)
             {
-                // Start from black so any colour channel that lies beyond the device's channel
-                // count shows as 0.
-                System.Windows.Media.Color tmpColor = System.Windows.Media.Color.FromRgb(0, 0, 0);
-                // Each colour channel index is checked against the channel count before the preset
-                // is read, so a bad channel setting cannot index past the array.
-                if (AppConfig.DMX.DMXDevice[iDeviceIndex].iRChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
-                {
-                    tmpColor.R = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iRChannel];
-                }
-                if (AppConfig.DMX.DMXDevice[iDeviceIndex].iGChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
-                {
-                    tmpColor.G = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iGChannel];
-                }
-                if (AppConfig.DMX.DMXDevice[iDeviceIndex].iBChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
-                {
-                    tmpColor.B = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iBChannel];
-                }
-
-                btnSelectColor.Background = new SolidColorBrush(tmpColor);
+                btnSelectColor.Background = new SolidColorBrush(GetDMXDeviceColor(iDeviceIndex));
             }
 
             if (chkDMXRGB.IsChecked == true)

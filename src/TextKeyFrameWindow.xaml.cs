@@ -507,7 +507,7 @@ namespace BackingTrackWorkstation
             // after release counts as the release.
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                if ((mouseMode == dorrivioMouseMode.MouseNone) || (mouseMode == dorrivioMouseMode.MouseMove) || (mouseMode == dorrivioMouseMode.MouseUp))
+                if ((mouseMode == dorrivioMouseMode.None) || (mouseMode == dorrivioMouseMode.MouseMove) || (mouseMode == dorrivioMouseMode.MouseUp))
                 {
                     mouseMode = dorrivioMouseMode.MouseDown;
                     cnvWaveformMouseDown(TBMousePos.X, TBMousePos.Y);

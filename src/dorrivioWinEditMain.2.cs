@@ -273,7 +273,7 @@ namespace BackingTrackWorkstation
             {
                 // The first move with the button held counts as a press. Later moves with the
                 // button held count as a drag.
-                if (mouseMode == dorrivioMouseMode.MouseIdle || mouseMode == dorrivioMouseMode.MouseMove || mouseMode == dorrivioMouseMode.MouseUp)
+                if (mouseMode == dorrivioMouseMode.None || mouseMode == dorrivioMouseMode.MouseMove || mouseMode == dorrivioMouseMode.MouseUp)
                 {
                     mouseMode = dorrivioMouseMode.MouseDown;
                     cnvWaveformMouseDown(pt.X, pt.Y);
@@ -546,6 +546,9 @@ namespace BackingTrackWorkstation
         private void CmbKeyframeTransition_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (isDMXKeyFrameListUpdating) return;
+            // A row's combo box takes its value from the binding when the row is first shown;
+            // only a change from an earlier choice is the user's.
+            if (e.RemovedItems.Count == 0) return;
 
             int iIndex = dtgDMXKeyFrames.SelectedIndex;
             if (iIndex < 0) return;
@@ -582,6 +585,9 @@ namespace BackingTrackWorkstation
         private void cmbDMXKeyframeBeat_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (isDMXKeyFrameListUpdating) return;
+            // A row's combo box takes its value from the binding when the row is first shown;
+            // only a change from an earlier choice is the user's.
+            if (e.RemovedItems.Count == 0) return;
 
             int iIndex = dtgDMXKeyFrames.SelectedIndex;
             if (iIndex < 0) return;

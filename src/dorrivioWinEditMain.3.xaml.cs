@@ -1097,7 +1097,148 @@ namespace BackingTrackWorkstation
 
         }
 
+        // The time at a waveform x position; the canvas width is the scale, so zoom is folded in.
+        private TimeSpan getWaveformTime(double x)
+        {
+            double dFraction = Math.Clamp(x / this.cnvWaveform.ActualWidth, 0.0, 1.0);
+            return TimeSpan.FromSeconds(dFraction * GetAudioLength().TotalSeconds);
+        }
 
+        /// <summary>
+        /// A drag moves the audio cursor with the play position, or moves the grabbed key-frame
+        /// marker; the marker's new time is set when the button is released.
+        /// </summary>
+        private void cnvWaveformMouseDrag(double x, double y)
+        {
+            iLastMouseX = x;
+            iLastMouseY = y;
 
+            if (!playbackReady)
+                return;
+
+            if ((cursorMouseMode == dorrivioMouseMode.MouseDown) || (cursorMouseMode == dorrivioMouseMode.MouseDrag))
+            {
+                cursorMouseMode = dorrivioMouseMode.MouseDrag;
+                SetCurrentPlaybackPosition(getWaveformTime(x));
+                updateAudioPos();
+                return;
+            }
+
+            if (((TextKeyFrameMouseMode == dorrivioMouseMode.MouseDown) || (TextKeyFrameMouseMode == dorrivioMouseMode.MouseDrag)) && (SelectedTextKeyFrameIndex.Length > 0))
+            {
+                TextKeyFrameMouseMode = dorrivioMouseMode.MouseDrag;
+                dorrivioTextKeyFrame TextKeyFrame = dorrivioSong1.TextKeyFrameList.KeyFrames[SelectedTextKeyFrameIndex[0]];
+                Canvas.SetLeft(TextKeyFrame.Cursor, x - TextKeyFrame.cursorX);
+                return;
+            }
+
+            if (((DMXKeyFrameMouseMode == dorrivioMouseMode.MouseDown) || (DMXKeyFrameMouseMode == dorrivioMouseMode.MouseDrag)) && (SelectedDMXKeyFrameIndex.Length > 0))
+            {
+                DMXKeyFrameMouseMode = dorrivioMouseMode.MouseDrag;
+                dorrivioDMXKeyFrame DMXKeyFrame = dorrivioSong1.DMXKeyFrameList.KeyFrames[SelectedDMXKeyFrameIndex[0]];
+                Canvas.SetLeft(DMXKeyFrame.Cursor, x - DMXKeyFrame.cursorX);
+            }
+        }
+
+        /// <summary>
+        /// Ends a press or drag: a dragged key frame takes the time under the mouse (with an undo
+        /// snapshot), then all three mouse modes go back to None.
+        /// </summary>
+        private void cnvWaveformMouseUp(double x, double y)
+        {
+            iLastMouseX = x;
+            iLastMouseY = y;
+
+            if (playbackReady && (TextKeyFrameMouseMode == dorrivioMouseMode.MouseDrag) && (SelectedTextKeyFrameIndex.Length > 0))
+            {
+                songUndo = new dorrivioBTWSong(dorrivioSong1);
+                undoMode = dorrivioUndoMode.TextKeyFrame;
+                mnuUndo.Header = "Undo Text Key Frame Change";
+                mnuUndo.IsEnabled = true;
+
+                SelectedTextKeyFrameIndex[0] = dorrivioSong1.TextKeyFrameList.SetTimeTrackIndex(SelectedTextKeyFrameIndex[0], getWaveformTime(x));
+                ResetTextKeyFrameList();
+                SongSaveNeeded(true);
+            }
+
+            if (playbackReady && (DMXKeyFrameMouseMode == dorrivioMouseMode.MouseDrag) && (SelectedDMXKeyFrameIndex.Length > 0))
+            {
+                songUndo = new dorrivioBTWSong(dorrivioSong1);
+                undoMode = dorrivioUndoMode.DMXKeyFrame;
+                mnuUndo.Header = "Undo DMX Key Frame Change";
+                mnuUndo.IsEnabled = true;
+
+                SelectedDMXKeyFrameIndex[0] = dorrivioSong1.DMXKeyFrameList.SetTimeTrackIndex(SelectedDMXKeyFrameIndex[0], getWaveformTime(x));
+                ResetDMXKeyFrameList();
+                SongSaveNeeded(true);
+            }
+
+            cursorMouseMode = dorrivioMouseMode.None;
+            TextKeyFrameMouseMode = dorrivioMouseMode.None;
+            DMXKeyFrameMouseMode = dorrivioMouseMode.None;
+        }
+
+        // Runs after every waveOut stop (pause, stop, scrub, device change); only a stop caused by
+        // an error is reported, and playback is never restarted here.
+        private void PlaybackStopped(object sender, StoppedEventArgs e)
+        {
+            if (e.Exception != null)
+            {
+                timer1.Stop();
+
+                cmbAudioDevice.IsEnabled = true;
+                btnAudioDeviceListRefresh.IsEnabled = true;
+                btnPlay.IsEnabled = true;
+                btnPause.IsEnabled = false;
+
+                MessageBox.Show("***CHECK AUDIO DEVICES***  Error Message Detail: " + e.Exception.Message, "AUDIO PLAYBACK ERROR");
+            }
+        }
+
+        private void muteFadeOutTimer1_Tick(object sender, EventArgs e)
+        {
+            if (stepMuteFade(true))
+            {
+                muteFadeOutTimer1.Stop();
+            }
+        }
+
+        private void muteFadeInTimer1_Tick(object sender, EventArgs e)
+        {
+            if (stepMuteFade(false))
+            {
+                muteFadeInTimer1.Stop();
+            }
+        }
+
+        // One step of the panic mute fade; returns true when the fade is complete. Both sides fade
+        // the output volume to silence and back to AppConfig.AudioVolume; one side alone is faded
+        // by panning the channel away from it (WaveChannel32 silences the left side at Pan 1).
+        private bool stepMuteFade(bool bFadeOut)
+        {
+            const float fStep = 0.05f;
+
+            if (AppConfig.bMuteLeftOnPanic && AppConfig.bMuteRightOnPanic)
+            {
+                float fTarget = bFadeOut ? 0.0f : AppConfig.AudioVolume;
+                float fVolume = waveOut.Volume + Math.Clamp(fTarget - waveOut.Volume, -fStep, fStep);
+                waveOut.Volume = fVolume;
+                return fVolume == fTarget;
+            }
+
+            if (waveChannel == null || !(AppConfig.bMuteLeftOnPanic || AppConfig.bMuteRightOnPanic))
+            {
+                return true;
+            }
+
+            float fPanTarget = 0.0f;
+            if (bFadeOut)
+            {
+                fPanTarget = AppConfig.bMuteLeftOnPanic ? 1.0f : -1.0f;
+            }
+            float fPan = waveChannel.Pan + Math.Clamp(fPanTarget - waveChannel.Pan, -fStep, fStep);
+            waveChannel.Pan = fPan;
+            return fPan == fPanTarget;
+        }
     }
 }

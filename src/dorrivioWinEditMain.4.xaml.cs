@@ -2,6 +2,7 @@ using FTD2XX_NET;
 using NAudio.Dsp;
 using NAudio.Wave;
 using System;
+using System.IO;
 using System.Linq;
 using System.Runtime.Versioning;
 using System.Windows;
@@ -9,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Shapes;
 
 namespace BackingTrackWorkstation
 {
@@ -719,6 +721,256 @@ namespace BackingTrackWorkstation
             if(playbackReady == false) { return; }
             TimeSpan curSpan = GetCurrentPlaybackPosition();
             ScrollRTFToKeyFrameTarget(curSpan);
+        }
+
+        /// <summary>
+        /// Saves over the current text file when it exists; otherwise it asks for a name.
+        /// </summary>
+        private bool SaveRTF()
+        {
+            if (File.Exists(dorrivioSong1.TextFilename))
+            {
+                return saveRTF(dorrivioSong1.TextFilename);
+            }
+            return saveRTF_Dlg();
+        }
+        private bool saveRTF_Dlg()
+        {
+            Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+
+            // Modify save file dialog box filter
+            string strFilter;
+            strFilter = "Text Files (*.rtf; *.txt)|*.rtf;*.txt";
+            strFilter = strFilter + "|Rich Text Files (*.rtf)|*.rtf";
+            strFilter = strFilter + "|Text files (*.txt)|*.txt";
+            dlg.Filter = strFilter;
+
+            bool? bResult;
+            try
+            {
+                if (File.Exists(dorrivioSong1.TextFilename))
+                {
+                    dlg.InitialDirectory = new FileInfo(dorrivioSong1.TextFilename).Directory.FullName;
+                    string sStrippedFN;
+                    sStrippedFN = System.IO.Path.GetFileName(dorrivioSong1.TextFilename);
+                    dlg.FileName = sStrippedFN;
+                }
+                else
+                {
+                    if(Directory.Exists(AppConfig.BTWTextFilesFolder))
+                    {
+                        dlg.InitialDirectory = AppConfig.BTWTextFilesFolder;
+                    }
+                    else if(Directory.Exists(AppConfig.BTWUserFolder))
+                    {
+                        dlg.InitialDirectory = AppConfig.BTWUserFolder;
+                    }
+                    else
+                    {
+                        dlg.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                    }
+                    dlg.FileName = dorrivioSong1.TextFileTitle;
+                }
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Error: " + e.Message, "File Directory Error...");
+            }
+            bResult = dlg.ShowDialog();
+            if (bResult == true)
+            {
+                // Save file
+                return saveRTF(dlg.FileName);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Writes the text being shown (the pop-out's while it is open) as RTF for ".rtf" and as
+        /// plain text for ".txt", mirroring the load side, then records the file in the song.
+        /// </summary>
+        private bool saveRTF(string sTextFile)
+        {
+            try
+            {
+                RichTextBox vRTFBox = AppConfig.IsRTFPopOutWindowShownEM ? dorrivioWinEditRTFPopOut1.rtfBox1 : rtfBox1;
+                TextRange textrange = new TextRange(vRTFBox.Document.ContentStart, vRTFBox.Document.ContentEnd);
+                using (FileStream fileStream = new FileStream(sTextFile, FileMode.Create))
+                {
+                    if (new FileInfo(sTextFile).Extension == ".txt")
+                    {
+                        textrange.Save(fileStream, DataFormats.Text);
+                    }
+                    else
+                    {
+                        textrange.Save(fileStream, DataFormats.Rtf);
+                    }
+                }
+                setTextFile(sTextFile);
+                RTFSaveNeeded(false);
+                return true;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Could Not Save Text File." + " Error: " + e.Message, "Text File Save Error...");
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Loads a text file into the text being shown, then re-aligns the key frames to it.
+        /// </summary>
+        private bool importRTF(string filename)
+        {
+            try
+            {
+                if (!File.Exists(filename))
+                {
+                    MessageBox.Show("Text File: " + filename, "Text File Does Not Exist...");
+                    return false;
+                }
+
+                RichTextBox vRTFBox = AppConfig.IsRTFPopOutWindowShownEM ? dorrivioWinEditRTFPopOut1.rtfBox1 : rtfBox1;
+                isRTFUpdating = true;
+                vRTFBox.Document.Blocks.Clear();
+                TextRange textrange = new TextRange(vRTFBox.Document.ContentStart, vRTFBox.Document.ContentEnd);
+                using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+                {
+                    FileInfo info = new FileInfo(filename);
+                    if (info.Extension == ".rtf")
+                    {
+                        textrange.Load(fileStream, DataFormats.Rtf);
+                    }
+                    if (info.Extension == ".txt")
+                    {
+                        textrange.Load(fileStream, DataFormats.Text);
+                    }
+                }
+                isRTFUpdating = false;
+
+                setTextFile(filename);
+                RTFTextChanged();
+                return true;
+            }
+            catch (Exception e)
+            {
+                isRTFUpdating = false;
+                MessageBox.Show("Could Not Import Text File." + " Error: " + e.Message, "Text File Read Error...");
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The pop-out has loaded a text file: the song takes its name, and the song, not the
+        /// text, now needs saving.
+        /// </summary>
+        private void TextFileLoadedInPopout(string sTextFile)
+        {
+            setTextFile(sTextFile);
+            RTFSaveNeeded(false);
+            SongSaveNeeded(true);
+            updateFilePaths();
+        }
+
+        // Records a text file as the song's, and shows its name here and in the pop-out.
+        private void setTextFile(string sTextFile)
+        {
+            dorrivioSong1.TextFilename = sTextFile;
+            dorrivioSong1.TextFileTitle = new FileInfo(sTextFile).Name;
+            txtTextName.IsEnabled = false;
+            txtTextName.Text = dorrivioSong1.TextFileTitle;
+            txtTextName.IsEnabled = true;
+            dorrivioWinEditRTFPopOut1.txtTextName.Text = dorrivioSong1.TextFileTitle;
+        }
+
+        /// <summary>
+        /// Puts the time line and current-line markers on the canvas laid over the text box.
+        /// </summary>
+        private void initRtfBox()
+        {
+            rtfBox1.Document.Blocks.First().Margin = new Thickness(0);
+
+            cnvRTF.Children.Clear();
+            RTFTimeScaleLine = new Line();
+            SetRTFTimeScaleLineProperties();
+            RTFTimeScaleLine.Visibility = Visibility.Hidden;
+            cnvRTF.Children.Add(RTFTimeScaleLine);
+
+            RTFCurrentLineTop = new Line();
+            RTFCurrentLineBottom = new Line();
+            SetRTFCurrentTextLineProperties();
+            RTFCurrentLineTop.Visibility = Visibility.Hidden;
+            cnvRTF.Children.Add(RTFCurrentLineTop);
+            RTFCurrentLineBottom.Visibility = Visibility.Hidden;
+            cnvRTF.Children.Add(RTFCurrentLineBottom);
+        }
+
+        private void initFontComboBox()
+        {
+            int p = 0;
+            string[] sFontFamily = new string[Fonts.SystemTypefaces.Count];
+            int x = 0;
+            foreach (var typeface in Fonts.SystemTypefaces)
+            {
+                string tfFamily = typeface.FontFamily.Source;
+                // The label adds the weight only when it is neither Normal nor Bold, and adds the
+                // stretch only when it is not Normal. Regular and bold faces therefore share one
+                // entry, and duplicates are skipped below. updateRtfToolbar builds the same label.
+                if ((typeface.Weight != FontWeights.Normal) && (typeface.Weight != FontWeights.Bold))
+                {
+                    tfFamily += " " + typeface.Weight.ToString();
+                }
+                if (typeface.Stretch != FontStretches.Normal)
+                {
+                    tfFamily += " " + typeface.Stretch.ToString();
+                }
+
+                bool bNew = true;
+                for (int n = 0; n < x; n++)
+                {
+                    if (sFontFamily[n] == tfFamily)
+                    {
+                        bNew = false;
+                    }
+                }
+                if (bNew == true)
+                {
+                    // Selects the entry that matches the box's default font, so the combo box
+                    // starts out showing that font.
+                    if ((rtfBox1.FontFamily == typeface.FontFamily) && (rtfBox1.FontWeight == typeface.Weight) && (rtfBox1.FontStretch == typeface.Stretch))
+                    {
+                        p = x;
+                    }
+                    sFontFamily[x] = tfFamily;
+                    ComboBoxItem cmbItem = new ComboBoxItem();
+                    cmbItem.FontFamily = typeface.FontFamily;
+                    cmbItem.FontWeight = typeface.Weight;
+                    cmbItem.FontStretch = typeface.Stretch;
+                    cmbItem.FontStyle = typeface.Style;
+                    cmbItem.Content = tfFamily;
+                    cmbRtfFont.Items.Add(cmbItem);
+                    x++;
+                }
+            }
+            cmbRtfFont.SelectedIndex = p;
+        }
+        private void initFontSizeComboBox()
+        {
+            cmbRtfFontSize.Items.Add("16");
+            cmbRtfFontSize.Items.Add("18");
+            cmbRtfFontSize.Items.Add("20");
+            cmbRtfFontSize.Items.Add("22");
+            cmbRtfFontSize.Items.Add("24");
+            cmbRtfFontSize.Items.Add("26");
+            cmbRtfFontSize.Items.Add("28");
+            cmbRtfFontSize.Items.Add("36");
+            cmbRtfFontSize.Items.Add("42");
+            cmbRtfFontSize.Items.Add("48");
+            cmbRtfFontSize.Items.Add("56");
+            cmbRtfFontSize.Items.Add("64");
+            cmbRtfFontSize.Items.Add("72");
+            // Index 2 is "20".
+            cmbRtfFontSize.SelectedIndex = 2;
         }
     }
 }

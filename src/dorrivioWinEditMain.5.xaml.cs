@@ -536,7 +536,7 @@ public partial class dorrivioWinEditMain : Window
         if (AutoloadBTWSongFile(dorrivioSetlist1.SongDataFilenames[selectedIndex]))
         {
             updateSongInfo_All();
-            SongSaveNeeded(bIsSongSaveNeeded: false);
+            SongSaveNeeded(bSaveNeeded: false);
             undoMode = dorrivioUndoMode.None;
             ((HeaderedItemsControl)mnuUndo).Header = "Undo";
             ((UIElement)mnuUndo).IsEnabled = false;
@@ -688,7 +688,7 @@ public partial class dorrivioWinEditMain : Window
         if (((CommonDialog)val).ShowDialog() == true && loadSetlistFile(((FileDialog)val).FileName))
         {
             ReloadSetlist_All();
-            SetlistSaveNeeded(bIsSetlistSaveNeeded: false);
+            SetlistSaveNeeded(bSaveNeeded: false);
             undoMode = dorrivioUndoMode.None;
             ((HeaderedItemsControl)mnuUndo).Header = "Undo";
             ((UIElement)mnuUndo).IsEnabled = false;
@@ -836,7 +836,7 @@ public partial class dorrivioWinEditMain : Window
         // keeps the old path and the pending-changes state.
         if (dorrivioSetlist1.Save(filename))
         {
-            SetlistSaveNeeded(bIsSetlistSaveNeeded: false);
+            SetlistSaveNeeded(bSaveNeeded: false);
             dorrivioSetlist1.SetlistFilename = filename;
             MessageBox.Show(dorrivioSetlist1.SetlistName + " saved successfully.");
         }
@@ -853,6 +853,6 @@ public partial class dorrivioWinEditMain : Window
         dorrivioSetlist1 = setList;
         ReloadSetlist_All();
         // Any change made through here marks the set list as needing a save.
-        SetlistSaveNeeded(bIsSetlistSaveNeeded: true);
+        SetlistSaveNeeded(bSaveNeeded: true);
     }
 }

@@ -961,6 +961,170 @@ namespace BackingTrackWorkstation
             }
         }
 
+        /// <summary>
+        /// Marks unsaved sequence changes by appending a single "*" to the shown name, as
+        /// _setDMXSceneSaveNeeded does for scenes. SaveDMXSeqAs strips this marker.
+        /// </summary>
+        private void _setDMXSeqSaveNeeded(bool bSaveNeeded)
+        {
+            isDMXSeqSaveNeeded = bSaveNeeded;
+            if (bSaveNeeded)
+            {
+                if (!txtDMXSeqName.Text.EndsWith("*"))
+                {
+                    txtDMXSeqName.IsEnabled = false;
+                    txtDMXSeqName.Text += "*";
+                    txtDMXSeqName.IsEnabled = true;
+                }
+            }
+        }
+
+        private void _setSeqName(string sName)
+        {
+            dorrivioDMXSeq1.sName = sName;
+            txtDMXSeqName.IsEnabled = false;
+            txtDMXSeqName.Text = dorrivioDMXSeq1.sName;
+            txtDMXSeqName.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Lists the sequence's scenes by name. Each scene spans 10 units of the position slider.
+        /// </summary>
+        private void _updateDMXSceneList()
+        {
+            bUpdatingDMXSceneList = true;
+
+            lstDMXScene.Items.Clear();
+            DMXSceneList = new dorrivioDMXSceneInfo[dorrivioDMXSeq1.iNumScenes];
+            for (int i = 0; i < dorrivioDMXSeq1.iNumScenes; i++)
+            {
+                DMXSceneList[i] = new dorrivioDMXSceneInfo();
+                DMXSceneList[i].Name = (i + 1).ToString() + ": " + dorrivioDMXSeq1.SceneList[i].sName;
+                lstDMXScene.Items.Add(DMXSceneList[i]);
+            }
+
+            sldSeqPosition.IsEnabled = false;
+            sldSeqPosition.Maximum = dorrivioDMXSeq1.iNumScenes * 10;
+            sldSeqPosition.IsEnabled = !bSeqRunning;
+
+            bUpdatingDMXSceneList = false;
+        }
+
+        /// <summary>
+        /// Lists each device of the selected scene with its preset name, or its channel values
+        /// when the preset has no name.
+        /// </summary>
+        private void _updateDMXSceneInfoList()
+        {
+            bUpdatingDMXSceneInfoList = true;
+
+            lstDMXSceneInfo.Items.Clear();
+            int select = lstDMXScene.SelectedIndex;
+            if ((select >= 0) && (select < dorrivioDMXSeq1.iNumScenes))
+            {
+                dorrivioDMXScene DMXScene = dorrivioDMXSeq1.SceneList[select];
+                DMXSceneInfoList = new dorrivioDMXSceneInfoList[DMXScene.iNumDevices];
+                for (int i = 0; i < DMXScene.iNumDevices; i++)
+                {
+                    string sDevicePreset = DMXScene.Preset[i].sName;
+                    if (sDevicePreset == "")
+                    {
+                        for (int j = 0; j < DMXScene.Preset[i].iNumChannels; j++)
+                        {
+                            sDevicePreset += "[" + DMXScene.Preset[i].DMXValue[j].ToString() + "] ";
+                        }
+                    }
+                    DMXSceneInfoList[i] = new dorrivioDMXSceneInfoList();
+                    DMXSceneInfoList[i].DeviceName = (i < AppConfig.DMX.iNumDMXDevices) ? AppConfig.DMX.DMXDevice[i].sName : "";
+                    DMXSceneInfoList[i].DevicePreset = sDevicePreset;
+                    lstDMXSceneInfo.Items.Add(DMXSceneInfoList[i]);
+                }
+            }
+
+            bUpdatingDMXSceneInfoList = false;
+        }
+
+        /// <summary>
+        /// The handlers cast SelectedIndex straight to the enum, so the items are added in enum
+        /// order.
+        /// </summary>
+        private void EnumerateCMBNote()
+        {
+            cmbNoteLength.IsEnabled = false;
+            cmbNoteLength.Items.Clear();
+            foreach (dorrivioDMXSceneLength.DMX_SCENE_LENGTH_BEAT Beat in Enum.GetValues(typeof(dorrivioDMXSceneLength.DMX_SCENE_LENGTH_BEAT)))
+            {
+                cmbNoteLength.Items.Add(Beat);
+            }
+            cmbNoteLength.SelectedIndex = (int)dorrivioDMXSeq1.SceneLength.Beat;
+            cmbNoteLength.IsEnabled = true;
+        }
+
+        private void EnumerateCMBTransition()
+        {
+            cmbTransition.IsEnabled = false;
+            cmbTransition.Items.Clear();
+            foreach (dorrivioDMXSequence.DMX_TRANSITION Transition in Enum.GetValues(typeof(dorrivioDMXSequence.DMX_TRANSITION)))
+            {
+                cmbTransition.Items.Add(Transition);
+            }
+            cmbTransition.SelectedIndex = (int)dorrivioDMXSeq1.Transition;
+            cmbTransition.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Shows a copy of the given sequence in the sequence tab. The current one is kept for
+        /// undo first, as SetDMXVenueSettings does for the venue.
+        /// </summary>
+        private void SetDMXSeq(dorrivioDMXSequence DMXSeq)
+        {
+            stopSeqSetup();
+
+            dorrivioDMXseqUndo = new dorrivioDMXSequence(dorrivioDMXSeq1);
+            undoMode = dorrivioUndoMode.DMXSeq;
+            mnuUndo.Header = "Undo DMX Sequence Change";
+            mnuUndo.IsEnabled = true;
+
+            dorrivioDMXSeq1 = new dorrivioDMXSequence(DMXSeq);
+
+            _setSeqName(dorrivioDMXSeq1.sName);
+            EnumerateCMBNote();
+            EnumerateCMBTransition();
+            chkRepeat.IsEnabled = false;
+            chkRepeat.IsChecked = dorrivioDMXSeq1.bRepeat;
+            chkRepeat.IsEnabled = true;
+
+            _updateDMXSceneList();
+            lstDMXSceneInfo.Items.Clear();
+        }
+
+        /// <summary>
+        /// Plays the sequence by its stopwatch: the frame at the elapsed time goes to the lights
+        /// and the slider follows. A sequence that doesn't repeat stops after its last scene.
+        /// </summary>
+        private void seqTimer_Tick(object sender, EventArgs e)
+        {
+            if (!bSeqRunning) return;
+            if (dorrivioDMXSeq1.iNumScenes < 1) return;
+
+            seqCurrentTime = seqStopwatch.Elapsed;
+            dorrivioDMXSeqScene1 = dorrivioDMXSeq1.GetFrame(seqCurrentTime, dorrivioDMXSeq1.Tempo, AppConfig.DMX);
+            if (bDMXon())
+            {
+                dorrivioDMXSeqScene1.ShowScene(dorrivioDMX1, AppConfig.DMX);
+            }
+
+            double cycle = dorrivioDMXSeq1.SceneLength.GetBeatSeconds(dorrivioDMXSeq1.Tempo) * dorrivioDMXSeq1.iNumScenes;
+            double dPassed = seqCurrentTime.TotalSeconds / cycle;
+            if (!dorrivioDMXSeq1.bRepeat && (dPassed >= 1.0))
+            {
+                stopSeqSetup();
+                return;
+            }
+
+            // The slider is disabled while playing, so its handler ignores this.
+            sldSeqPosition.Value = (dPassed - Math.Floor(dPassed)) * sldSeqPosition.Maximum;
+        }
     }
 
 }

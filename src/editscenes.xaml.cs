@@ -800,5 +800,75 @@ namespace BackingTrackWorkstation
                 SetStartChannel(iSelectedIndex, iStartChannel);
             }
         }
+
+        /// <summary>
+        /// Fills the channel grid with the selected device's channels: address, name, comment and
+        /// the value the current scene holds for it. Nothing selected leaves the grid empty.
+        /// </summary>
+        private void _updateDMXChannelList()
+        {
+            bUpdatingDMXChannelList = true;
+
+            dtgDMXChannels.ItemsSource = null;
+            DMXChannelList.Clear();
+            txtPresetName.Text = "";
+
+            int iIndex = lstDMXDevices.SelectedIndex;
+            if ((iIndex >= 0) && (iIndex < AppConfig.DMX.iNumDMXDevices) && (iIndex < dorrivioDMXScene1.iNumDevices))
+            {
+                dorrivioDMXdevice DMXDevice = AppConfig.DMX.DMXDevice[iIndex];
+                dorrivioDMXPreset DMXPreset = dorrivioDMXScene1.Preset[iIndex];
+                txtPresetName.Text = DMXPreset.sName;
+
+                for (int j = 0; j < DMXDevice.iNumChannels; j++)
+                {
+                    dorrivioDMXDeviceChannelInfo ChannelInfo = new dorrivioDMXDeviceChannelInfo();
+                    ChannelInfo.Channel = (DMXDevice.iStartChannel + j).ToString();
+                    ChannelInfo.Name = DMXDevice.sChannelName[j];
+                    ChannelInfo.Comments = DMXDevice.sChannelComments[j];
+                    // A preset narrower than its device shows 0 for the channels it lacks.
+                    ChannelInfo.Value = (j < DMXPreset.iNumChannels) ? DMXPreset.DMXValue[j] : 0;
+                    DMXChannelList.Add(ChannelInfo);
+                }
+            }
+
+            dtgDMXChannels.ItemsSource = DMXChannelList;
+
+            bUpdatingDMXChannelList = false;
+        }
+
+        /// <summary>
+        /// Renames the device's channels after a change to its channel count or channel roles: the
+        /// R, G, B and shutter channels are named for their role, the rest "Ch:n". Comments are
+        /// kept.
+        /// </summary>
+        private void _resetDMXChannelNames(int iIndex)
+        {
+            if ((iIndex < 0) || (iIndex >= AppConfig.DMX.iNumDMXDevices))
+            {
+                return;
+            }
+
+            dorrivioDMXdevice DMXDevice = AppConfig.DMX.DMXDevice[iIndex];
+            string[] sOldComments = DMXDevice.sChannelComments;
+            DMXDevice.sChannelName = new string[DMXDevice.iNumChannels];
+            DMXDevice.sChannelComments = new string[DMXDevice.iNumChannels];
+
+            for (int j = 0; j < DMXDevice.iNumChannels; j++)
+            {
+                DMXDevice.sChannelName[j] = "Ch:" + (j + 1).ToString();
+                if (DMXDevice.bRGB)
+                {
+                    if (j == DMXDevice.iRChannel) { DMXDevice.sChannelName[j] = "Red"; }
+                    if (j == DMXDevice.iGChannel) { DMXDevice.sChannelName[j] = "Green"; }
+                    if (j == DMXDevice.iBChannel) { DMXDevice.sChannelName[j] = "Blue"; }
+                }
+                if (DMXDevice.bShutter && (j == DMXDevice.iShutterChannel))
+                {
+                    DMXDevice.sChannelName[j] = "Shutter";
+                }
+                DMXDevice.sChannelComments[j] = (j < sOldComments.Length) ? sOldComments[j] : "";
+            }
+        }
     }
 }
