@@ -45,13 +45,6 @@ namespace BackingTrackWorkstation
             {
                 return;
             }
-            if (rtfBox1.Document.Blocks.Count < 2)
-            {
-                return;
-            }
-
-
-
             RichTextBox vRTFBox;
 
             if (AppConfig.IsRTFPopOutWindowShownEM)
@@ -61,6 +54,11 @@ namespace BackingTrackWorkstation
             else
             {
                 vRTFBox = rtfBox1;
+            }
+
+            if (vRTFBox.Document.Blocks.Count < 2)
+            {
+                return;
             }
 
             // Times outside the key frame range are clamped to the first or last key frame, so the
@@ -109,14 +107,14 @@ namespace BackingTrackWorkstation
 
             // The line numbers come from key frames and can run past the document after text is
             // deleted, so they are clamped to the last block.
-            if (vCurrentTextLineNum >= rtfBox1.Document.Blocks.Count)
+            if (vCurrentTextLineNum >= vRTFBox.Document.Blocks.Count)
             {
-                vCurrentTextLineNum = rtfBox1.Document.Blocks.Count - 1;
+                vCurrentTextLineNum = vRTFBox.Document.Blocks.Count - 1;
             }
 
-            if (vNextTextLineNum >= rtfBox1.Document.Blocks.Count)
+            if (vNextTextLineNum >= vRTFBox.Document.Blocks.Count)
             {
-                vNextTextLineNum = rtfBox1.Document.Blocks.Count - 1;
+                vNextTextLineNum = vRTFBox.Document.Blocks.Count - 1;
             }
 
             double vLineStartTime = ((vCurrentTextLineNum - vFromLine) * vSecondsPerLine) + vFromTime;
@@ -136,7 +134,7 @@ namespace BackingTrackWorkstation
 
 
 
-            double vViewportTarget = rtfBox1.ViewportHeight * AppConfig.RTFScrollToScaleFactor;
+            double vViewportTarget = vRTFBox.ViewportHeight * AppConfig.RTFScrollToScaleFactor;
             // GetCharacterRect is relative to the viewport, so the current offset is added to get
             // a document position.
             double vCurrentLineScrollOffset = rtfCurrentTextLineRect.Top + vRTFBox.VerticalOffset;
@@ -159,6 +157,21 @@ namespace BackingTrackWorkstation
             isRTFAutoScrolling = true;
             vRTFBox.ScrollToVerticalOffset(vScrollViewTargetOffset + rtfScrollAhead);
             isRTFAutoScrolling = false;
+        }
+
+        /// <summary>
+        /// Edits in the docked text box mark the text and song unsaved and re-align the key frames,
+        /// as the pop-out's box does. Loads and copies made by code are skipped.
+        /// </summary>
+        private void rtfBox1_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            if (isRTFUpdating)
+            {
+                return;
+            }
+            RTFTextChanged();
+            SongSaveNeeded(true);
+            RTFSaveNeeded(true);
         }
 
         private void rtfBox1_ScrollChanged(object sender, ScrollChangedEventArgs e)
@@ -270,13 +283,13 @@ namespace BackingTrackWorkstation
 
             int vCurrentTextLineNum = dorrivioSong1.TextKeyFrameList.GetLineNumber(CurrentTime);
             int vCurrentTextLineZeroBased = vCurrentTextLineNum;
-            if(vCurrentTextLineNum >= rtfBox1.Document.Blocks.Count) 
+            if(vCurrentTextLineNum >= vRTFBox.Document.Blocks.Count) 
             {
                 
                 vCurrentTextLineNum = vRTFBox.Document.Blocks.Count - 1;
             }
 
-            if (vCurrentTextLineZeroBased >= rtfBox1.Document.Blocks.Count)
+            if (vCurrentTextLineZeroBased >= vRTFBox.Document.Blocks.Count)
             {
 
                 vCurrentTextLineZeroBased = vRTFBox.Document.Blocks.Count - 1;

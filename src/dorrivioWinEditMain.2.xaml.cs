@@ -509,9 +509,10 @@ namespace BackingTrackWorkstation
             else if (undoMode == dorrivioUndoMode.TextKeyFrame)
             {
                 // The line count is restored with the keyframes since the keyframes refer to text
-                // line positions.
+                // line positions. It is read first, because SetTextKeyFrames re-takes songUndo.
+                int iUndoTextLineCount = songUndo.TextLineCount;
                 SetTextKeyFrames(songUndo.TextKeyFrameList);
-                dorrivioSong1.TextLineCount = songUndo.TextLineCount;
+                dorrivioSong1.TextLineCount = iUndoTextLineCount;
             }
             else if (undoMode == dorrivioUndoMode.DMXKeyFrame)
             {
@@ -896,8 +897,7 @@ namespace BackingTrackWorkstation
         {
             audioCursor.Stroke = Brushes.Yellow;
             audioCursor.StrokeThickness = 1;
-            // OR with None leaves cursorMouseMode as it was.
-            cursorMouseMode |= dorrivioMouseMode.None;
+            cursorMouseMode = dorrivioMouseMode.None;
         }
         private void imgWaveform_MouseUp(object sender, MouseButtonEventArgs e)
         {

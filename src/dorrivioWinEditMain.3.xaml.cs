@@ -726,7 +726,7 @@ namespace BackingTrackWorkstation
             }
 
             audioCursor = new Line();
-            Brush lineBrush = new SolidColorBrush(Color.FromArgb(AppConfig.AudioCursorLineA, AppConfig.AudioCursorLineR, AppConfig.AudioCursorLineG, AppConfig.AudioCursorLineG));
+            Brush lineBrush = new SolidColorBrush(Color.FromArgb(AppConfig.AudioCursorLineA, AppConfig.AudioCursorLineR, AppConfig.AudioCursorLineG, AppConfig.AudioCursorLineB));
             audioCursor.Stroke = lineBrush;
             audioCursor.StrokeThickness = AppConfig.AudioCursorLineWidth;
             audioCursor.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
@@ -943,7 +943,7 @@ namespace BackingTrackWorkstation
                 audioCursor.StrokeThickness = 1;
                 imgWaveform.Cursor = Cursors.Cross;
 
-                cursorMouseMode |= dorrivioMouseMode.None;
+                cursorMouseMode = dorrivioMouseMode.None;
 
                 TextKeyFrameMouseMode = dorrivioMouseMode.None;
                 DMXKeyFrameMouseMode = dorrivioMouseMode.None;

@@ -373,7 +373,7 @@ public partial class dorrivioWinEditMain : Window
         {
             // Old presses are cleared first so only a press made after the request is captured.
             AppConfig.Gamepad.ClearPresses();
-            iButtonCode = AppConfig.Gamepad.GetNextButtonPress(15.0);
+            iButtonCode = AppConfig.Gamepad.GetNextButtonPress(WaitTimeSeconds);
         }
         return iButtonCode;
     }

@@ -99,7 +99,7 @@ namespace BackingTrackWorkstation
 
         #region Editor RTF variables
 
-        bool isRTFSaveNeeded;   // will be set in rEditTextChanged.
+        bool isRTFSaveNeeded;   // will be set in rtfBox1_TextChanged.
 
         bool isRTFAutoScrolling;   // flag to keep RTFtextbox from scrolling when text is typed.
         /// <summary>
@@ -227,8 +227,8 @@ namespace BackingTrackWorkstation
 
             // NAudio Output Object creation and config
             waveOut = new WaveOut();
-            // Subscribed once here, so the handler runs for every stop of this single WaveOut,
-            // whether playback ends or is stopped.
+            // Subscribed here and again where NewBTWSong replaces the WaveOut, so the handler runs
+            // for every stop, whether playback ends or is stopped.
             waveOut.PlaybackStopped += PlaybackStopped;
 
             GetDeviceList(cmbAudioDevice);
@@ -272,9 +272,8 @@ namespace BackingTrackWorkstation
 
             AppConfig = new dorrivioBTWAppConfig();
 
-            // The pop-out receives the same dorrivioSong1 instance the editor edits, so dorrivioSong1 must
-            // not be replaced with a new object later or the pop-out would keep showing the old
-            // song.
+            // The pop-out receives the same dorrivioSong1 instance the editor edits, so wherever
+            // dorrivioSong1 is replaced with a new object the pop-out must be handed it too.
             dorrivioWinEditRTFPopOut1 = new dorrivioWinEditRTFPopOut(AppConfig, dorrivioSong1);
 
 

@@ -202,6 +202,8 @@ namespace BackingTrackWorkstation
             }
 
             dorrivioSong1 = new dorrivioBTWSong();
+            // The pop-out edits the song it was given, so it is handed the new one.
+            dorrivioWinEditRTFPopOut1.dorrivioSong1 = dorrivioSong1;
 
             FlowDocument document;
 
@@ -222,7 +224,9 @@ namespace BackingTrackWorkstation
 
             
             // A fresh output device object for the empty song.
+            waveOut.Dispose();
             waveOut = new WaveOut();
+            waveOut.PlaybackStopped += PlaybackStopped;
 
             clearWaveformBitmap();
 
@@ -868,7 +872,7 @@ namespace BackingTrackWorkstation
             this.Top = 0;
             this.Width = SystemParameters.MaximizedPrimaryScreenWidth - 20;
             this.Height = SystemParameters.MaximizedPrimaryScreenHeight - 40;
-            AppConfig.CaptureMainWindowPM(this);
+            AppConfig.CaptureMainWindowEM(this);
 
         }
 
