@@ -92,7 +92,7 @@ namespace BackingTrackWorkstation
 		}
 
 		private void TxtStartChannel_LostFocus(object sender, RoutedEventArgs e) {
-			if (txtNumChannels.IsEnabled == false) return;
+			if (txtStartChannel.IsEnabled == false) return;
 			if (AppConfig.DMX.iNumDMXDevices < 1) {
 				DisableDeviceSettingsInput();
 				return;

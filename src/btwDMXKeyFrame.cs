@@ -49,9 +49,8 @@ namespace BackingTrackWorkstation
         public dorrivioDMXKeyFrame(dorrivioDMXKeyFrame dorrivioDMXKeyFrame1)
         {
             StartTime = dorrivioDMXKeyFrame1.StartTime;
-            // The sequence reference is assigned, not rebuilt, so the copy uses the same
-            // DMXSequence value as the source.
-            DMXSequence = dorrivioDMXKeyFrame1.DMXSequence;
+            // The sequence is copied, so the copy and the source can be edited apart.
+            DMXSequence = new dorrivioDMXSequence(dorrivioDMXKeyFrame1.DMXSequence);
         }
         //***************************************
         public void InitCursor(double cursorPosition, double cursorHeight, dorrivioBTWAppConfig appConfig)

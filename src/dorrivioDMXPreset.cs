@@ -166,7 +166,7 @@ namespace BackingTrackWorkstation
                     {
                         sName = reader.ReadString();
                     }
-                    if (input == "sFilename")
+                    if (input == "sFilename" || input == "sFileName")
                     {
                         sFilename = reader.ReadString();
                     }

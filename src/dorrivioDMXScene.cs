@@ -348,7 +348,7 @@ namespace BackingTrackWorkstation
         {
             for (int i = 0; i < iNumDevices; i++)
             {
-                if (i <= DMXVenue.iNumDMXDevices)
+                if (i < DMXVenue.iNumDMXDevices)
                 {
                     if (DMXVenue.DMXDevice != null)
                     {
@@ -356,7 +356,7 @@ namespace BackingTrackWorkstation
                         {
                             if (DMXVenue.DMXDevice[i] != null)
                             {
-                                if (j <= DMXVenue.DMXDevice[i].iNumChannels)
+                                if (j < DMXVenue.DMXDevice[i].iNumChannels)
                                 {
                                     double dVal;
                                     // Channels that are not colour or shutter channels go out
@@ -500,7 +500,7 @@ namespace BackingTrackWorkstation
                     {
                         sName = reader.ReadString();
                     }
-                    if (input == "sFilename")
+                    if (input == "sFilename" || input == "sFileName")
                     {
                         sFilename = reader.ReadString();
                     }

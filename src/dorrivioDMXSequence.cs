@@ -580,7 +580,7 @@ namespace BackingTrackWorkstation
 		/// <summary>
 		/// Reads tag and value pairs until "EndDMXSequence". Unknown tags are skipped without
 		/// reading their value, so an unknown tag with a payload would put the stream out of step.
-		/// Any exception is shown but still returns true.
+		/// Any exception is shown and returns false.
 		/// </summary>
 		public bool ReadData(ref BinaryReader reader)   //Can read from similar files that also have dmx device settings, just retrvies the required structure info
 		{
@@ -649,12 +649,13 @@ namespace BackingTrackWorkstation
 					// Get the next string if any
 					stype = reader.ReadString();
 				}
+				return true;
 			}
 			catch (Exception ex)
 			{
 				MessageBoxResult result = System.Windows.MessageBox.Show("Could Not Read Venue DMX Settings." + " Error: " + ex.Message, "Venue DMX Settings Read Error");
 			}
-			return true;
+			return false;
 		}
 
 

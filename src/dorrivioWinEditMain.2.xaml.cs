@@ -182,6 +182,50 @@ namespace BackingTrackWorkstation
                     return;
                 }
             }
+
+            // check for unsaved DMX scene
+            if (isDMXSceneSaveNeeded)
+            {
+                MessageBoxResult result = MessageBox.Show("Do you want to save DMX scene changes?", "Save DMX Scene Changes...", MessageBoxButton.YesNoCancel);
+                if (result == MessageBoxResult.Yes)
+                {
+                    if (File.Exists(dorrivioDMXScene1.sFilename))
+                    {
+                        SaveDMXScene(dorrivioDMXScene1.sFilename);
+                    }
+                    else
+                    {
+                        SaveDMXSceneAs();
+                    }
+                }
+                else if (result == MessageBoxResult.Cancel)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
+
+            // check for unsaved DMX sequence
+            if (isDMXSeqSaveNeeded)
+            {
+                MessageBoxResult result = MessageBox.Show("Do you want to save DMX sequence changes?", "Save DMX Sequence Changes...", MessageBoxButton.YesNoCancel);
+                if (result == MessageBoxResult.Yes)
+                {
+                    if (File.Exists(dorrivioDMXSeq1.sFilename))
+                    {
+                        SaveDMXSeq(dorrivioDMXSeq1.sFilename);
+                    }
+                    else
+                    {
+                        SaveDMXSeqAs();
+                    }
+                }
+                else if (result == MessageBoxResult.Cancel)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
             // issue a stop command
             waveOut.Stop();
             waveOut.Dispose();

@@ -557,6 +557,8 @@ namespace BackingTrackWorkstation
 
         private void TxtDMXVenueName_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (txtDMXVenueName.IsEnabled == false) return;
+
             dorrivioVenueDMXSettingsUndo = new dorrivioVenueDMXSettings(AppConfig.DMX);
             undoMode = dorrivioUndoMode.DMXVenueSettings;
             mnuUndo.Header = "Undo DMX Venue Settings Change";
@@ -766,6 +768,8 @@ namespace BackingTrackWorkstation
 
         private void TxtDMXSceneName_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (txtDMXSceneName.IsEnabled == false) return;
+
             undoMode = dorrivioUndoMode.None;
             mnuUndo.Header = "No Undo Available";
             mnuUndo.IsEnabled = false;

@@ -320,7 +320,7 @@ namespace BackingTrackWorkstation
                 // Only devices and channels present in both the venue and the loaded scene are
                 // copied. Extra entries on either side are skipped, which covers the venue
                 // mismatch the user accepted above.
-                for (int j = 0; j < dorrivioDMXScene1.iNumDevices; j++)
+                for (int j = 0; j < dorrivioDMXSeqScene1.iNumDevices; j++)
 
                 {
                     if (j >= DMXSceneAdd[d].iNumDevices) break;
@@ -580,7 +580,7 @@ namespace BackingTrackWorkstation
                 // Unlike the list handler, the slider asks the sequence for the frame at that time
                 // rather than showing a stored scene, so a position between scenes can produce a
                 // blended frame.
-                dorrivioDMXSeqScene1 = dorrivioDMXSeq1.GetFrame(seqCurrentTime, dorrivioSong1.Tempo, AppConfig.DMX);
+                dorrivioDMXSeqScene1 = dorrivioDMXSeq1.GetFrame(seqCurrentTime, dorrivioDMXSeq1.Tempo, AppConfig.DMX);
                 dorrivioDMXSeqScene1.ShowScene(dorrivioDMX1, AppConfig.DMX);
             }
         }
@@ -1124,6 +1124,59 @@ namespace BackingTrackWorkstation
 
             // The slider is disabled while playing, so its handler ignores this.
             sldSeqPosition.Value = (dPassed - Math.Floor(dPassed)) * sldSeqPosition.Maximum;
+        }
+
+        private void mnuLoadDMXSeq_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
+            string f = "DMX Sequence files (*.dsq)|*.dsq";
+            f += "|All files (*.*)|*.*";
+            openFileDialog.Filter = f;
+            openFileDialog.FilterIndex = 1;
+            openFileDialog.Title = "Load DMX Sequence...";
+            if (System.IO.Directory.Exists(AppConfig.BTWDMXSequenceFolder))
+            {
+                openFileDialog.InitialDirectory = AppConfig.BTWDMXSequenceFolder;
+            }
+
+            if (openFileDialog.ShowDialog() != true)
+            {
+                return;
+            }
+
+            // The file is read into a new sequence, so a failed load leaves the current one as it
+            // was.
+            dorrivioDMXSequence DMXSeq = new dorrivioDMXSequence();
+            if (!DMXSeq.Load(openFileDialog.FileName))
+            {
+                return;
+            }
+            DMXSeq.sFilename = openFileDialog.FileName;
+
+            SetDMXSeq(DMXSeq);
+            _setDMXSeqSaveNeeded(false);
+        }
+
+        private void mnuSaveDMXSeq_Click(object sender, RoutedEventArgs e)
+        {
+            if (File.Exists(dorrivioDMXSeq1.sFilename))
+            {
+                SaveDMXSeq(dorrivioDMXSeq1.sFilename);
+            }
+            else
+            {
+                SaveDMXSeqAs();
+            }
+            // Once saved, the name is shown again without the "*" marker.
+            if (!isDMXSeqSaveNeeded)
+            {
+                _setSeqName(dorrivioDMXSeq1.sName);
+            }
+        }
+
+        private void mnuSaveDMXSeqAs_Click(object sender, RoutedEventArgs e)
+        {
+            SaveDMXSeqAs();
         }
     }
 

@@ -982,7 +982,9 @@ namespace BackingTrackWorkstation
 
 
             // Lists the two supported controller types and selects the first one before the
-            // controllers are enumerated and the venue settings are applied.
+            // controllers are enumerated and the venue settings are applied. The combo is disabled
+            // so its handler doesn't store this default over the saved controller type.
+            cmbDMXControllerType.IsEnabled = false;
             cmbDMXControllerType.SelectedIndex = 0;
 
 

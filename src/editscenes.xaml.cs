@@ -115,7 +115,7 @@ namespace BackingTrackWorkstation
                 }
                 else
                 {
-                    if (System.IO.Directory.Exists(AppConfig.BTWDMXFolder))
+                    if (System.IO.Directory.Exists(AppConfig.BTWDMXSceneFolder))
                     {
                         ofd.InitialDirectory = AppConfig.BTWDMXSceneFolder;
                     }
@@ -170,11 +170,11 @@ namespace BackingTrackWorkstation
         private void SetDMXScene( dorrivioDMXScene DMXScene)
         {
 
-            // Loading a whole scene clears any pending undo, as the earlier backups would no
-            // longer match what is shown.
-            undoMode = dorrivioUndoMode.None;
-            mnuUndo.Header = "No Undo Available";
-            mnuUndo.IsEnabled = false;
+            // The scene being replaced is kept for undo, as SetDMXVenueSettings does for the venue.
+            dorrivioDMXSceneUndo = new dorrivioDMXScene(dorrivioDMXScene1);
+            undoMode = dorrivioUndoMode.DMXScene;
+            mnuUndo.Header = "Undo DMX Scene Change";
+            mnuUndo.IsEnabled = true;
 
             // dorrivioDMXScene1 contains the scene current loaded by the player or by this editor
             dorrivioDMXScene1 = new dorrivioDMXScene(DMXScene);
@@ -183,6 +183,7 @@ namespace BackingTrackWorkstation
             txtDMXSceneName.IsEnabled = false;
             txtDMXSceneName.Text = dorrivioDMXScene1.sName;
             txtDMXSceneName.IsEnabled = true;
+            _setDMXSceneSaveNeeded(false);
 
             _updateDMXDeviceList();
 

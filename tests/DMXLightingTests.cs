@@ -117,5 +117,32 @@ namespace BackingTrackWorkstation.Tests
             Assert.Equal(513, frame.Length);
             Assert.Equal(new byte[] { 100, 100, 80, 80, 80, 80, 0 }, frame[1..8]);
         }
+
+        [Fact]
+        public void ShowScene_SendsOnlyDevicesAndChannelsTheVenueHas()
+        {
+            dorrivioDMXScene scene = new dorrivioDMXScene(makeVenue(4, 2));
+            scene.Preset[0].SetAllChannels(9);
+            scene.Preset[1].SetAllChannels(9);
+            Array.Clear(dorrivioDMX.buffer);
+
+            scene.ShowScene(new dorrivioDMX(), makeVenue(2));
+
+            Assert.Equal(new byte[] { 9, 9, 0, 0, 0, 0 }, dorrivioDMX.buffer[1..7]);
+        }
+
+        [Fact]
+        public void DMXKeyFrameCopy_HasItsOwnSequence()
+        {
+            dorrivioDMXKeyFrameList list = new dorrivioDMXKeyFrameList();
+            list.AddKeyFrame(new dorrivioDMXKeyFrame(TimeSpan.FromSeconds(2)));
+
+            dorrivioDMXKeyFrameList copy = new dorrivioDMXKeyFrameList(list);
+            copy.KeyFrames[0].DMXSequence.bRepeat = false;
+            copy.KeyFrames[0].DMXSequence.Transition = dorrivioDMXSequence.DMX_TRANSITION.PULSE_UP;
+
+            Assert.True(list.KeyFrames[0].DMXSequence.bRepeat);
+            Assert.Equal(dorrivioDMXSequence.DMX_TRANSITION.CUT, list.KeyFrames[0].DMXSequence.Transition);
+        }
     }
 }
