@@ -1,0 +1,37 @@
+using System.Threading;
+using BackingTrackWorkstation;
+using SharpDX.DirectInput;
+using Xunit;
+
+namespace BackingTrackWorkstation.Tests
+{
+    /// <summary>
+    /// The gamepad job: a held footswitch button reaches the program as one latched press.
+    /// </summary>
+    public class GamepadTests
+    {
+        [Fact]
+        public void ButtonPressed_LatchesAHeldButtonUntilReadAfterRelease()
+        {
+            dorrivioGamepad gamepad = new dorrivioGamepad();
+            Assert.True(gamepad.SelectDevice(0));
+            int iMute = gamepad.GetButtonIndex(dorrivioGamepadButton.MUTE);
+
+            Joystick.PressedButtons[iMute] = true;
+            for (int i = 0; i < 100 && !gamepad.ButtonStatus(dorrivioGamepadButton.MUTE); i++)
+            {
+                Thread.Sleep(10);
+            }
+            Joystick.PressedButtons[iMute] = false;
+            for (int i = 0; i < 100 && gamepad.ButtonStatus(dorrivioGamepadButton.MUTE); i++)
+            {
+                Thread.Sleep(10);
+            }
+            gamepad.Disconnect();
+
+            Assert.False(gamepad.ButtonPressed(dorrivioGamepadButton.NEXT));
+            Assert.True(gamepad.ButtonPressed(dorrivioGamepadButton.MUTE));
+            Assert.False(gamepad.ButtonPressed(dorrivioGamepadButton.MUTE));
+        }
+    }
+}
