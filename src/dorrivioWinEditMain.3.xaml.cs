@@ -1221,7 +1221,7 @@ namespace BackingTrackWorkstation
             if (AppConfig.bMuteLeftOnPanic && AppConfig.bMuteRightOnPanic)
             {
                 float fTarget = bFadeOut ? 0.0f : AppConfig.AudioVolume;
-                float fVolume = waveOut.Volume + Math.Clamp(fTarget - waveOut.Volume, -fStep, fStep);
+                float fVolume = (Math.Abs(fTarget - waveOut.Volume) <= fStep) ? fTarget : waveOut.Volume + Math.Sign(fTarget - waveOut.Volume) * fStep;
                 waveOut.Volume = fVolume;
                 return fVolume == fTarget;
             }
@@ -1236,7 +1236,7 @@ namespace BackingTrackWorkstation
             {
                 fPanTarget = AppConfig.bMuteLeftOnPanic ? 1.0f : -1.0f;
             }
-            float fPan = waveChannel.Pan + Math.Clamp(fPanTarget - waveChannel.Pan, -fStep, fStep);
+            float fPan = (Math.Abs(fPanTarget - waveChannel.Pan) <= fStep) ? fPanTarget : waveChannel.Pan + Math.Sign(fPanTarget - waveChannel.Pan) * fStep;
             waveChannel.Pan = fPan;
             return fPan == fPanTarget;
         }
