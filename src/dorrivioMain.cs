@@ -40,4 +40,41 @@ namespace BackingTrackWorkstation
         DMXSeq,
         DMXDefaultScene
     }
+
+    /// <summary>
+    /// The panic mute fade that the editor's and the performance window's fade timers step every
+    /// 30 ms. Both sides fade the output volume to silence and back to AppConfig.AudioVolume; one
+    /// side alone is faded by panning the channel away from it (WaveChannel32 silences the left
+    /// side at Pan 1).
+    /// </summary>
+    public static class dorrivioPanicMute
+    {
+        // Returns true when the fade is complete.
+        public static bool StepFade(WaveOut waveOut, WaveChannel32 waveChannel, dorrivioBTWAppConfig AppConfig, bool bFadeOut)
+        {
+            const float fStep = 0.05f;
+
+            if (AppConfig.bMuteLeftOnPanic && AppConfig.bMuteRightOnPanic)
+            {
+                float fTarget = bFadeOut ? 0.0f : AppConfig.AudioVolume;
+                float fVolume = (System.Math.Abs(fTarget - waveOut.Volume) <= fStep) ? fTarget : waveOut.Volume + System.Math.Sign(fTarget - waveOut.Volume) * fStep;
+                waveOut.Volume = fVolume;
+                return fVolume == fTarget;
+            }
+
+            if (waveChannel == null || !(AppConfig.bMuteLeftOnPanic || AppConfig.bMuteRightOnPanic))
+            {
+                return true;
+            }
+
+            float fPanTarget = 0.0f;
+            if (bFadeOut)
+            {
+                fPanTarget = AppConfig.bMuteLeftOnPanic ? 1.0f : -1.0f;
+            }
+            float fPan = (System.Math.Abs(fPanTarget - waveChannel.Pan) <= fStep) ? fPanTarget : waveChannel.Pan + System.Math.Sign(fPanTarget - waveChannel.Pan) * fStep;
+            waveChannel.Pan = fPan;
+            return fPan == fPanTarget;
+        }
+    }
 }

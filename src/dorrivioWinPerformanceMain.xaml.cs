@@ -1318,7 +1318,7 @@ namespace BackingTrackWorkstation
 
         private void muteFadeOutTimer1_Tick(object sender, EventArgs e)
         {
-            if (stepMuteFade(true))
+            if (dorrivioPanicMute.StepFade(waveOut, waveChannel, AppConfig, true))
             {
                 muteFadeOutTimer1.Stop();
             }
@@ -1327,41 +1327,10 @@ namespace BackingTrackWorkstation
 
         private void muteFadeInTimer1_Tick(object sender, EventArgs e)
         {
-            if (stepMuteFade(false))
+            if (dorrivioPanicMute.StepFade(waveOut, waveChannel, AppConfig, false))
             {
                 muteFadeInTimer1.Stop();
             }
-        }
-
-
-        // One step of the panic mute fade; returns true when the fade is complete. Both sides fade
-        // the output volume to silence and back to AppConfig.AudioVolume; one side alone is faded
-        // by panning the channel away from it (WaveChannel32 silences the left side at Pan 1).
-        private bool stepMuteFade(bool bFadeOut)
-        {
-            const float fStep = 0.05f;
-
-            if (AppConfig.bMuteLeftOnPanic && AppConfig.bMuteRightOnPanic)
-            {
-                float fTarget = bFadeOut ? 0.0f : AppConfig.AudioVolume;
-                float fVolume = (Math.Abs(fTarget - waveOut.Volume) <= fStep) ? fTarget : waveOut.Volume + Math.Sign(fTarget - waveOut.Volume) * fStep;
-                waveOut.Volume = fVolume;
-                return fVolume == fTarget;
-            }
-
-            if (waveChannel == null || !(AppConfig.bMuteLeftOnPanic || AppConfig.bMuteRightOnPanic))
-            {
-                return true;
-            }
-
-            float fPanTarget = 0.0f;
-            if (bFadeOut)
-            {
-                fPanTarget = AppConfig.bMuteLeftOnPanic ? 1.0f : -1.0f;
-            }
-            float fPan = (Math.Abs(fPanTarget - waveChannel.Pan) <= fStep) ? fPanTarget : waveChannel.Pan + Math.Sign(fPanTarget - waveChannel.Pan) * fStep;
-            waveChannel.Pan = fPan;
-            return fPan == fPanTarget;
         }
 
 
