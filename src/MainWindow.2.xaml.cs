@@ -67,8 +67,10 @@ namespace BackingTrackWorkstation
                 if (cmdParms[i].EndsWith(dorrivioBTWConstants.BTWSongFileExt))
                 {
                     dorrivioWinEditMain winEditMain = new dorrivioWinEditMain();
+                    // The song is loaded once the editor's own Loaded handler has set up its panels
+                    string sSongFile = cmdParms[i];
+                    winEditMain.Loaded += (oSender, eArgs) => winEditMain.LoadBTWSongFile(sSongFile);
                     winEditMain.Show();
-                    winEditMain.LoadBTWSongFile(cmdParms[i]);
                     Close();  // We don't need this window anymore since we are loading the song
                     break;  // THIS MUST BE THE LAST STATEMENT OF THE FUNCTION OR ELSE WE ARE ACCESSING THE FORM AFTER ITS BEEN CLOSED BY ABOVE
                 }

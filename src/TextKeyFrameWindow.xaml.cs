@@ -788,6 +788,12 @@ namespace BackingTrackWorkstation
             // Only marker opacity changes here; the markers themselves are not rebuilt.
             for (int i = 0; i < dorrivioSong1.TextKeyFrameList.NumKeyFrames; i++)
             {
+                // Markers are only made once audio is loaded
+                if (dorrivioSong1.TextKeyFrameList.KeyFrames[i].Cursor == null)
+                {
+                    continue;
+                }
+
                 bool IsSelected = false;
 
                 for (int j = 0; j < SelectedTextKeyFrameIndex.Length; j++)

@@ -861,6 +861,7 @@ namespace BackingTrackWorkstation
             SetCurrentPlaybackPosition(newPosition);
             updateAudioPos();
             StartScub();
+            SetCurrentPlaybackPosition(newPosition);
             sldAudioScrub.IsEnabled = true;
         }
         private void SldAudioScrub_PreviewMouseDown(object sender, MouseButtonEventArgs e)

@@ -395,11 +395,11 @@ namespace BackingTrackWorkstation
                 lstDMXScene.IsEnabled = false;
                 lstDMXScene.SelectedIndex = select;
                 lstDMXScene.IsEnabled = true;
-            }
 
-            if (bDMXon())
-            {
-                dorrivioDMXSeq1.SceneList[select].ShowScene(dorrivioDMX1, AppConfig.DMX);
+                if (bDMXon())
+                {
+                    dorrivioDMXSeq1.SceneList[select].ShowScene(dorrivioDMX1, AppConfig.DMX);
+                }
             }
             _setDMXSeqSaveNeeded(true);
         }

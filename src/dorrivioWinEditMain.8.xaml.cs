@@ -166,11 +166,13 @@ public partial class dorrivioWinEditMain : Window
             if (!bPanicMuteOn)
             {
                 bPanicMuteOn = true;
+                muteFadeInTimer1.Stop();
                 muteFadeOutTimer1.Start();
             }
             else
             {
                 bPanicMuteOn = false;
+                muteFadeOutTimer1.Stop();
                 muteFadeInTimer1.Start();
             }
             LastButtonPressTime = DateTime.Now;
@@ -287,11 +289,13 @@ public partial class dorrivioWinEditMain : Window
             if (!bPanicMuteOn)
             {
                 bPanicMuteOn = true;
+                muteFadeInTimer1.Stop();
                 muteFadeOutTimer1.Start();
             }
             else
             {
                 bPanicMuteOn = false;
+                muteFadeOutTimer1.Stop();
                 muteFadeInTimer1.Start();
             }
             LastButtonPressTime = DateTime.Now;

@@ -338,6 +338,7 @@ namespace BackingTrackWorkstation
             undoMode = dorrivioUndoMode.Setlist;
             mnuUndo.Header = "Undo Set List Change";
             mnuUndo.IsEnabled = true;
+            SetlistSaveNeeded(true);
 
             SelectedSetlistSongIndex = new int[iSelectedSongCount];
             for (int i = 0; i < iSelectedSongCount; i++)
@@ -419,6 +420,7 @@ namespace BackingTrackWorkstation
             undoMode = dorrivioUndoMode.Setlist;
             mnuUndo.Header = "Undo Set List Change";
             mnuUndo.IsEnabled = true;
+            SetlistSaveNeeded(true);
 
             SelectedSetlistSongIndex = new int[iSelectedSongCount];
             for (int i = 0; i < iSelectedSongCount; i++)
