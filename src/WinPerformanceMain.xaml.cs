@@ -195,7 +195,7 @@ namespace BackingTrackWorkstation
                 else if (result == MessageBoxResult.Yes)
                 {
                     // Change the user folder and reload the setlist to fix all links.
-                    dorrivioSetlist1.SetlistName = newUserFolder + "\\" + newSetlistFileOnly;
+                    dorrivioSetlist1.SetlistFilename = newUserFolder + "\\" + newSetlistFileOnly;
                     AppConfig.SetBTWUserFolder(newUserFolder);
                     changedUserFolder = true;
                 }

@@ -433,8 +433,9 @@ namespace BackingTrackWorkstation
             TextKeyFrameLineG = 200;
             TextKeyFrameLineB = 200;
 
-            // The pop-out window opens at the top left of the screen, 450 wide and 650 high.
+            // The pop-out windows open at the top left of the screen, 450 wide and 650 high.
             rtfPopOutWindowRectEM = new Rect(0, 0, 450, 650);
+            rtfPopOutWindowRectPM = new Rect(0, 0, 450, 650);
 
             ResetDefaultDMX();
 

@@ -39,6 +39,10 @@ namespace BackingTrackWorkstation
         /// one.
         /// </summary>
         public static int iSignalSpeed = 20;//signals per second
+        /// <summary>
+        /// The output thread started by StartDMX; Close waits for it to end.
+        /// </summary>
+        private static Thread dmxThread;
 
         public dorrivioDMX()
         {
@@ -153,10 +157,14 @@ namespace BackingTrackWorkstation
         {
             // Zeroes the frame first, then waits 0.1 s so the running thread can send the zeros.
             // At 20 signals per second that leaves time for about two frames before the port is
-            // closed.
+            // closed. It then waits for the thread to end, so a restart runs only one thread.
             setBlackoutValues();
             Thread.Sleep(TimeSpan.FromSeconds(0.1));
             done = true;
+            if (dmxThread != null)
+            {
+                dmxThread.Join();
+            }
             bReady = false;
             dorrivioDMX.Ftdi1.ResetDevice();
             dorrivioDMX.Ftdi1.Close();
@@ -186,8 +194,8 @@ namespace BackingTrackWorkstation
             // while it is false.
             bReady = true;
             done = false;
-            Thread thread1 = new Thread(DMXthread);
-            thread1.Start();
+            dmxThread = new Thread(DMXthread);
+            dmxThread.Start();
 
             return true;
         }

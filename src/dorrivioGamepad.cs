@@ -184,8 +184,7 @@ namespace BackingTrackWorkstation
 				return 4;
          }
 
-			// A value of -1, or anything 0 or below, disables the slot, because the poll thread
-			// skips indexes that are not above 0.
+			// A value of -1 disables the slot, because the poll thread skips negative indexes.
 			return -1;
 		}
 
@@ -420,9 +419,7 @@ namespace BackingTrackWorkstation
 
 				for (int i = 0; i < iNumUserButtons; i++)  // Scan user buttons from index setup
 				{
-					// Index 0 is skipped as well as negatives, so the first physical button can
-					// never be assigned.
-					if (buttonIndex[i] > 0)  // Ignore if not a button index
+					if (buttonIndex[i] >= 0)  // Ignore if not a button index
 					{
 						// If an index is beyond this device's button count, that slot is never
 						// updated.

@@ -15,7 +15,9 @@ namespace BackingTrackWorkstation.Tests
         {
             dorrivioGamepad gamepad = new dorrivioGamepad();
             Assert.True(gamepad.SelectDevice(0));
-            int iMute = gamepad.GetButtonIndex(dorrivioGamepadButton.MUTE);
+            // The first physical button, as learnt, is index 0
+            int iMute = 0;
+            gamepad.SetButtonIndex(dorrivioGamepadButton.MUTE, iMute);
 
             Joystick.PressedButtons[iMute] = true;
             for (int i = 0; i < 100 && !gamepad.ButtonStatus(dorrivioGamepadButton.MUTE); i++)
