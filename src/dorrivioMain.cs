@@ -52,12 +52,10 @@ namespace BackingTrackWorkstation
         // Returns true when the fade is complete.
         public static bool StepFade(WaveOut waveOut, WaveChannel32 waveChannel, dorrivioBTWAppConfig AppConfig, bool bFadeOut)
         {
-            const float fStep = 0.05f;
-
             if (AppConfig.bMuteLeftOnPanic && AppConfig.bMuteRightOnPanic)
             {
                 float fTarget = bFadeOut ? 0.0f : AppConfig.AudioVolume;
-                float fVolume = (System.Math.Abs(fTarget - waveOut.Volume) <= fStep) ? fTarget : waveOut.Volume + System.Math.Sign(fTarget - waveOut.Volume) * fStep;
+                float fVolume = stepToward(waveOut.Volume, fTarget);
                 waveOut.Volume = fVolume;
                 return fVolume == fTarget;
             }
@@ -72,9 +70,16 @@ namespace BackingTrackWorkstation
             {
                 fPanTarget = AppConfig.bMuteLeftOnPanic ? 1.0f : -1.0f;
             }
-            float fPan = (System.Math.Abs(fPanTarget - waveChannel.Pan) <= fStep) ? fPanTarget : waveChannel.Pan + System.Math.Sign(fPanTarget - waveChannel.Pan) * fStep;
+            float fPan = stepToward(waveChannel.Pan, fPanTarget);
             waveChannel.Pan = fPan;
             return fPan == fPanTarget;
+        }
+
+        // One fade step from fValue toward fTarget, landing on the target when it is within a step.
+        private static float stepToward(float fValue, float fTarget)
+        {
+            const float fStep = 0.05f;
+            return (System.Math.Abs(fTarget - fValue) <= fStep) ? fTarget : fValue + System.Math.Sign(fTarget - fValue) * fStep;
         }
     }
 }
