@@ -26,7 +26,8 @@ namespace BackingTrackWorkstation
 
         //////////// AUDIO METHODS ///////////
 
-        public bool GetDeviceList(ComboBox comboBox1)
+        // The device list methods are static, so the performance window uses them too.
+        public static bool GetDeviceList(ComboBox comboBox1)
         {
             try
             {
@@ -96,7 +97,7 @@ namespace BackingTrackWorkstation
 
         }
 
-        private int getDeviceCount()
+        internal static int getDeviceCount()
         {
             try
             {
@@ -110,7 +111,7 @@ namespace BackingTrackWorkstation
             return (-1);
         }
 
-        private String getDeviceName(int iIndex)
+        internal static String getDeviceName(int iIndex)
         {
             try
             {

@@ -290,8 +290,8 @@ namespace BackingTrackWorkstation
             bUpdatingDMXSceneInfoList = false;
 
             // Update the Font and Size ComboBoxes in the RTF Menu
-            initFontComboBox();
-            initFontSizeComboBox();
+            dorrivioWinEditRTFPopOut.initFontComboBox(cmbRtfFont, rtfBox1);
+            dorrivioWinEditRTFPopOut.initFontSizeComboBox(cmbRtfFontSize);
             initRtfBox();      // Loads in the buttons and default text for the rEdit control on the Text update form.
 
             // applyAppConfig runs after the font, size and RTF controls exist, so settings it

@@ -49,8 +49,8 @@ namespace BackingTrackWorkstation
             WindowClosingEvent += new WindowClosingCallbackDelegate(doNothing);
             SongSaveNeededEvent += new SongSaveNeededCallbackDelegate(doNothing);
             RTFSaveNeededEvent += new RTFSaveNeededCallbackDelegate(doNothing);
-            initFontComboBox();
-            initFontSizeComboBox();
+            initFontComboBox(cmbRtfFont, rtfBox1);
+            initFontSizeComboBox(cmbRtfFontSize);
             updateRtfToolbar();
             initRTFBoxLines();
         }
@@ -74,7 +74,8 @@ namespace BackingTrackWorkstation
         }
 
         //------------- RTF Window Methods -----
-        private void initFontComboBox()
+        // The font lists are static, so the editor fills its own toolbar with them too.
+        internal static void initFontComboBox(ComboBox cmbRtfFont, RichTextBox rtfBox1)
         {
             int p = 0;
             string[] sFontFamily = new string[Fonts.SystemTypefaces.Count];
@@ -123,7 +124,7 @@ namespace BackingTrackWorkstation
             }
             cmbRtfFont.SelectedIndex = p;
         }
-        private void initFontSizeComboBox()
+        internal static void initFontSizeComboBox(ComboBox cmbRtfFontSize)
         {
             cmbRtfFontSize.Items.Add("16");
             cmbRtfFontSize.Items.Add("18");

@@ -15,6 +15,8 @@ using System.Windows.Ink;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 
+using static BackingTrackWorkstation.dorrivioWinEditMain;
+
 // NOTES
 // =====
 // Main Setlist
@@ -912,90 +914,6 @@ namespace BackingTrackWorkstation
         /*******************
          * Audio Playback
          *******************/
-
-        public bool GetDeviceList(ComboBox comboBox1)
-        {
-            try
-            {
-                comboBox1.Items.Clear();
-
-                int n = getDeviceCount();
-
-                // getDeviceCount returns -1 on failure, so an error and an empty device list are
-                // both treated as no devices.
-                if (n <= 0)
-                {
-                    comboBox1.Text = "No Audio Output Devices Available";
-                    return false;
-                }
-
-                for (int i = 0; i < n; i++)
-                {
-                    string sDeviceName = getDeviceName(i);
-
-                    // A placeholder keeps the combo box index aligned with the device index.
-                    if (sDeviceName != "")
-                    {
-                        comboBox1.Items.Add(sDeviceName);
-                    }
-                    else
-                    {
-                        comboBox1.Items.Add("Unknown Device " + i.ToString() + " Error");
-                    }
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show("Could not get list of audio devices. Error: " + ex.Message, "Audio Device Error...");
-            }
-
-            return false;
-        }
-
-
-        private int getDeviceCount()
-        {
-            try
-            {
-                return WaveOut.DeviceCount;
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show("Could not get the number of audio devices. Error: " + ex.Message, "Audio Device Error...", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-
-            return (-1);
-        }
-
-
-        private String getDeviceName(int iIndex)
-        {
-            try
-            {
-                String sDeviceName = "";
-
-                int n = getDeviceCount();
-
-                if (iIndex < 0 || iIndex >= n)
-                {
-                    return sDeviceName;
-                }
-
-                WaveOutCapabilities capabilities = WaveOut.GetCapabilities(iIndex);
-                sDeviceName = capabilities.ProductName;
-
-                return sDeviceName;
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show("Could not get the name of audio device index: " + iIndex.ToString() + ".  Error: " + ex.Message, "Audio Device Error...", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
-
-            return "";
-        }
-
 
         public bool SelectAudioDevice(int iAudioDeviceIndex)
         {
