@@ -650,7 +650,15 @@ namespace BackingTrackWorkstation {
                 // wrapping. It is split at the first "\n" and each part is tested on its own.
                 int cr = new TextRange(tpStart, tpEnd).Text.IndexOf("\n");
                 if (cr >= 0) {
-                    TextPointer tp1 = tpStart.GetPositionAtOffset(cr);
+                    // cr counts characters while offsets also count element tags, so the pointer
+                    // steps one caret stop at a time until the break lies behind it; the stop
+                    // before that ends the first part.
+                    TextPointer tp1 = tpStart;
+                    TextPointer tp2 = tpStart;
+                    while (new TextRange(tpStart, tp2).Text.IndexOf("\n") < 0) {
+                        tp1 = tp2;
+                        tp2 = tp2.GetNextInsertionPosition(LogicalDirection.Forward);
+                    }
                     if (this.textIsWrapping(tpStart, tp1)) {
                         return true;
                     }
@@ -659,8 +667,8 @@ namespace BackingTrackWorkstation {
                         return false;
                     }
 
-                    // The offset of 2 steps past the break before testing the rest of the block.
-                    tpStart = tp1.GetPositionAtOffset(2);
+                    // The rest of the block is tested from just past the break.
+                    tpStart = tp2;
                     if (this.textIsWrapping(tpStart, tpEnd)) {
                         return true;
                     }

@@ -573,6 +573,7 @@ namespace BackingTrackWorkstation
             TextRange from_all = new TextRange(from.ContentStart, from.ContentEnd);
             MemoryStream stream_from = new MemoryStream();
             from_all.Save(stream_from, DataFormats.Rtf);
+            stream_from.Position = 0;
             to.Blocks.Clear();
             TextRange to_all = new TextRange(to.ContentEnd, to.ContentEnd);
             to_all.Load(stream_from, DataFormats.Rtf);

@@ -478,7 +478,7 @@ namespace BackingTrackWorkstation
                 {
                     Rect RectBlockStart = rtfBox1.Document.Blocks.ElementAt(i).ContentStart.GetCharacterRect(LogicalDirection.Forward);
 
-                    if (RectBlockStart.Top >= RectPosStart.Top)
+                    if (RectBlockStart.Top <= RectPosStart.Top)
                     {
                         Rect RectBlockEnd = rtfBox1.Document.Blocks.ElementAt(i).ContentEnd.GetCharacterRect(LogicalDirection.Backward);
                         if (RectPosStart.Top <= RectBlockEnd.Bottom)

@@ -186,12 +186,13 @@ namespace BackingTrackWorkstation
 
       public bool SaveSettings(string sFilename)
       {
+          System.IO.BinaryWriter writer = null;
           try
           {
 
 
               // FileMode.Create truncates an existing file.
-              System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Open(sFilename, System.IO.FileMode.Create));
+              writer = new System.IO.BinaryWriter(System.IO.File.Open(sFilename, System.IO.FileMode.Create));
               // The header string is checked by LoadSettings before any field is read.
               writer.Write("DMXDeviceSettings");
               // The filename is set before WriteData, so the file records its own path.
@@ -209,16 +210,22 @@ namespace BackingTrackWorkstation
           {
               MessageBox.Show("Could Not Write DMX Device Settings File." + " Filename: " + sFilename + " Error: " + ex.Message, "Write DMX Device Settings File Error");
           }
+          finally
+          {
+              // Closed on every path, so a failed save leaves no file open
+              writer?.Close();
+          }
           return false;
       }//end SaveSettings
 
       public bool LoadSettings(string sFilename)
       {
+          System.IO.BinaryReader reader = null;
           try
           {
 
 
-              System.IO.BinaryReader reader = new System.IO.BinaryReader(System.IO.File.Open(sFilename, System.IO.FileMode.Open));
+              reader = new System.IO.BinaryReader(System.IO.File.Open(sFilename, System.IO.FileMode.Open));
               string s = reader.ReadString();
               // Any other header is rejected before the field loop runs.
               if (s != "DMXDeviceSettings")
@@ -238,6 +245,11 @@ namespace BackingTrackWorkstation
           catch (Exception ex)
           {
               MessageBox.Show("Could Not Read DMX Device Settings File." + " Filename: " + sFilename + " Error: " + ex.Message, "Read DMX Device Settings File Error");
+          }
+          finally
+          {
+              // Closed on every path, so a failed load leaves no file open
+              reader?.Close();
           }
           return false;
       }//end LoadSettings

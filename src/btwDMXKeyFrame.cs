@@ -129,16 +129,19 @@ namespace BackingTrackWorkstation
         //***************************************
         public void UpdateCursorXPosition(double cursorPosition)
         {
-            // All stored points move by the same delta, so shapes keep their spacing. InitCursor
-            // and InitBeatMarkers must have run first, or the arrays are null.
+            // All stored points move by the same delta, so shapes keep their spacing, and each is
+            // put back in the polygon's points. InitCursor and InitBeatMarkers must have run first,
+            // or the arrays are null.
             double deltaX = cursorPosition - cursorX;
             for (int i = 0; i < 11; i++)
             {
                 CursorPoint[i].X = CursorPoint[i].X + deltaX;
+                CursorPointCollection[i] = CursorPoint[i];
             }
             for (int i = 0; i < BeatMarkerPoint.Length; i++)
             {
                 BeatMarkerPoint[i].X = BeatMarkerPoint[i].X + deltaX;
+                BeatMarkerPointCollection[i / 4][i % 4] = BeatMarkerPoint[i];
             }
             cursorX = cursorPosition;
 
@@ -156,7 +159,10 @@ namespace BackingTrackWorkstation
                 // times agree.
                 DMXSequence.StartTime = StartTime;
                 writer.Write("DMXSequence");
-                 DMXSequence.WriteData(ref writer);
+                if (!DMXSequence.WriteData(ref writer))
+                {
+                    return false;
+                }
                 writer.Write("EndTextKeyFrameData");
                 return true;
 
@@ -385,7 +391,10 @@ namespace BackingTrackWorkstation
                 writer.Write((Int32)numKeyFrames);
                 for (int i = 0; i < numKeyFrames; i++)
                 {
-                    KeyFrames[i].WriteData(ref writer);
+                    if (!KeyFrames[i].WriteData(ref writer))
+                    {
+                        return false;
+                    }
                 }
                 writer.Write("EndDMXKeyFrameListData");
                 return true;

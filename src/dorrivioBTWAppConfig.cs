@@ -752,9 +752,10 @@ namespace BackingTrackWorkstation
         /// </summary>
         public bool WriteCFG()
         {
+            System.IO.BinaryWriter writer = null;
             try
             {
-                System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Open(Filename, System.IO.FileMode.Create));
+                writer = new System.IO.BinaryWriter(System.IO.File.Open(Filename, System.IO.FileMode.Create));
                 // Header checked by _readCFG; a file without it is rejected before any tag is
                 // parsed.
                 writer.Write("AppCFGEditMode"); 
@@ -1005,6 +1006,11 @@ namespace BackingTrackWorkstation
                     " Filename: " + Filename +
                     " Error: " + ex.Message, "Write CFG File Error");
             }
+            finally
+            {
+                // Closed on every path, so a failed save leaves no file open
+                writer?.Close();
+            }
             return false;
         }
 
@@ -1014,9 +1020,10 @@ namespace BackingTrackWorkstation
         /// </summary>
         private bool _readCFG()
         {
+            System.IO.BinaryReader reader = null;
             try
             {
-                System.IO.BinaryReader reader = new System.IO.BinaryReader(System.IO.File.Open(Filename, System.IO.FileMode.Open));
+                reader = new System.IO.BinaryReader(System.IO.File.Open(Filename, System.IO.FileMode.Open));
                 string sTag = reader.ReadString();
                 if (sTag != "AppCFGEditMode")
                 {
@@ -1033,6 +1040,11 @@ namespace BackingTrackWorkstation
                 MessageBox.Show("Could Not Read App Config File." +
                     " Filename: " + Filename +
                     " Error: " + ex.Message, "Read CFG File Error");
+            }
+            finally
+            {
+                // Closed on every path, so a failed load leaves no file open
+                reader?.Close();
             }
             return false;
         }

@@ -122,9 +122,10 @@ namespace BackingTrackWorkstation
         //
         public bool Save(string sFilename)
         {
+            BinaryWriter writer = null;
             try
             {
-                BinaryWriter writer = new BinaryWriter(File.Open(sFilename, FileMode.Create));
+                writer = new BinaryWriter(File.Open(sFilename, FileMode.Create));
 
                 // "SongData" is the file header that Load checks before parsing any tags. "eof"
                 // follows the song data.
@@ -148,6 +149,11 @@ namespace BackingTrackWorkstation
                     " Filename: " + sFilename +
                     " Error: " + error.Message, "Write Song Data File Error");
             }
+            finally
+            {
+                // Closed on every path, so a failed save leaves no file open
+                writer?.Close();
+            }
             return false;
         }
 
@@ -157,9 +163,10 @@ namespace BackingTrackWorkstation
         //
         public bool Load(string sFilename)
         {
+            BinaryReader reader = null;
             try
             {
-                BinaryReader reader = new BinaryReader(File.Open(sFilename, FileMode.Open));
+                reader = new BinaryReader(File.Open(sFilename, FileMode.Open));
 
                 string test = reader.ReadString();
                 // Any other header is rejected with a message box, and no field is changed.
@@ -188,6 +195,11 @@ namespace BackingTrackWorkstation
                     "Could Not Read Song Data File." +
                     " Filename: " + sFilename +
                     " Error: " + error.Message, "Song Data File Error");
+            }
+            finally
+            {
+                // Closed on every path, so a failed load leaves no file open
+                reader?.Close();
             }
             return false;
         }
@@ -233,12 +245,12 @@ namespace BackingTrackWorkstation
                 writer.Write(TextBackgroundColorB);
 
                 writer.Write("TextKeyFrameList");
-                TextKeyFrameList.WriteData(ref writer);
+                if (TextKeyFrameList.WriteData(ref writer) == false) return false;
                 writer.Write("TextLineCount");
                 writer.Write(TextLineCount);
 
                 writer.Write("StartDMXKeyFrameList");
-                DMXKeyFrameList.WriteData(ref writer);
+                if (DMXKeyFrameList.WriteData(ref writer) == false) return false;
 
                 // This closing tag is the only thing that ends the read loop, so it must always be
                 // the last item written.

@@ -65,9 +65,9 @@ namespace BackingTrackWorkstation
         /// </summary>
         public bool Save(String Filename)
         {
+            System.IO.BinaryWriter writer = null;
             try
             {
-                System.IO.BinaryWriter writer;
                 // FileMode.Create replaces any existing file of the same name.
                 writer = new System.IO.BinaryWriter(System.IO.File.Open(Filename, System.IO.FileMode.Create));
                 writer.Write("DMXPreset");
@@ -84,6 +84,11 @@ namespace BackingTrackWorkstation
             {
                 System.Windows.MessageBox.Show("Could Not Write DMX Preset File." + " Filename: " + this.sFilename + " Error: " + e.Message, "Write DMX Preset File Error");
             }
+            finally
+            {
+                // Closed on every path, so a failed save leaves no file open
+                writer?.Close();
+            }
             return false;
         }
         /// <summary>
@@ -93,9 +98,9 @@ namespace BackingTrackWorkstation
         public bool Load(String Filename)
         {
 
+            System.IO.BinaryReader reader = null;
             try
             {
-                System.IO.BinaryReader reader;
                 reader = new System.IO.BinaryReader(System.IO.File.Open(Filename, System.IO.FileMode.Open));
                 // BinaryWriter writes strings with a length prefix, so ReadString reads back
                 // exactly the header that Save wrote.
@@ -115,6 +120,11 @@ namespace BackingTrackWorkstation
             catch (Exception e)
             {
                 System.Windows.MessageBox.Show("Could Not Read DMX Preset File." + " Filename: " + this.sFilename + " Error: " + e.Message, "Read DMX Preset File Error");
+            }
+            finally
+            {
+                // Closed on every path, so a failed load leaves no file open
+                reader?.Close();
             }
             return false;
         }

@@ -405,9 +405,9 @@ namespace BackingTrackWorkstation
         /// </summary>
         public bool Save(String Filename)
         {
+            System.IO.BinaryWriter writer = null;
             try
             {
-                System.IO.BinaryWriter writer;
                 writer = new System.IO.BinaryWriter(System.IO.File.Open(Filename, System.IO.FileMode.Create));
                 writer.Write("DMXScene");
                 this.sFilename = Filename;
@@ -423,14 +423,19 @@ namespace BackingTrackWorkstation
             {
                 System.Windows.MessageBox.Show("Could Not Write DMX Scene File." + " Filename: " + this.sFilename + " Error: " + e.Message, "Write DMX Scene File Error");
             }
+            finally
+            {
+                // Closed on every path, so a failed save leaves no file open
+                writer?.Close();
+            }
             return false;
         }
         public bool Load(String Filename)
         {
 
+            System.IO.BinaryReader reader = null;
             try
             {
-                System.IO.BinaryReader reader;
                 reader = new System.IO.BinaryReader(System.IO.File.Open(Filename, System.IO.FileMode.Open));
                 if (reader.ReadString() != "DMXScene")
                 {
@@ -448,6 +453,11 @@ namespace BackingTrackWorkstation
             catch (Exception e)
             {
                 System.Windows.MessageBox.Show("Could Not Read DMX Scene File." + " Filename: " + this.sFilename + " Error: " + e.Message, "Read DMX Scene File Error");
+            }
+            finally
+            {
+                // Closed on every path, so a failed load leaves no file open
+                reader?.Close();
             }
             return false;
         }
@@ -469,9 +479,11 @@ namespace BackingTrackWorkstation
                 for (int i = 0; i < iNumDevices; i++)
                 {
                     writer.Write(StartChannel[i]);
-                    // The return value of the nested preset write is not checked here, so the
-                    // scene write still reports success if that preset write fails.
-                    Preset[i].WriteData(ref writer);
+                    // A failed preset write fails the scene write.
+                    if (Preset[i].WriteData(ref writer) == false)
+                    {
+                        return false;
+                    }
                 }
                 writer.Write("EndDMXScene");
                 return true;

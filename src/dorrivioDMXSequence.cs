@@ -466,9 +466,10 @@ namespace BackingTrackWorkstation
 		/// </summary>
 		public bool Save(string Filename)
 		{
+			BinaryWriter writer = null;
 			try
 			{
-				BinaryWriter writer = new BinaryWriter(System.IO.File.Open(Filename, FileMode.Create));
+				writer = new BinaryWriter(System.IO.File.Open(Filename, FileMode.Create));
 
 				writer.Write((string)"DMXSequence");     //header,  check file type in Load
 				sFilename = Filename;     //Update the sequence file name with what was saved
@@ -486,6 +487,11 @@ namespace BackingTrackWorkstation
 			{
 				MessageBoxResult result = System.Windows.MessageBox.Show("Could Not Write DMX Sequence File." + " Filename: " + sFilename + " Error: " + ex.Message, "Write DMX Sequence File Error");
 			}
+			finally
+			{
+				// Closed on every path, so a failed save leaves no file open
+				writer?.Close();
+			}
 			return false;
 		}
 
@@ -495,9 +501,10 @@ namespace BackingTrackWorkstation
 		/// </summary>
 		public bool Load(string Filename)
 		{
+			BinaryReader reader = null;
 			try
 			{
-				BinaryReader reader = new BinaryReader(System.IO.File.Open(Filename, FileMode.Open));
+				reader = new BinaryReader(System.IO.File.Open(Filename, FileMode.Open));
 				string stype = reader.ReadString();   // Check type in header
 
 				if ( stype != "DMXSequence")
@@ -518,6 +525,11 @@ namespace BackingTrackWorkstation
 			catch (Exception ex)
 			{
 				MessageBoxResult result = System.Windows.MessageBox.Show("Could Not Read DMX Sequence File." + " Filename: " + sFilename + " Error: " + ex.Message, "Read DMX Sequence File Error");
+			}
+			finally
+			{
+				// Closed on every path, so a failed load leaves no file open
+				reader?.Close();
 			}
 			return false;
 		}
@@ -551,7 +563,10 @@ namespace BackingTrackWorkstation
 				writer.Write((double)(StartTime.TotalSeconds));
 
 				writer.Write((string)"SceneLength");
-				SceneLength.WriteData(ref writer);   //save beat value
+				if (SceneLength.WriteData(ref writer) == false)   //save beat value
+				{
+					return false;
+				}
 
 				// The count must come straight before the scenes, because ReadData reads that many
 				// scenes right after this tag.

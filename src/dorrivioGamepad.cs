@@ -53,6 +53,10 @@ namespace BackingTrackWorkstation
       /// running.
       /// </summary>
       private static bool bThreadStop;
+      /// <summary>
+      /// The polling thread last started; a stop waits for it to end.
+      /// </summary>
+      private static Thread pollThread;
 		
 		// Properties
 
@@ -105,8 +109,8 @@ namespace BackingTrackWorkstation
 		}
 
 		/// <summary>
-		/// The finalizer runs on the GC thread. Disconnect stops the poll loop by flag only and
-		/// does not wait for it.
+		/// The finalizer runs on the GC thread. Disconnect stops the poll loop and waits for it
+		/// before the device is released.
 		/// </summary>
 		~dorrivioGamepad()
 		{
@@ -117,6 +121,10 @@ namespace BackingTrackWorkstation
 		public void Disconnect()  // device disconnect
 		{
 			bThreadStop = true;
+			if (pollThread != null)
+			{
+				pollThread.Join();
+			}
 			testButtonWaiting = false;
 			if (bAcquired)
 			{
@@ -291,10 +299,13 @@ namespace BackingTrackWorkstation
 		{
 			bSelected = false;
 			testButtonWaiting = false;
-			bAcquired = false;
-			// Setting this before starting the new thread lets any earlier poll loop exit. It is
-			// only a flag, so for one 20 ms tick two loops may run at once.
+			// Setting this and waiting before the new thread starts lets any earlier poll loop
+			// exit, so only one loop runs.
 			bThreadStop = true;
+			if (pollThread != null)
+			{
+				pollThread.Join();
+			}
 
 			// Finish presumed success
 			if (deviceCount < 1)  //Dont have any joystick devices in the list
@@ -338,8 +349,8 @@ namespace BackingTrackWorkstation
 			bAcquired = true;
 
 			bThreadStop = false;
-			var thP1 = new Thread(_joystickThread);
-			thP1.Start();
+			pollThread = new Thread(_joystickThread);
+			pollThread.Start();
 
 			bSelected = true;  //Show user is online
 
@@ -414,7 +425,15 @@ namespace BackingTrackWorkstation
 		{
 			while (!bThreadStop) // private boolean "Stop Thread" which can be controlled externally to stop the thread.
 			{
-				JoystickState newState = joystick.GetCurrentState();
+				JoystickState newState;
+				try
+				{
+					newState = joystick.GetCurrentState();
+				}
+				catch (Exception)
+				{
+					return;   // Device unplugged or released, polling ends
+				}
 				int buttonCount = newState.Buttons.Count();
 
 				for (int i = 0; i < iNumUserButtons; i++)  // Scan user buttons from index setup

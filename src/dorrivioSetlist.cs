@@ -194,9 +194,10 @@ namespace BackingTrackWorkstation
 		/// </summary>
 		public bool Save(string sFilename)
 		{
+			BinaryWriter writer = null;
 			try
 			{
-				BinaryWriter writer = new BinaryWriter(File.Open(sFilename, FileMode.Create));
+				writer = new BinaryWriter(File.Open(sFilename, FileMode.Create));
 				// Write file identifier to confirm this is the right type of file
 				writer.Write("BTWSetlist");
 
@@ -213,14 +214,20 @@ namespace BackingTrackWorkstation
 				MessageBox.Show("Could Not Write Setlist File." + " Filename: " + sFilename + " Error: " + e.Message, "Write Setlist File Error");
 
 			}
+			finally
+			{
+				// Closed on every path, so a failed save leaves no file open
+				writer?.Close();
+			}
 
 			return false;
 		} // end of function Save() -------------------------------------
 		public bool Load(string sFilename)
 		{
+			BinaryReader reader = null;
 			try
 			{
-				BinaryReader reader = new BinaryReader(File.Open(sFilename, FileMode.Open));
+				reader = new BinaryReader(File.Open(sFilename, FileMode.Open));
 
 				// A file that does not begin with the marker string is rejected before any field
 				// is read.
@@ -244,6 +251,11 @@ namespace BackingTrackWorkstation
 			catch (Exception e)
 			{
 				MessageBox.Show("Could Not Read Setlist File." + " Filename: " + sFilename + " Error: " + e.Message, "Setlist File Error");
+			}
+			finally
+			{
+				// Closed on every path, so a failed load leaves no file open
+				reader?.Close();
 			}
 
 			return false;

@@ -93,6 +93,7 @@ namespace BackingTrackWorkstation
 			for( int i = 0; i < 8; ++i )
 			{
 				CursorPoint[i].X = CursorPoint[i].X + baseX;
+				CursorPointCollection[i] = CursorPoint[i];
 			}
 
 			cursorX = cursorPosition;

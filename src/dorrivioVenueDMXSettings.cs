@@ -119,6 +119,7 @@ namespace BackingTrackWorkstation
             }
             else
             {
+                sDMXVenueName = "DMX_Venue_Settings";
                 bEnabled = false;
                 sControllerName = "None";
                 sControllerSerialNum = "";
@@ -126,6 +127,7 @@ namespace BackingTrackWorkstation
                 iControllerIndex = 0;
                 sSettingsFilename = "";
                 iNumDMXDevices = 0;
+                iSignalSpeed = 20;
                 DefaultDMXScene = new dorrivioDMXScene(this);
                 bRunning = false;
                 bDMXon = false;
@@ -212,10 +214,11 @@ namespace BackingTrackWorkstation
          ******************************************************************************************/
         public bool SaveSettings(string sFilename)
         {
+            BinaryWriter writer1 = null;
             try
             {
                 // FileMode.Create empties an existing file before anything is written to it.
-                BinaryWriter writer1 = new BinaryWriter
+                writer1 = new BinaryWriter
                                (File.Open(sFilename, FileMode.Create));
 
                 // This header must match, letter for letter, the literal LoadSettings checks.
@@ -244,6 +247,11 @@ namespace BackingTrackWorkstation
                    " Filename: " + sFilename + 
                    " Error: " + e.Message, "Write Venue DMX Settings File Error");
             }
+            finally
+            {
+                // Closed on every path, so a failed save leaves no file open
+                writer1?.Close();
+            }
             return false;
         }//end SaveSettings
         /******************************************************************************************
@@ -259,9 +267,10 @@ namespace BackingTrackWorkstation
          ******************************************************************************************/
         public bool LoadSettings(string sFilename)
         {
+            BinaryReader reader1 = null;
             try
             {
-                BinaryReader reader1 = new BinaryReader(File.Open(sFilename, FileMode.Open));
+                reader1 = new BinaryReader(File.Open(sFilename, FileMode.Open));
                 // A file without the header is rejected before any field is changed.
                 string sHeader = reader1.ReadString();
                 if (sHeader != "VenueDMXSetttings")
@@ -287,6 +296,11 @@ namespace BackingTrackWorkstation
                 MessageBox.Show("Could Not Read Venue DMX Settings File." +
                    " Filename: " + sFilename +
                    " Error: " + e.Message, "Read Venue DMX Settings File Error");
+            }
+            finally
+            {
+                // Closed on every path, so a failed load leaves no file open
+                reader1?.Close();
             }
             return false;
         }//end LoadSettings
@@ -316,6 +330,9 @@ namespace BackingTrackWorkstation
 
                 writer.Write("sControllerName");
                 writer.Write(sControllerName);
+
+                writer.Write("sControllerSerialNum");
+                writer.Write(sControllerSerialNum);
 
                 writer.Write("bEnabled");
                 writer.Write(bEnabled);
@@ -351,7 +368,8 @@ namespace BackingTrackWorkstation
 
                 writer.Write("DefaultDMXScene");
 
-                DefaultDMXScene.WriteData(ref writer);
+                if (!DefaultDMXScene.WriteData(ref writer))
+                    return false;
 
                 // This terminator ends ReadData's loop. Without it, reading continues into
                 // whatever follows until a read fails.
@@ -391,6 +409,8 @@ namespace BackingTrackWorkstation
                         sDMXVenueName = reader.ReadString();
                     if (sString == "sControllerName")
                         sControllerName = reader.ReadString();
+                    if (sString == "sControllerSerialNum")
+                        sControllerSerialNum = reader.ReadString();
                     if (sString == "bEnabled")
                         bEnabled = reader.ReadBoolean();
                     if (sString == "ControllerType")

@@ -227,12 +227,12 @@ namespace BackingTrackWorkstation
         {
             string findText = rtfBox1.Selection.Text;
             Brush textBrush = btnTextColor.Background as SolidColorBrush;
-            FontFamily selFontFamily = (FontFamily)rtfBox1.Selection.GetPropertyValue(FontFamilyProperty);
-            FontWeight selFontWeight = (FontWeight)rtfBox1.Selection.GetPropertyValue(FontWeightProperty);
-            FontStretch selFontStretch = (FontStretch)rtfBox1.Selection.GetPropertyValue(FontStretchProperty);
-            FontStyle selFontStyle = (FontStyle)rtfBox1.Selection.GetPropertyValue(FontStyleProperty);
+            object selFontFamily = rtfBox1.Selection.GetPropertyValue(FontFamilyProperty);
+            object selFontWeight = rtfBox1.Selection.GetPropertyValue(FontWeightProperty);
+            object selFontStretch = rtfBox1.Selection.GetPropertyValue(FontStretchProperty);
+            object selFontStyle = rtfBox1.Selection.GetPropertyValue(FontStyleProperty);
             TextDecorationCollection selTextDecorations = rtfBox1.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
-            double selFontSize = (double)rtfBox1.Selection.GetPropertyValue(FontSizeProperty);
+            object selFontSize = rtfBox1.Selection.GetPropertyValue(FontSizeProperty);
             TextPointer pointer = rtfBox1.Document.ContentStart;
             while (pointer != null)
             {
@@ -249,12 +249,12 @@ namespace BackingTrackWorkstation
                         TextRange textrange = new TextRange(pointer, end);
 
                         textrange.ApplyPropertyValue(ForegroundProperty, textBrush);
-                        textrange.ApplyPropertyValue(FontFamilyProperty, selFontFamily);
-                        textrange.ApplyPropertyValue(FontWeightProperty, selFontWeight);
-                        textrange.ApplyPropertyValue(FontStretchProperty, selFontStretch);
-                        textrange.ApplyPropertyValue(FontStyleProperty, selFontStyle);
+                        dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontFamilyProperty, selFontFamily);
+                        dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontWeightProperty, selFontWeight);
+                        dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontStretchProperty, selFontStretch);
+                        dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontStyleProperty, selFontStyle);
                         textrange.ApplyPropertyValue(Inline.TextDecorationsProperty, selTextDecorations);
-                        textrange.ApplyPropertyValue(FontSizeProperty, selFontSize);
+                        dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontSizeProperty, selFontSize);
                     }
                 }
                 pointer = pointer.GetNextContextPosition(LogicalDirection.Forward);
@@ -294,12 +294,12 @@ namespace BackingTrackWorkstation
             if (findText.Length  < 2) return;
             
             Brush textBrush = btnTextColor.Background as SolidColorBrush;
-            FontFamily selFontFamily = (FontFamily)rtfBox1.Selection.GetPropertyValue(FontFamilyProperty);
-            FontWeight selFontWeight = (FontWeight)rtfBox1.Selection.GetPropertyValue(FontWeightProperty);
-            FontStretch selFontStretch = (FontStretch)rtfBox1.Selection.GetPropertyValue(FontStretchProperty);
-            FontStyle selFontStyle = (FontStyle)rtfBox1.Selection.GetPropertyValue(FontStyleProperty);
+            object selFontFamily = rtfBox1.Selection.GetPropertyValue(FontFamilyProperty);
+            object selFontWeight = rtfBox1.Selection.GetPropertyValue(FontWeightProperty);
+            object selFontStretch = rtfBox1.Selection.GetPropertyValue(FontStretchProperty);
+            object selFontStyle = rtfBox1.Selection.GetPropertyValue(FontStyleProperty);
             TextDecorationCollection selTextDecorations = rtfBox1.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
-            double selFontSize = (double)rtfBox1.Selection.GetPropertyValue(FontSizeProperty);
+            object selFontSize = rtfBox1.Selection.GetPropertyValue(FontSizeProperty);
             TextPointer pointer = rtfBox1.Document.ContentStart;
 
             string startBracket = getStartBracket(findText);
@@ -316,19 +316,19 @@ namespace BackingTrackWorkstation
                         TextPointer startPoint = pointer.GetPositionAtOffset(startOffset);
 
                         
-                        int endOffset = textRun.IndexOf(endBracket);
+                        int endOffset = textRun.IndexOf(endBracket, startOffset + 1);
                         if (endOffset >= 0)
                         {
                             // The +1 takes in the closing bracket itself.
                             TextPointer endPoint = pointer.GetPositionAtOffset(endOffset+1);
                             TextRange textrange = new TextRange(startPoint, endPoint);
                             textrange.ApplyPropertyValue(ForegroundProperty, textBrush);
-                            textrange.ApplyPropertyValue(FontFamilyProperty, selFontFamily);
-                            textrange.ApplyPropertyValue(FontWeightProperty, selFontWeight);
-                            textrange.ApplyPropertyValue(FontStretchProperty, selFontStretch);
-                            textrange.ApplyPropertyValue(FontStyleProperty, selFontStyle);
+                            dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontFamilyProperty, selFontFamily);
+                            dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontWeightProperty, selFontWeight);
+                            dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontStretchProperty, selFontStretch);
+                            dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontStyleProperty, selFontStyle);
                             textrange.ApplyPropertyValue(Inline.TextDecorationsProperty, selTextDecorations);
-                            textrange.ApplyPropertyValue(FontSizeProperty, selFontSize);
+                            dorrivioWinEditRTFPopOut.applySelectionProperty(textrange, FontSizeProperty, selFontSize);
                             // Continues after the recoloured span, so text just styled is not
                             // scanned again.
                             pointer = endPoint;
@@ -363,10 +363,10 @@ namespace BackingTrackWorkstation
                         TextPointer startPoint = pointer.GetPositionAtOffset(startOffset);
 
 
-                        int endOffset = textRun.IndexOf(endBracket);
+                        int endOffset = textRun.IndexOf(endBracket, startOffset + 1);
                         if (endOffset >= 0)
                         {
-                            startPoint.DeleteTextInRun(endOffset + 2);
+                            startPoint.DeleteTextInRun(endOffset - startOffset + 1);
                         }
 
 
@@ -417,7 +417,7 @@ namespace BackingTrackWorkstation
                 if (pointer.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.Text)
                 {
                     TextRange lookAtRange = new TextRange(pointer, pointer);
-                    Brush textBrush = (Brush)rtfBox1.Selection.GetPropertyValue(ForegroundProperty);
+                    Brush textBrush = rtfBox1.Selection.GetPropertyValue(ForegroundProperty) as Brush;
                     if (((SolidColorBrush)lookAtRange.GetPropertyValue(ForegroundProperty)).Color == backgroundColor)
                     {
 
@@ -535,16 +535,25 @@ namespace BackingTrackWorkstation
 
                 if (newlineIndex >= 0)
                 {
-                    TextPointer newTpEnd = tpStart.GetPositionAtOffset(newlineIndex);
+                    // The index counts characters while offsets also count element tags, so the
+                    // pointer steps one caret stop at a time until the newline lies behind it; the
+                    // stop before that ends the first piece.
+                    TextPointer newTpEnd = tpStart;
+                    TextPointer tpAfterNewline = tpStart;
+                    while (new TextRange(tpStart, tpAfterNewline).Text.IndexOf("\n") < 0)
+                    {
+                        newTpEnd = tpAfterNewline;
+                        tpAfterNewline = tpAfterNewline.GetNextInsertionPosition(LogicalDirection.Forward);
+                    }
                     if (textIsWrapping(tpStart, newTpEnd))
                     {
                         return true;
                     }
                     else
                     {
-                        // Steps past the newline to the start of the next line before checking the
-                        // rest of the range.
-                        tpStart = newTpEnd.GetPositionAtOffset(2);
+                        // Goes on from just past the newline, the start of the next line, to check
+                        // the rest of the range.
+                        tpStart = tpAfterNewline;
 
                         if (textIsWrapping(tpStart, tpEnd))
                         {
@@ -797,7 +806,7 @@ namespace BackingTrackWorkstation
                 TextRange textrange = new TextRange(vRTFBox.Document.ContentStart, vRTFBox.Document.ContentEnd);
                 using (FileStream fileStream = new FileStream(sTextFile, FileMode.Create))
                 {
-                    if (new FileInfo(sTextFile).Extension == ".txt")
+                    if (new FileInfo(sTextFile).Extension.ToLower() == ".txt")
                     {
                         textrange.Save(fileStream, DataFormats.Text);
                     }
@@ -834,14 +843,14 @@ namespace BackingTrackWorkstation
                 isRTFUpdating = true;
                 vRTFBox.Document.Blocks.Clear();
                 TextRange textrange = new TextRange(vRTFBox.Document.ContentStart, vRTFBox.Document.ContentEnd);
-                using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+                using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     FileInfo info = new FileInfo(filename);
-                    if (info.Extension == ".rtf")
+                    if (info.Extension.ToLower() == ".rtf")
                     {
                         textrange.Load(fileStream, DataFormats.Rtf);
                     }
-                    if (info.Extension == ".txt")
+                    if (info.Extension.ToLower() == ".txt")
                     {
                         textrange.Load(fileStream, DataFormats.Text);
                     }

@@ -223,18 +223,14 @@ namespace BackingTrackWorkstation
                     isRTFUpdating = true;
                     rtfBox1.Document.Blocks.Clear();
                     TextRange textrange = new TextRange(rtfBox1.Document.ContentStart, rtfBox1.Document.ContentEnd);
-                    // FileMode.OpenOrCreate only opens here, because the file was checked to exist
-                    // above.
-                    FileStream fileStream = new FileStream(filename, FileMode.OpenOrCreate);
+                    // The file was checked to exist above, and is only read.
+                    FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
                     FileInfo info = new FileInfo(filename);
-                    // The extension comparison is case-sensitive, so ".RTF" or ".TXT" files load
-                    // nothing and the box is left empty, yet the load is still reported as
-                    // successful.
-                    if (info.Extension == ".rtf")
+                    if (info.Extension.ToLower() == ".rtf")
                     {
                         textrange.Load(fileStream, DataFormats.Rtf);
                     }
-                    if (info.Extension == ".txt")
+                    if (info.Extension.ToLower() == ".txt")
                     {
                         textrange.Load(fileStream, DataFormats.Text);
                     }
@@ -356,14 +352,12 @@ namespace BackingTrackWorkstation
         {
             string selText = rtfBox1.Selection.Text;
             Brush brF = (btnTextColor.Background as SolidColorBrush);
-            FontFamily fF = (FontFamily)rtfBox1.Selection.GetPropertyValue(Inline.FontFamilyProperty);
-            FontWeight fW = (FontWeight)rtfBox1.Selection.GetPropertyValue(Inline.FontWeightProperty);
-            FontStretch fS = (FontStretch)rtfBox1.Selection.GetPropertyValue(Inline.FontStretchProperty);
-            FontStyle fSt = (FontStyle)rtfBox1.Selection.GetPropertyValue(Inline.FontStyleProperty);
+            object fF = rtfBox1.Selection.GetPropertyValue(Inline.FontFamilyProperty);
+            object fW = rtfBox1.Selection.GetPropertyValue(Inline.FontWeightProperty);
+            object fS = rtfBox1.Selection.GetPropertyValue(Inline.FontStretchProperty);
+            object fSt = rtfBox1.Selection.GetPropertyValue(Inline.FontStyleProperty);
             TextDecorationCollection textDec = rtfBox1.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
-            // When the selection mixes sizes, GetPropertyValue returns
-            // DependencyProperty.UnsetValue, and this cast throws.
-            double fsize = (double)rtfBox1.Selection.GetPropertyValue(Inline.FontSizeProperty);
+            object fsize = rtfBox1.Selection.GetPropertyValue(Inline.FontSizeProperty);
 
             TextPointer navigator = rtfBox1.Document.ContentStart;
             while (navigator != null)
@@ -379,12 +373,12 @@ namespace BackingTrackWorkstation
                         TextPointer TpEnd = navigator.GetPositionAtOffset(selText.Length);
                         TextRange textRange = new TextRange(navigator, TpEnd);
                         textRange.ApplyPropertyValue(TextElement.ForegroundProperty, brF);
-                        textRange.ApplyPropertyValue(TextElement.FontFamilyProperty, fF);
-                        textRange.ApplyPropertyValue(TextElement.FontWeightProperty, fW);
-                        textRange.ApplyPropertyValue(TextElement.FontStretchProperty, fS);
-                        textRange.ApplyPropertyValue(TextElement.FontStyleProperty, fSt);
+                        applySelectionProperty(textRange, TextElement.FontFamilyProperty, fF);
+                        applySelectionProperty(textRange, TextElement.FontWeightProperty, fW);
+                        applySelectionProperty(textRange, TextElement.FontStretchProperty, fS);
+                        applySelectionProperty(textRange, TextElement.FontStyleProperty, fSt);
                         textRange.ApplyPropertyValue(Inline.TextDecorationsProperty, textDec);
-                        textRange.ApplyPropertyValue(TextElement.FontSizeProperty, fsize);
+                        applySelectionProperty(textRange, TextElement.FontSizeProperty, fsize);
                     }
                 }
                 navigator = navigator.GetNextContextPosition(LogicalDirection.Forward);
@@ -409,12 +403,12 @@ namespace BackingTrackWorkstation
             }
 
             Brush brF = (btnTextColor.Background as SolidColorBrush);
-            FontFamily fF = (FontFamily)rtfBox1.Selection.GetPropertyValue(Inline.FontFamilyProperty);
-            FontWeight fW = (FontWeight)rtfBox1.Selection.GetPropertyValue(Inline.FontWeightProperty);
-            FontStretch fS = (FontStretch)rtfBox1.Selection.GetPropertyValue(Inline.FontStretchProperty);
-            FontStyle fSt = (FontStyle)rtfBox1.Selection.GetPropertyValue(Inline.FontStyleProperty);
+            object fF = rtfBox1.Selection.GetPropertyValue(Inline.FontFamilyProperty);
+            object fW = rtfBox1.Selection.GetPropertyValue(Inline.FontWeightProperty);
+            object fS = rtfBox1.Selection.GetPropertyValue(Inline.FontStretchProperty);
+            object fSt = rtfBox1.Selection.GetPropertyValue(Inline.FontStyleProperty);
             TextDecorationCollection textDec = rtfBox1.Selection.GetPropertyValue(Inline.TextDecorationsProperty) as TextDecorationCollection;
-            double fsize = (double)rtfBox1.Selection.GetPropertyValue(Inline.FontSizeProperty);
+            object fsize = rtfBox1.Selection.GetPropertyValue(Inline.FontSizeProperty);
 
             TextPointer navigator = rtfBox1.Document.ContentStart;
             // The bracketing characters are the first and last non-space characters of the
@@ -432,22 +426,20 @@ namespace BackingTrackWorkstation
                     if (iTextIndexStart >= 0)
                     {
                         TextPointer TpStartBracket = navigator.GetPositionAtOffset(iTextIndexStart);
-                        // The end bracket is searched for from the start of the run, not after the
-                        // opening bracket, so an end bracket that appears before the opening one
-                        // in the same run gives a reversed or empty range.
-                        int iTextIndexEnd = sFullRun.IndexOf(sEndBracket);
+                        // The end bracket is searched for after the opening bracket.
+                        int iTextIndexEnd = sFullRun.IndexOf(sEndBracket, iTextIndexStart + 1);
                         if (iTextIndexEnd >= 0)
                         {
                             // substring found
                             TextPointer TpEndBracket = navigator.GetPositionAtOffset(iTextIndexEnd + 1);
                             TextRange textRange = new TextRange(TpStartBracket, TpEndBracket);
                             textRange.ApplyPropertyValue(TextElement.ForegroundProperty, brF);
-                            textRange.ApplyPropertyValue(TextElement.FontFamilyProperty, fF);
-                            textRange.ApplyPropertyValue(TextElement.FontWeightProperty, fW);
-                            textRange.ApplyPropertyValue(TextElement.FontStretchProperty, fS);
-                            textRange.ApplyPropertyValue(TextElement.FontStyleProperty, fSt);
+                            applySelectionProperty(textRange, TextElement.FontFamilyProperty, fF);
+                            applySelectionProperty(textRange, TextElement.FontWeightProperty, fW);
+                            applySelectionProperty(textRange, TextElement.FontStretchProperty, fS);
+                            applySelectionProperty(textRange, TextElement.FontStyleProperty, fSt);
                             textRange.ApplyPropertyValue(Inline.TextDecorationsProperty, textDec);
-                            textRange.ApplyPropertyValue(TextElement.FontSizeProperty, fsize);
+                            applySelectionProperty(textRange, TextElement.FontSizeProperty, fsize);
                             // Resumes after the closing bracket so that the same bracket pair is
                             // not matched again. Any further bracket pairs in the same run are
                             // still not found, because the next search begins at a new context
@@ -457,6 +449,18 @@ namespace BackingTrackWorkstation
                     }
                 }
                 navigator = navigator.GetNextContextPosition(LogicalDirection.Forward);
+            }
+        }
+        /// <summary>
+        /// Gives the range a formatting value read from the selection. A value that the selection
+        /// mixes comes back as DependencyProperty.UnsetValue and is skipped, so the range keeps its
+        /// own.
+        /// </summary>
+        internal static void applySelectionProperty(TextRange textRange, DependencyProperty property, object oValue)
+        {
+            if (oValue != DependencyProperty.UnsetValue)
+            {
+                textRange.ApplyPropertyValue(property, oValue);
             }
         }
         private string getStartBracket(string textRun)
@@ -497,7 +501,7 @@ namespace BackingTrackWorkstation
                     // An empty range at the pointer reports the formatting of the run that starts
                     // there.
                     TextRange tr = new TextRange(navigator, navigator);
-                    Brush brF = (Brush)rtfBox1.Selection.GetPropertyValue(TextElement.ForegroundProperty);
+                    Brush brF = rtfBox1.Selection.GetPropertyValue(TextElement.ForegroundProperty) as Brush;
                     Color textColor = (tr.GetPropertyValue(TextElement.ForegroundProperty) as SolidColorBrush).Color;
                     if (textColor == BackgroundColor)
                     {
@@ -1003,15 +1007,23 @@ namespace BackingTrackWorkstation
                 int iCarriageReturn = run.IndexOf("\n");
                 if (iCarriageReturn >= 0)
                 {
-                    TextPointer tpCrLfStart = tpStart.GetPositionAtOffset(iCarriageReturn);
+                    // The index counts characters while offsets also count element tags, so the
+                    // pointer steps one caret stop at a time until the line break lies behind it;
+                    // the stop before that ends the first piece.
+                    TextPointer tpCrLfStart = tpStart;
+                    TextPointer tpCrLfEnd = tpStart;
+                    while (new TextRange(tpStart, tpCrLfEnd).Text.IndexOf("\n") < 0)
+                    {
+                        tpCrLfStart = tpCrLfEnd;
+                        tpCrLfEnd = tpCrLfEnd.GetNextInsertionPosition(LogicalDirection.Forward);
+                    }
                     if (textIsWrapping(tpStart, tpCrLfStart))
                     {
                         return true;
                     }
-                    // Skips past the line break found above before testing the rest of the block;
-                    // the step of 2 assumes a two-character "\r\n" break, so a lone "\n" would
-                    // skip one extra character.
-                    tpStart = tpCrLfStart.GetPositionAtOffset(2);
+                    // Goes on from just past the line break found above to test the rest of the
+                    // block.
+                    tpStart = tpCrLfEnd;
                     if (textIsWrapping(tpStart, tpEnd))
                     {
                         return true;

@@ -445,12 +445,20 @@ namespace BackingTrackWorkstation
                 if (index >= 0)
                 {
                     // special cases - values for the first and second line are same when \n else different
-                    TextPointer afterNewline = tpStart.GetPositionAtOffset(index);      // Position of \n
+                    // index counts characters while offsets also count element tags, so the
+                    // pointer steps one caret stop at a time until the newline lies behind it.
+                    TextPointer afterNewline = tpStart;                                 // Position of \n
+                    TextPointer pastNewline = tpStart;                                  // Position after \n
+                    while (new TextRange(tpStart, pastNewline).Text.IndexOf("\n") < 0)
+                    {
+                        afterNewline = pastNewline;
+                        pastNewline = pastNewline.GetNextInsertionPosition(LogicalDirection.Forward);
+                    }
                     if (textIsWrapping(tpStart, afterNewline)) return true;             // Check for textIsWrapping() without \n .. if wrapped output true
 
                     if (bCancelRTFTextFitting) { return false; }
                     // Skips past the newline before checking the rest of the block.
-                    tpStart = afterNewline.GetPositionAtOffset(2);                      // Revert \n from TextPointer
+                    tpStart = pastNewline;                                              // Revert \n from TextPointer
                     if (textIsWrapping(tpStart, tpEnd)) return true;                    // Check for textIsWrapping() without \n .. if wrapped output true
 
                     return false;                                                       // Simple new line

@@ -132,6 +132,18 @@ namespace BackingTrackWorkstation.Tests
         }
 
         [Fact]
+        public void VenueForAControllerNotFound_KeepsTheDefaultNameAndSignalSpeed()
+        {
+            dorrivioDMX.ftdiDeviceCount = 0;
+
+            dorrivioVenueDMXSettings venue = new dorrivioVenueDMXSettings(new dorrivioDMX(), 0);
+
+            Assert.Equal("None", venue.sControllerName);
+            Assert.Equal("DMX_Venue_Settings", venue.sDMXVenueName);
+            Assert.Equal(20, venue.iSignalSpeed);
+        }
+
+        [Fact]
         public void DMXKeyFrameCopy_HasItsOwnSequence()
         {
             dorrivioDMXKeyFrameList list = new dorrivioDMXKeyFrameList();
