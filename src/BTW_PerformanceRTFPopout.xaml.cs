@@ -129,12 +129,13 @@ namespace BackingTrackWorkstation {
             Brush targetBrush = new SolidColorBrush(color1);
 
             if (rtfBox1 != null) {
-                // The brush goes on the control only when there are no blocks. Otherwise it is
-                // applied through the current selection, so only selected text changes colour.
+                // The brush goes on the control, so text loaded later shows it, and through the
+                // current selection when there are blocks.
                 if (rtfBox1.Document.Blocks.Count < 1) {
                     rtfBox1.Foreground = targetBrush;
                 }
                 else {
+                    rtfBox1.Foreground = targetBrush;
                     rtfBox1.Selection.ApplyPropertyValue(TextElement.ForegroundProperty, targetBrush);
                 }
                 rtfBox1.Focus();
@@ -287,20 +288,21 @@ namespace BackingTrackWorkstation {
                 if (File.Exists(filename)) {
                     isRTFUpdating = true;
                     // The document is emptied before loading. A file whose extension is neither
-                    // ".rtf" nor ".txt" therefore leaves the box empty but still returns true. The
-                    // comparison is case-sensitive.
+                    // ".rtf" nor ".txt", in any case, therefore leaves the box empty but still
+                    // returns true.
                     rtfBox1.Document.Blocks.Clear();
                     TextRange tr1 = new TextRange(rtfBox1.Document.ContentStart, rtfBox1.Document.ContentEnd);
 
-                    FileStream fs1 = new FileStream(filename, FileMode.OpenOrCreate);
-                    FileInfo info1 = new FileInfo(filename);
-                    if (info1.Extension == ".rtf") {
-                        tr1.Load(fs1, DataFormats.Rtf);
+                    using (FileStream fs1 = new FileStream(filename, FileMode.Open, FileAccess.Read)) {
+                        FileInfo info1 = new FileInfo(filename);
+                        if (info1.Extension.ToLower() == ".rtf") {
+                            tr1.Load(fs1, DataFormats.Rtf);
+                        }
+                        if (info1.Extension.ToLower() == ".txt") {
+                            tr1.Load(fs1, DataFormats.Text);
+                        }
+                        fs1.Close();
                     }
-                    if (info1.Extension == ".txt") {
-                        tr1.Load(fs1, DataFormats.Text);
-                    }
-                    fs1.Close();
                     isRTFUpdating = false;
                     return true;
                 }
@@ -310,6 +312,7 @@ namespace BackingTrackWorkstation {
 
             }
             catch (Exception exp) {
+                isRTFUpdating = false;
                 MessageBox.Show("Could Not Import Text File."
                     + " Error: " + exp.Message, "Text File Read Error...");
             }
@@ -503,11 +506,11 @@ namespace BackingTrackWorkstation {
                 return;
             }
 
-            // A fit already in progress is asked to cancel, and this call waits until it clears
-            // its flag before starting a new pass.
+            // A fit already in progress is asked to cancel. Fitting runs on this thread, so a flag
+            // still set here was left by a run that ended early and is cleared, not waited on.
             if (isRTFFittingText) {
                 bCancelRTFTextFitting = true;
-                do { } while (isRTFFittingText);
+                isRTFFittingText = false;
             }
             bCancelRTFTextFitting = false;
             isRTFFittingText = true;

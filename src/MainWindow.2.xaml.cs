@@ -60,11 +60,11 @@ namespace BackingTrackWorkstation
             String[] cmdParms = Environment.GetCommandLineArgs();
 
             // Index 0 is the program path. The first song or setlist argument wins and any later
-            // ones are ignored. EndsWith is case-sensitive, so "SONG.BTS" is not opened.
+            // ones are ignored. The extension is matched in any case, so "SONG.BTS" opens too.
             for (int i = 0; i < cmdParms.Length; i++)
             {
                 // Check for BTW extensions being passed in
-                if (cmdParms[i].EndsWith(dorrivioBTWConstants.BTWSongFileExt))
+                if (cmdParms[i].EndsWith(dorrivioBTWConstants.BTWSongFileExt, StringComparison.OrdinalIgnoreCase))
                 {
                     dorrivioWinEditMain winEditMain = new dorrivioWinEditMain();
                     // The song is loaded once the editor's own Loaded handler has set up its panels
@@ -74,7 +74,7 @@ namespace BackingTrackWorkstation
                     Close();  // We don't need this window anymore since we are loading the song
                     break;  // THIS MUST BE THE LAST STATEMENT OF THE FUNCTION OR ELSE WE ARE ACCESSING THE FORM AFTER ITS BEEN CLOSED BY ABOVE
                 }
-                else if (cmdParms[i].EndsWith(dorrivioBTWConstants.BTWSetlistFileExt))
+                else if (cmdParms[i].EndsWith(dorrivioBTWConstants.BTWSetlistFileExt, StringComparison.OrdinalIgnoreCase))
                 {
                     dorrivioWinPerformanceMain winPerfMain = new dorrivioWinPerformanceMain();
                     winPerfMain.Show();

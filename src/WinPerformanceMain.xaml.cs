@@ -728,7 +728,8 @@ namespace BackingTrackWorkstation
                 }
                 else
                 {
-                    // Set selected text color, and even if it is all that is in it, set default color fine too.
+                    // Set selected text color, and the default color for text loaded later.
+                    rtfBox1.Foreground = brush1;
                     rtfBox1.Selection.ApplyPropertyValue(TextElement.ForegroundProperty, brush1);
                 }
                 // Make sure the rtf box is activated so the selection text color shows.
@@ -931,19 +932,17 @@ namespace BackingTrackWorkstation
                     // doc is now empty, load the file into the docment
                     TextRange tr = new TextRange(rtfBox1.Document.ContentStart, rtfBox1.Document.ContentEnd);
 
-                    // FileMode.OpenOrCreate here follows the File.Exists check above, so it opens
-                    // an existing file.
-                    using (FileStream fileStream = new FileStream(filename, FileMode.OpenOrCreate))
+                    // The file was checked to exist above, and is only read.
+                    using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                     {
                         FileInfo fi = new FileInfo(filename);
-                        // Only the lowercase extensions ".rtf" and ".txt" are loaded; the
-                        // comparison is case-sensitive, and any other extension leaves the
-                        // document empty but still returns true.
-                        if (fi.Extension == ".rtf")
+                        // Only the extensions ".rtf" and ".txt", in any case, are loaded; any
+                        // other extension leaves the document empty but still returns true.
+                        if (fi.Extension.ToLower() == ".rtf")
                         {
                             tr.Load(fileStream, DataFormats.Rtf);
                         }
-                        if (fi.Extension == ".txt")
+                        if (fi.Extension.ToLower() == ".txt")
                         {
                             tr.Load(fileStream, DataFormats.Text);
                         }

@@ -122,11 +122,13 @@ namespace BackingTrackWorkstation
 
         private bool loadSetlistFile(String filename)
         {
-            dorrivioSetlist1 = new dorrivioSetlist();
-            if( ! dorrivioSetlist1.Load(filename) )
+            // The current set list is replaced only once the file has loaded.
+            dorrivioSetlist setlistLoaded = new dorrivioSetlist();
+            if( ! setlistLoaded.Load(filename) )
             {
                 return false;
             }
+            dorrivioSetlist1 = setlistLoaded;
             dorrivioSetlist1.SetlistFilename = filename;
 
             findSetListLinks();
@@ -363,8 +365,9 @@ namespace BackingTrackWorkstation
             }
 
             int nFiles = openFileDialog1.FileNames.Length;
+            dorrivioSetlist setlistBeforeAdd = new dorrivioSetlist(this.dorrivioSetlist1);
             // When nothing is selected, or the last row is selected, files are appended in dialog
-            // order. Otherwise each file is inserted at the selected index.
+            // order. Otherwise each file is inserted just after the selected row.
             if ((sel >= (dtgSetlist.Items.Count - 1)) || (sel < 0))
             {
                 for (int i = 0; i < nFiles; i++)
@@ -381,9 +384,11 @@ namespace BackingTrackWorkstation
                 // FileNames.
                 for (int i = nFiles - 1; i >= 0; i--)
                 {
-                    AddSongToSetlist(openFileDialog1.FileNames[i], sel);
+                    AddSongToSetlist(openFileDialog1.FileNames[i], sel + 1);
                 }
             }
+            // Undo returns the set list as it was before the whole add, not only its last file.
+            setlistUndo = setlistBeforeAdd;
         }
 
         private void AddSongToSetlist(string sFilename, int iIndex)

@@ -261,8 +261,9 @@ namespace BackingTrackWorkstation
             // from sCfg when the workfolder was copied or moved to another drive.
             LoadCFG();
             // When the stored path differs, the location just found wins, and all user folders are
-            // rebound to that file's directory so they stop pointing at the old location.
-            if (Filename != sCfg)
+            // rebound to that file's directory so they stop pointing at the old location. An empty
+            // path from a failed search names no location, so the loaded one is kept.
+            if (sCfg != "" && Filename != sCfg)
             {
                 Filename = sCfg;
 
@@ -299,14 +300,12 @@ namespace BackingTrackWorkstation
                         string sFolder = sDrive + "\\BackingTrackWorkstation";
                         if (System.IO.Directory.Exists(sFolder))
                         {
-                            // The user folders are bound to this folder before the user answers,
-                            // so they stay pointed here even if the answer is No and the search
-                            // goes on.
-                            SetBTWUserFolder(sFolder);
-
+                            // The user folders are bound to this folder only once it is taken, so
+                            // an answer of No leaves them as they were and the search goes on.
                             sCfg = sFolder + "\\AppConfig.cfg";
                             if (System.IO.File.Exists(sCfg))
                             {
+                                SetBTWUserFolder(sFolder);
                                 return sCfg;
                             }
                             else
@@ -316,6 +315,7 @@ namespace BackingTrackWorkstation
                                 // will then create.
                                 if (MessageBox.Show("Do you want to use the Workfolder: " + sFolder + "?", "Workfolder Found...", System.Windows.MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                                 {
+                                    SetBTWUserFolder(sFolder);
                                     return sCfg;
                                 }
                             }

@@ -84,6 +84,9 @@ namespace BackingTrackWorkstation
             TextFileTitle = dorrivioBTWSong1.TextFileTitle;
             tempo = dorrivioBTWSong1.Tempo;
             songLength = dorrivioBTWSong1.SongLength;
+            TextBackgroundColorR = dorrivioBTWSong1.TextBackgroundColorR;
+            TextBackgroundColorG = dorrivioBTWSong1.TextBackgroundColorG;
+            TextBackgroundColorB = dorrivioBTWSong1.TextBackgroundColorB;
 
             // New list objects are built from the source's lists, so the copy and the source do
             // not share the same list instances.

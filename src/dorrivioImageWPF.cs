@@ -188,10 +188,10 @@ namespace BackingTrackWorkstation
 				}
 				FileInfo fiTest = new FileInfo(sFilename);
 				AUDIODATA_TYPE dtype = AUDIODATA_TYPE.None;
-				// The extension match is case sensitive, so ".MP3" or ".Wav" is treated as
-				// unsupported and returns false with no message.
-				if (fiTest.Extension == ".mp3") dtype = AUDIODATA_TYPE.MP3;
-				if (fiTest.Extension == ".wav") dtype = AUDIODATA_TYPE.WAV;
+				// The extension is matched in any case; any other type returns false with no
+				// message.
+				if (fiTest.Extension.ToLower() == ".mp3") dtype = AUDIODATA_TYPE.MP3;
+				if (fiTest.Extension.ToLower() == ".wav") dtype = AUDIODATA_TYPE.WAV;
 				if (dtype == AUDIODATA_TYPE.None) return false;
 
 				WaveChannel32 WaveChannel;
@@ -201,7 +201,14 @@ namespace BackingTrackWorkstation
 
 				WaveChannel.Volume = 1.0f;
 
-				return DrawWaveform(WaveChannel, MaxPixelsPerSecond);
+				try
+				{
+					return DrawWaveform(WaveChannel, MaxPixelsPerSecond);
+				}
+				finally
+				{
+					WaveChannel.Dispose();   // Also closes the file reader, so the file is not left open
+				}
 			}
 			catch (Exception ex)
 			{

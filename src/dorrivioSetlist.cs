@@ -377,8 +377,11 @@ namespace BackingTrackWorkstation
 				Directory.CreateDirectory(textFolder);
 			}
 
-			// the new setlist holding the packaged songs:
+			// the new setlist holding the packaged songs, with this one's name and display options:
 			dorrivioSetlist newSetlist = new dorrivioSetlist();
+			newSetlist.SetlistName = SetlistName;
+			newSetlist.AutoFitTextToWidth = AutoFitTextToWidth;
+			newSetlist.InvertTextColors = InvertTextColors;
 
 			// load songs data
 			for (int i = 0; i < NumSongs; i++)

@@ -431,8 +431,8 @@ namespace BackingTrackWorkstation
 
 
 		/// <summary>
-		/// Search order: the stored path, the audio folder, SetListDir\TextFiles, SetListDir,
-		/// SongDir\TextFiles, SongDir, then the user, songs and text folders.
+		/// Search order: the stored path, the text folder, SetListDir\TextFiles, SetListDir,
+		/// SongDir\TextFiles, SongDir, then the user, songs and audio folders.
 		/// </summary>
 		private string getTextFile( string sOrigFile, dorrivioBTWAppConfig AppConfig, string SongDir )
 		{
@@ -449,7 +449,7 @@ namespace BackingTrackWorkstation
 				}
 				string origFile = new System.IO.FileInfo( sOrigFile ).Name;
 
-				string altFile = AppConfig.BTWAudioFilesFolder + "\\" + origFile;
+				string altFile = AppConfig.BTWTextFilesFolder + "\\" + origFile;
 				if( System.IO.File.Exists( altFile ) )
 				{
 					AltTextFileFound = true;
@@ -499,7 +499,7 @@ namespace BackingTrackWorkstation
 					return altFile;
 				}
 
-				altFile = AppConfig.BTWTextFilesFolder + "\\" + origFile;
+				altFile = AppConfig.BTWAudioFilesFolder + "\\" + origFile;
 				if( System.IO.File.Exists( altFile ) )
 				{
 					AltTextFileFound = true;

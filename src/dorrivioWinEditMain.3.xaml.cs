@@ -210,14 +210,15 @@ namespace BackingTrackWorkstation
 
                 FileInfo fInfo = new FileInfo(sFilename);
 
-                // The extension match is case-sensitive, so names such as ".MP3" leave the
-                // previous type in place.
-                if (fInfo.Extension == ".mp3")
+                // The extension is matched in any case, and any other one leaves no type from an
+                // earlier file in place.
+                audioDataType = AUDIODATA_TYPE.None;
+                if (fInfo.Extension.ToLower() == ".mp3")
                 {
                     audioDataType = AUDIODATA_TYPE.MP3;
                 }
 
-                if (fInfo.Extension == ".wav")
+                if (fInfo.Extension.ToLower() == ".wav")
                 {
                     audioDataType = AUDIODATA_TYPE.WAV;
                 }

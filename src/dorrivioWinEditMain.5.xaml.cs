@@ -711,13 +711,14 @@ public partial class dorrivioWinEditMain : Window
 
     private bool loadSetlistFile(string filename)
     {
-        // The previous set list is dropped before Load runs, so a failed load leaves an empty list
-        // instead of the old one.
-        dorrivioSetlist1 = new dorrivioSetlist();
-        if (!dorrivioSetlist1.Load(filename))
+        // The file is read into a new set list, which replaces the current one only once it has
+        // loaded, so a failed load leaves the old one.
+        dorrivioSetlist setlistLoaded = new dorrivioSetlist();
+        if (!setlistLoaded.Load(filename))
         {
             return false;
         }
+        dorrivioSetlist1 = setlistLoaded;
         // The filename is recorded only after a successful load.
         dorrivioSetlist1.SetlistFilename = filename;
         return true;

@@ -304,6 +304,7 @@ public partial class dorrivioWinEditMain : Window
         // Next BUTTON
         if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.NEXT))
         {
+            if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.25) { return; } // DEBOUNCE this button (or ignore button due to high frequency presses)
             while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.NEXT))
             {
                 AppConfig.Gamepad.ClearPresses();
@@ -312,6 +313,7 @@ public partial class dorrivioWinEditMain : Window
             // stopped state.
             StopPlayback();
             selectNextSong();
+            LastButtonPressTime = DateTime.Now;
             return;
         }
         // Prev BUTTON

@@ -97,6 +97,7 @@ namespace BackingTrackWorkstation
             }
 
             j = openFileDialog1.FileNames.Length;
+            dorrivioSetlist setlistBeforeAdd = new dorrivioSetlist(dorrivioSetlist1);
             // An index of -1 (no selection) or the last row makes every file go to the end, one
             // after another, in dialog order.
             if (iIndex >= dtgSetlist.Items.Count - 1 || iIndex < 0)
@@ -108,14 +109,16 @@ namespace BackingTrackWorkstation
             }
             else
             {
-                // Every file is inserted at the same index in reverse order, so they end up in
-                // dialog order. For example, A, B, C at index 2 go in as C, then B before C, then
-                // A before B, giving A, B, C from index 2.
+                // Every file is inserted at the same index, just after the selected row, in reverse
+                // order, so they end up in dialog order. For example, A, B, C at index 2 go in as
+                // C, then B before C, then A before B, giving A, B, C from index 2.
                 for (int i = j - 1; i >= 0; i--)
                 {
-                    AddSongToSetlist(openFileDialog1.FileNames[i], iIndex);
+                    AddSongToSetlist(openFileDialog1.FileNames[i], iIndex + 1);
                 }
             }
+            // Undo returns the set list as it was before the whole add, not only its last file.
+            setlistUndo = setlistBeforeAdd;
             return;
         }
 

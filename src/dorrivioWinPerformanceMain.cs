@@ -260,9 +260,10 @@ namespace BackingTrackWorkstation
         {
             if (isRTFFittingText)
             {
-                // cancel current RTF display fitting
+                // cancel current RTF display fitting. Fitting runs on this thread, so a flag
+                // still set here was left by a run that ended early and is cleared, not waited on.
                 bCancelRTFTextFitting = true;
-                do { } while (isRTFFittingText);
+                isRTFFittingText = false;
             }
 
             // The cancel flag is reset before this run starts, so a cancel request from the

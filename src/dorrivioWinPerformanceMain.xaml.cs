@@ -884,6 +884,7 @@ namespace BackingTrackWorkstation
 
             txtDMXSceneName.IsEnabled = false;
             txtDMXSceneName.Text = AppConfig.DMX.DefaultDMXScene.sName;
+            txtDMXSceneName.IsEnabled = true;
             initSignalSpeedComboBox(AppConfig.DMX.iSignalSpeed);
 
 
@@ -977,12 +978,13 @@ namespace BackingTrackWorkstation
 
                 FileInfo fInfo = new FileInfo(sFilename);
 
-                if (fInfo.Extension == ".mp3")
+                audioDataType = AUDIODATA_TYPE.None;
+                if (fInfo.Extension.ToLower() == ".mp3")
                 {
                     audioDataType = AUDIODATA_TYPE.MP3;
                 }
 
-                if (fInfo.Extension == ".wav")
+                if (fInfo.Extension.ToLower() == ".wav")
                 {
                     audioDataType = AUDIODATA_TYPE.WAV;
                 }
@@ -1421,6 +1423,7 @@ namespace BackingTrackWorkstation
             }
             if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.NEXT))
             {
+                if ((DateTime.Now - LastButtonPressTime).TotalSeconds < 0.25) { return; } // DEBOUNCE this button
                 while (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.NEXT))
                 {
                     AppConfig.Gamepad.ClearPresses();
@@ -1428,6 +1431,7 @@ namespace BackingTrackWorkstation
                 // A new selection loads its song (dtgSetlist_SelectionChanged).
                 StopPlayback();
                 selectNextSong();
+                LastButtonPressTime = DateTime.Now;
                 return;
             }
             if (AppConfig.Gamepad.ButtonPressed(dorrivioGamepadButton.PREV))

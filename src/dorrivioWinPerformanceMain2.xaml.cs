@@ -1120,7 +1120,7 @@ namespace BackingTrackWorkstation
 
             txtDMXSceneName.IsEnabled = false;
             txtDMXSceneName.Text = AppConfig.DMX.DefaultDMXScene!.sName;
-            txtDMXSceneName.IsEnabled = false;
+            txtDMXSceneName.IsEnabled = true;
 
             // Disabling around the text writes keeps change handlers that check IsEnabled from
             // treating them as user edits.

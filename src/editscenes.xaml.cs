@@ -67,9 +67,8 @@ namespace BackingTrackWorkstation
             }
             string sFN = sfd.FileName;
             FileInfo fi = new FileInfo(sFN);
-            // The last four characters are removed as the ".dsn" extension, e.g. "Intro.dsn" gives
-            // "Intro".
-            sSceneName = fi.Name.Substring(0, fi.Name.Length - 4);
+            // The extension is removed, e.g. "Intro.dsn" gives "Intro".
+            sSceneName = System.IO.Path.GetFileNameWithoutExtension(fi.Name);
             _setSceneName(sSceneName);
 
             SaveDMXScene(sFN);
@@ -77,13 +76,19 @@ namespace BackingTrackWorkstation
 
         private void SaveDMXScene(string filename)
         {
-            // The scene keeps the path it was saved to, so later dialogs open in that folder.
+            // The scene keeps the path it was saved to, so later dialogs open in that folder. A
+            // failed save keeps the earlier path and the unsaved mark.
+            string sOldFilename = dorrivioDMXScene1.sFilename;
             dorrivioDMXScene1.sFilename = filename;
             if (dorrivioDMXScene1.Save(filename) == true)
             { 
                 MessageBox.Show(dorrivioDMXScene1.sName + " has been saved");
+                _setDMXSceneSaveNeeded(false);
             }
-            _setDMXSceneSaveNeeded(false);
+            else
+            {
+                dorrivioDMXScene1.sFilename = sOldFilename;
+            }
         }
 
         private void MnuLoadScene_Click(object sender, RoutedEventArgs e)
@@ -661,8 +666,12 @@ namespace BackingTrackWorkstation
             AppConfig.DMX.DMXDevice[iIndex].SetNumChannels(iNumChannels);
 
             // Changing the channel count replaces this device's preset with a fresh one of the new
-            // size, so its previous preset values are lost.
-            dorrivioDMXScene1.Preset[iIndex] = new dorrivioDMXPreset(AppConfig.DMX.DMXDevice[iIndex].iNumChannels);
+            // size, so its previous preset values are lost. A scene with fewer devices has no
+            // preset for it.
+            if (iIndex < dorrivioDMXScene1.iNumDevices)
+            {
+                dorrivioDMXScene1.Preset[iIndex] = new dorrivioDMXPreset(AppConfig.DMX.DMXDevice[iIndex].iNumChannels);
+            }
             
             _resetDMXChannelNames(iIndex);
 
