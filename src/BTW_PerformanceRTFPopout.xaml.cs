@@ -653,15 +653,10 @@ namespace BackingTrackWorkstation {
                 // wrapping. It is split at the first "\n" and each part is tested on its own.
                 int cr = new TextRange(tpStart, tpEnd).Text.IndexOf("\n");
                 if (cr >= 0) {
-                    // cr counts characters while offsets also count element tags, so the pointer
-                    // steps one caret stop at a time until the break lies behind it; the stop
-                    // before that ends the first part.
-                    TextPointer tp1 = tpStart;
-                    TextPointer tp2 = tpStart;
-                    while (new TextRange(tpStart, tp2).Text.IndexOf("\n") < 0) {
-                        tp1 = tp2;
-                        tp2 = tp2.GetNextInsertionPosition(LogicalDirection.Forward);
-                    }
+                    // cr counts characters, not positions, so the break is found by caret stops;
+                    // the stop before it ends the first part.
+                    TextPointer tp1;
+                    TextPointer tp2 = dorrivioWinEditRTFPopOut.getPositionPastNewline(tpStart, out tp1);
                     if (this.textIsWrapping(tpStart, tp1)) {
                         return true;
                     }

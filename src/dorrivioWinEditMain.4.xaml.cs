@@ -535,16 +535,10 @@ namespace BackingTrackWorkstation
 
                 if (newlineIndex >= 0)
                 {
-                    // The index counts characters while offsets also count element tags, so the
-                    // pointer steps one caret stop at a time until the newline lies behind it; the
-                    // stop before that ends the first piece.
-                    TextPointer newTpEnd = tpStart;
-                    TextPointer tpAfterNewline = tpStart;
-                    while (new TextRange(tpStart, tpAfterNewline).Text.IndexOf("\n") < 0)
-                    {
-                        newTpEnd = tpAfterNewline;
-                        tpAfterNewline = tpAfterNewline.GetNextInsertionPosition(LogicalDirection.Forward);
-                    }
+                    // The index counts characters, not positions, so the newline is found by caret
+                    // stops; the stop before it ends the first piece.
+                    TextPointer newTpEnd;
+                    TextPointer tpAfterNewline = dorrivioWinEditRTFPopOut.getPositionPastNewline(tpStart, out newTpEnd);
                     if (textIsWrapping(tpStart, newTpEnd))
                     {
                         return true;

@@ -463,6 +463,22 @@ namespace BackingTrackWorkstation
                 textRange.ApplyPropertyValue(property, oValue);
             }
         }
+        /// <summary>
+        /// Returns the caret stop just past the first newline after tpStart, and in tpBeforeNewline
+        /// the stop before it. Stops are walked because a character index in the text counts no
+        /// element tags, while a pointer offset does.
+        /// </summary>
+        internal static TextPointer getPositionPastNewline(TextPointer tpStart, out TextPointer tpBeforeNewline)
+        {
+            tpBeforeNewline = tpStart;
+            TextPointer tpPastNewline = tpStart;
+            while (new TextRange(tpStart, tpPastNewline).Text.IndexOf("\n") < 0)
+            {
+                tpBeforeNewline = tpPastNewline;
+                tpPastNewline = tpPastNewline.GetNextInsertionPosition(LogicalDirection.Forward);
+            }
+            return tpPastNewline;
+        }
         private string getStartBracket(string textRun)
         {
             for(int i = 0; i < textRun.Length; i++)
@@ -1007,16 +1023,10 @@ namespace BackingTrackWorkstation
                 int iCarriageReturn = run.IndexOf("\n");
                 if (iCarriageReturn >= 0)
                 {
-                    // The index counts characters while offsets also count element tags, so the
-                    // pointer steps one caret stop at a time until the line break lies behind it;
-                    // the stop before that ends the first piece.
-                    TextPointer tpCrLfStart = tpStart;
-                    TextPointer tpCrLfEnd = tpStart;
-                    while (new TextRange(tpStart, tpCrLfEnd).Text.IndexOf("\n") < 0)
-                    {
-                        tpCrLfStart = tpCrLfEnd;
-                        tpCrLfEnd = tpCrLfEnd.GetNextInsertionPosition(LogicalDirection.Forward);
-                    }
+                    // The index counts characters, not positions, so the line break is found by
+                    // caret stops; the stop before it ends the first piece.
+                    TextPointer tpCrLfStart;
+                    TextPointer tpCrLfEnd = getPositionPastNewline(tpStart, out tpCrLfStart);
                     if (textIsWrapping(tpStart, tpCrLfStart))
                     {
                         return true;

@@ -446,15 +446,9 @@ namespace BackingTrackWorkstation
                 if (index >= 0)
                 {
                     // special cases - values for the first and second line are same when \n else different
-                    // index counts characters while offsets also count element tags, so the
-                    // pointer steps one caret stop at a time until the newline lies behind it.
-                    TextPointer afterNewline = tpStart;                                 // Position of \n
-                    TextPointer pastNewline = tpStart;                                  // Position after \n
-                    while (new TextRange(tpStart, pastNewline).Text.IndexOf("\n") < 0)
-                    {
-                        afterNewline = pastNewline;
-                        pastNewline = pastNewline.GetNextInsertionPosition(LogicalDirection.Forward);
-                    }
+                    // index counts characters, not positions, so the newline is found by caret stops.
+                    TextPointer afterNewline;                                           // Position of \n
+                    TextPointer pastNewline = dorrivioWinEditRTFPopOut.getPositionPastNewline(tpStart, out afterNewline);  // Position after \n
                     if (textIsWrapping(tpStart, afterNewline)) return true;             // Check for textIsWrapping() without \n .. if wrapped output true
 
                     if (bCancelRTFTextFitting) { return false; }
