@@ -20,7 +20,7 @@ using System.Collections.Concurrent;
 namespace BackingTrackWorkstation
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for dorrivioWinEditMain.xaml
     /// </summary>
     public partial class dorrivioWinEditMain : Window
     {
