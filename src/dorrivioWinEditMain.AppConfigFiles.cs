@@ -14,8 +14,8 @@ namespace BackingTrackWorkstation
             // Playback is stopped before the modal file dialog opens.
             StopPlayback();
 
-            OpenFileDialog ofDecFile = new OpenFileDialog();
-            ofDecFile.Filter = "App Config files (*.cfg)|*.cfg";
+            OpenFileDialog openFileDialog = new OpenFileDialog();
+            openFileDialog.Filter = dorrivioBTWConstants.AppConfigFileExtFilter;
 
             // Any exception while setting the dialog's start folder only shows a message, and the
             // dialog still opens.
@@ -23,22 +23,22 @@ namespace BackingTrackWorkstation
             {
                 if (File.Exists(AppConfig.Filename))
                 {
-                    ofDecFile.InitialDirectory = new FileInfo(AppConfig.Filename).Directory.FullName;
-                    ofDecFile.FileName = Path.GetFileName(AppConfig.Filename);
+                    openFileDialog.InitialDirectory = new FileInfo(AppConfig.Filename).Directory.FullName;
+                    openFileDialog.FileName = Path.GetFileName(AppConfig.Filename);
                 }
                 else
                 {
                     if (Directory.Exists(AppConfig.BTWUserFolder))
                     {
-                        ofDecFile.InitialDirectory = AppConfig.BTWUserFolder;
+                        openFileDialog.InitialDirectory = AppConfig.BTWUserFolder;
                     }
                     else
                     {
-                        ofDecFile.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                        openFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     }
                     // If the file does not exist, its full stored name is still suggested as the
                     // file name.
-                    ofDecFile.FileName = AppConfig.Filename;
+                    openFileDialog.FileName = AppConfig.Filename;
                 }
 
             }
@@ -47,9 +47,9 @@ namespace BackingTrackWorkstation
                 MessageBox.Show("Error: " + ex.Message, "File Directory Error...");
             }
 
-            if (ofDecFile.ShowDialog() == true)
+            if (openFileDialog.ShowDialog() == true)
             {
-                LoadAppConfig(ofDecFile.FileName);
+                LoadAppConfig(openFileDialog.FileName);
             }
         }
 

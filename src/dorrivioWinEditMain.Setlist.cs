@@ -58,7 +58,7 @@ namespace BackingTrackWorkstation
             }
             iIndex = dtgSetlist.SelectedIndex;
             openFileDialog1 = new OpenFileDialog();
-            openFileDialog1.Filter = "BTW Song files (*.bts)|*.bts";
+            openFileDialog1.Filter = dorrivioBTWConstants.BTWSongFileExtFilter;
             openFileDialog1.Multiselect = true;
 
             try
@@ -70,7 +70,7 @@ namespace BackingTrackWorkstation
                 {
                     openFileDialog1.InitialDirectory = new FileInfo(dorrivioSong1.SongDataFilename).Directory.FullName;
                     String fnamenoext = Path.GetFileNameWithoutExtension(dorrivioSong1.SongDataFilename);
-                    openFileDialog1.FileName = fnamenoext + ".bts";
+                    openFileDialog1.FileName = fnamenoext + dorrivioBTWConstants.BTWSongFileExt;
                 }
                 else
                 {
@@ -82,7 +82,7 @@ namespace BackingTrackWorkstation
                     {
                         openFileDialog1.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     }
-                    openFileDialog1.FileName = dorrivioSong1.SongName + ".bts";
+                    openFileDialog1.FileName = dorrivioSong1.SongName + dorrivioBTWConstants.BTWSongFileExt;
                 }
             }
             catch (Exception ex)

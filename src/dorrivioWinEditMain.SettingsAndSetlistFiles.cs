@@ -15,11 +15,11 @@ public partial class dorrivioWinEditMain : Window
 {
     private bool SaveAppConfigAs()
     {
-        SaveFileDialog val = new SaveFileDialog();
-        string text2 = (val.Filter = "App Config files (*.cfg)|*.cfg");
-        val.FilterIndex = 1;
-        val.OverwritePrompt = true;
-        val.Title = "Save App Config...";
+        SaveFileDialog saveFileDialog = new SaveFileDialog();
+        saveFileDialog.Filter = dorrivioBTWConstants.AppConfigFileExtFilter;
+        saveFileDialog.FilterIndex = 1;
+        saveFileDialog.OverwritePrompt = true;
+        saveFileDialog.Title = "Save App Config...";
         // Start in the folder of the current config file. If there is none, use the user folder,
         // then the application folder, and name the file after the current song.
         if (File.Exists(AppConfig.Filename))
@@ -28,9 +28,9 @@ public partial class dorrivioWinEditMain : Window
             {
                 // The directory lookup may throw on a malformed path. The error is shown, and the
                 // dialog then opens without a preset folder or name.
-                val.InitialDirectory = new FileInfo(AppConfig.Filename).Directory!.FullName;
+                saveFileDialog.InitialDirectory = new FileInfo(AppConfig.Filename).Directory!.FullName;
                 string Filename = Path.GetFileNameWithoutExtension(AppConfig.Filename);
-                val.FileName = Filename + ".cfg";
+                saveFileDialog.FileName = Filename + dorrivioBTWConstants.AppConfigFileExt;
             }
             catch (Exception ex2)
             {
@@ -41,22 +41,20 @@ public partial class dorrivioWinEditMain : Window
         {
             if (Directory.Exists(AppConfig.BTWUserFolder))
             {
-                val.InitialDirectory = AppConfig.BTWUserFolder;
+                saveFileDialog.InitialDirectory = AppConfig.BTWUserFolder;
             }
             else
             {
-                val.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
             }
-            val.FileName = dorrivioSong1.SongName + ".cfg";
+            saveFileDialog.FileName = dorrivioSong1.SongName + dorrivioBTWConstants.AppConfigFileExt;
         }
-        bool? flag = ((CommonDialog)val).ShowDialog();
         // A cancelled or closed dialog gives false or null, and both count as not saved.
-        if (!flag.GetValueOrDefault())
+        if (saveFileDialog.ShowDialog() != true)
         {
             return false;
         }
-        string sFilename = ((FileDialog)val).FileName;
-        return SaveAppConfig(sFilename);
+        return SaveAppConfig(saveFileDialog.FileName);
     }
 
     private bool SaveAppConfig(string sFilename)
@@ -136,9 +134,9 @@ public partial class dorrivioWinEditMain : Window
         else if (e.Key == Key.Return)
         {
             MessageBox.Show("Valid Input Range: 1-" + AppConfig.MaxFontHeight.ToString("0"));
-            ((UIElement)txtSettingsTextRTFTimelineWidth).IsEnabled = false;
+            txtSettingsTextRTFTimelineWidth.IsEnabled = false;
             txtSettingsTextRTFTimelineWidth.Text = AppConfig.RTFTimeScaleLineWidth.ToString("0.0");
-            ((UIElement)txtSettingsTextRTFTimelineWidth).IsEnabled = true;
+            txtSettingsTextRTFTimelineWidth.IsEnabled = true;
         }
     }
 
@@ -146,26 +144,25 @@ public partial class dorrivioWinEditMain : Window
     {
         // The slider is disabled while its value is applied, so a ValueChanged raised again during
         // the update is ignored instead of re-entering this handler.
-        if (((UIElement)sldSettingsTextRTFTimelineTrans).IsEnabled)
+        if (sldSettingsTextRTFTimelineTrans.IsEnabled)
         {
-            ((UIElement)sldSettingsTextRTFTimelineTrans).IsEnabled = false;
+            sldSettingsTextRTFTimelineTrans.IsEnabled = false;
             // Slider value is a transparency percentage, so it is inverted into an alpha byte: 0
             // gives 255 (opaque), 100 gives 0, 40 gives (60/100)*255 = 153. The cast truncates, so
             // 33 gives 170.85 and stores 170.
-            double num = (100.0 - ((RangeBase)sldSettingsTextRTFTimelineTrans).Value) / 100.0 * 255.0;
-            AppConfig.RTFTimeScaleLineA = (byte)num;
+            AppConfig.RTFTimeScaleLineA = (byte)((100.0 - sldSettingsTextRTFTimelineTrans.Value) / 100.0 * 255.0);
             ApplyAppConfig_RTFTimeline();
             SetRTFTimeScaleLineProperties();
-            ((UIElement)sldSettingsTextRTFTimelineTrans).IsEnabled = true;
+            sldSettingsTextRTFTimelineTrans.IsEnabled = true;
         }
     }
 
     private void btnRTFTimelineColor_Click(object sender, RoutedEventArgs e)
     {
-        Color color = (((Control)btnRTFTimelineColor).Background as SolidColorBrush).Color;
+        Color color = (btnRTFTimelineColor.Background as SolidColorBrush).Color;
         dorrivioColorPicker1 = new dorrivioColorPicker(color);
-        ((Window)dorrivioColorPicker1).ShowDialog();
-        if (((Window)dorrivioColorPicker1).DialogResult == true)
+        dorrivioColorPicker1.ShowDialog();
+        if (dorrivioColorPicker1.DialogResult == true)
         {
             AppConfig.RTFTimeScaleLineR = dorrivioColorPicker1.Color1.R;
             AppConfig.RTFTimeScaleLineG = dorrivioColorPicker1.Color1.G;
@@ -192,9 +189,9 @@ public partial class dorrivioWinEditMain : Window
         else if (e.Key == Key.Return)
         {
             MessageBox.Show("Valid Input Range: 1-" + AppConfig.MaxFontHeight.ToString("0"));
-            ((UIElement)txtSettingsCurrentTextLineWidth).IsEnabled = false;
+            txtSettingsCurrentTextLineWidth.IsEnabled = false;
             txtSettingsCurrentTextLineWidth.Text = AppConfig.RTFCurrentTextLineWidth.ToString("0.0");
-            ((UIElement)txtSettingsCurrentTextLineWidth).IsEnabled = true;
+            txtSettingsCurrentTextLineWidth.IsEnabled = true;
         }
     }
 
@@ -202,25 +199,24 @@ public partial class dorrivioWinEditMain : Window
     {
         // Disabled during the update so a nested ValueChanged does not apply the value a second
         // time.
-        if (((UIElement)sldSettingsRTFCurrentTextLineTrans).IsEnabled)
+        if (sldSettingsRTFCurrentTextLineTrans.IsEnabled)
         {
-            ((UIElement)sldSettingsRTFCurrentTextLineTrans).IsEnabled = false;
+            sldSettingsRTFCurrentTextLineTrans.IsEnabled = false;
             // Same inversion as the timeline slider: transparency 0..100 maps to alpha 255..0,
             // truncated by the byte cast, so 50 stores 127.
-            double num = (100.0 - ((RangeBase)sldSettingsRTFCurrentTextLineTrans).Value) / 100.0 * 255.0;
-            AppConfig.RTFCurrentTextLineA = (byte)num;
+            AppConfig.RTFCurrentTextLineA = (byte)((100.0 - sldSettingsRTFCurrentTextLineTrans.Value) / 100.0 * 255.0);
             ApplyAppConfig_RTFCurrentTextLine();
             SetRTFCurrentTextLineProperties();
-            ((UIElement)sldSettingsRTFCurrentTextLineTrans).IsEnabled = true;
+            sldSettingsRTFCurrentTextLineTrans.IsEnabled = true;
         }
     }
 
     private void btnRTFCurrentTextLineColor_Click(object sender, RoutedEventArgs e)
     {
-        Color color = (((Control)btnRTFCurrentTextLineColor).Background as SolidColorBrush).Color;
+        Color color = (btnRTFCurrentTextLineColor.Background as SolidColorBrush).Color;
         dorrivioColorPicker1 = new dorrivioColorPicker(color);
-        ((Window)dorrivioColorPicker1).ShowDialog();
-        if (((Window)dorrivioColorPicker1).DialogResult == true)
+        dorrivioColorPicker1.ShowDialog();
+        if (dorrivioColorPicker1.DialogResult == true)
         {
             AppConfig.RTFCurrentTextLineR = dorrivioColorPicker1.Color1.R;
             AppConfig.RTFCurrentTextLineG = dorrivioColorPicker1.Color1.G;
@@ -236,15 +232,14 @@ public partial class dorrivioWinEditMain : Window
     /// </summary>
     private void sldSettingsTextTargetScrollPos_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
     {
-        ((UIElement)sldSettingsTextTargetScrollPos).IsEnabled = false;
+        sldSettingsTextTargetScrollPos.IsEnabled = false;
         // The slider works in percent and the config stores a factor, so 75 on the slider is saved
         // as 0.75.
-        double rTFScrollToScaleFactor = ((RangeBase)sldSettingsTextTargetScrollPos).Value / 100.0;
-        AppConfig.RTFScrollToScaleFactor = rTFScrollToScaleFactor;
+        AppConfig.RTFScrollToScaleFactor = sldSettingsTextTargetScrollPos.Value / 100.0;
         ApplyAppConfig_RTFTargetScrollPos();
         ScrollRTFToKeyFrameTarget();
         UpdateRTFOverlay();
-        ((UIElement)sldSettingsTextTargetScrollPos).IsEnabled = true;
+        sldSettingsTextTargetScrollPos.IsEnabled = true;
     }
 
     private void btnSettingsDefaultTextTargetScrollPos_Click(object sender, RoutedEventArgs e)
@@ -273,9 +268,9 @@ public partial class dorrivioWinEditMain : Window
         else if (e.Key == Key.Return)
         {
             MessageBox.Show("Valid Input Range: 1-" + AppConfig.MaxFontHeight.ToString("0"));
-            ((UIElement)txtSettingsMinFontSize).IsEnabled = false;
+            txtSettingsMinFontSize.IsEnabled = false;
             txtSettingsMinFontSize.Text = AppConfig.MinFontHeight.ToString("0.0");
-            ((UIElement)txtSettingsMinFontSize).IsEnabled = true;
+            txtSettingsMinFontSize.IsEnabled = true;
         }
     }
 
@@ -298,9 +293,9 @@ public partial class dorrivioWinEditMain : Window
         {
             // The lower bound is shown with one decimal because MinFontHeight may be fractional.
             MessageBox.Show("Valid Input Range: " + AppConfig.MinFontHeight.ToString("0.0") + "-500");
-            ((UIElement)txtSettingsMaxFontSize).IsEnabled = false;
+            txtSettingsMaxFontSize.IsEnabled = false;
             txtSettingsMaxFontSize.Text = AppConfig.MaxFontHeight.ToString("0.0");
-            ((UIElement)txtSettingsMaxFontSize).IsEnabled = true;
+            txtSettingsMaxFontSize.IsEnabled = true;
         }
     }
 
@@ -323,9 +318,9 @@ public partial class dorrivioWinEditMain : Window
         if (!Directory.Exists(txtSettingsBTWUserFolder.Text))
         {
             MessageBox.Show("Folder does not exist");
-            ((UIElement)txtSettingsBTWUserFolder).IsEnabled = false;
+            txtSettingsBTWUserFolder.IsEnabled = false;
             txtSettingsBTWUserFolder.Text = AppConfig.BTWUserFolder;
-            ((UIElement)txtSettingsBTWUserFolder).IsEnabled = true;
+            txtSettingsBTWUserFolder.IsEnabled = true;
         }
         else
         {
@@ -340,9 +335,9 @@ public partial class dorrivioWinEditMain : Window
         if (!Directory.Exists(txtSettingsBTWUserFolder.Text))
         {
             MessageBox.Show("Folder does not exist");
-            ((UIElement)txtSettingsBTWUserFolder).IsEnabled = false;
+            txtSettingsBTWUserFolder.IsEnabled = false;
             txtSettingsBTWUserFolder.Text = AppConfig.BTWUserFolder;
-            ((UIElement)txtSettingsBTWUserFolder).IsEnabled = true;
+            txtSettingsBTWUserFolder.IsEnabled = true;
         }
         else
         {
@@ -359,9 +354,9 @@ public partial class dorrivioWinEditMain : Window
         if (!Directory.Exists(txtSettingsBTWUserSongsFolder.Text))
         {
             MessageBox.Show("Folder does not exist");
-            ((UIElement)txtSettingsBTWUserSongsFolder).IsEnabled = false;
+            txtSettingsBTWUserSongsFolder.IsEnabled = false;
             txtSettingsBTWUserSongsFolder.Text = AppConfig.BTWSongsFolder;
-            ((UIElement)txtSettingsBTWUserSongsFolder).IsEnabled = true;
+            txtSettingsBTWUserSongsFolder.IsEnabled = true;
         }
         else
         {
@@ -374,9 +369,9 @@ public partial class dorrivioWinEditMain : Window
         if (!Directory.Exists(txtSettingsBTWUserSongsFolder.Text))
         {
             MessageBox.Show("Folder does not exist");
-            ((UIElement)txtSettingsBTWUserSongsFolder).IsEnabled = false;
+            txtSettingsBTWUserSongsFolder.IsEnabled = false;
             txtSettingsBTWUserSongsFolder.Text = AppConfig.BTWSongsFolder;
-            ((UIElement)txtSettingsBTWUserSongsFolder).IsEnabled = true;
+            txtSettingsBTWUserSongsFolder.IsEnabled = true;
         }
         else
         {
@@ -393,9 +388,9 @@ public partial class dorrivioWinEditMain : Window
         if (!Directory.Exists(txtSettingsBTWUserAudioFolder.Text))
         {
             MessageBox.Show("Folder does not exist");
-            ((UIElement)txtSettingsBTWUserAudioFolder).IsEnabled = false;
+            txtSettingsBTWUserAudioFolder.IsEnabled = false;
             txtSettingsBTWUserAudioFolder.Text = AppConfig.BTWAudioFilesFolder;
-            ((UIElement)txtSettingsBTWUserAudioFolder).IsEnabled = true;
+            txtSettingsBTWUserAudioFolder.IsEnabled = true;
         }
         else
         {
@@ -408,9 +403,9 @@ public partial class dorrivioWinEditMain : Window
         if (!Directory.Exists(txtSettingsBTWUserAudioFolder.Text))
         {
             MessageBox.Show("Folder does not exist");
-            ((UIElement)txtSettingsBTWUserAudioFolder).IsEnabled = false;
+            txtSettingsBTWUserAudioFolder.IsEnabled = false;
             txtSettingsBTWUserAudioFolder.Text = AppConfig.BTWAudioFilesFolder;
-            ((UIElement)txtSettingsBTWUserAudioFolder).IsEnabled = true;
+            txtSettingsBTWUserAudioFolder.IsEnabled = true;
         }
         else
         {
@@ -427,9 +422,9 @@ public partial class dorrivioWinEditMain : Window
         if (!Directory.Exists(txtSettingsBTWUserTextFolder.Text))
         {
             MessageBox.Show("Folder does not exist");
-            ((UIElement)txtSettingsBTWUserTextFolder).IsEnabled = false;
+            txtSettingsBTWUserTextFolder.IsEnabled = false;
             txtSettingsBTWUserTextFolder.Text = AppConfig.BTWTextFilesFolder;
-            ((UIElement)txtSettingsBTWUserTextFolder).IsEnabled = true;
+            txtSettingsBTWUserTextFolder.IsEnabled = true;
         }
         else
         {
@@ -442,9 +437,9 @@ public partial class dorrivioWinEditMain : Window
         if (!Directory.Exists(txtSettingsBTWUserTextFolder.Text))
         {
             MessageBox.Show("Folder does not exist");
-            ((UIElement)txtSettingsBTWUserTextFolder).IsEnabled = false;
+            txtSettingsBTWUserTextFolder.IsEnabled = false;
             txtSettingsBTWUserTextFolder.Text = AppConfig.BTWTextFilesFolder;
-            ((UIElement)txtSettingsBTWUserTextFolder).IsEnabled = true;
+            txtSettingsBTWUserTextFolder.IsEnabled = true;
         }
         else
         {
@@ -454,12 +449,12 @@ public partial class dorrivioWinEditMain : Window
 
     private void btnSetBTWUserFolder_Click(object sender, RoutedEventArgs e)
     {
-        OpenFolderDialog val = new OpenFolderDialog();
-        val.InitialDirectory = AppConfig.BTWUserFolder;
-        val.Title = "Select Folder";
-        if (((CommonDialog)val).ShowDialog() == true)
+        OpenFolderDialog openFolderDialog = new OpenFolderDialog();
+        openFolderDialog.InitialDirectory = AppConfig.BTWUserFolder;
+        openFolderDialog.Title = "Select Folder";
+        if (openFolderDialog.ShowDialog() == true)
         {
-            AppConfig.SetBTWUserFolder(val.FolderName);
+            AppConfig.SetBTWUserFolder(openFolderDialog.FolderName);
             ApplyAppConfig_UserFileFolders();
         }
     }
@@ -477,7 +472,7 @@ public partial class dorrivioWinEditMain : Window
         {
             return;
         }
-        int selectedIndex = ((Selector)dtgSetlist).SelectedIndex;
+        int selectedIndex = dtgSetlist.SelectedIndex;
         if (selectedIndex < 0)
         {
             return;
@@ -538,11 +533,11 @@ public partial class dorrivioWinEditMain : Window
             updateSongInfo_All();
             SongSaveNeeded(bSaveNeeded: false);
             undoMode = dorrivioUndoMode.None;
-            ((HeaderedItemsControl)mnuUndo).Header = "Undo";
-            ((UIElement)mnuUndo).IsEnabled = false;
+            mnuUndo.Header = "Undo";
+            mnuUndo.IsEnabled = false;
             if (playbackReady)
             {
-                ((UIElement)expWaveform).Focus();
+                expWaveform.Focus();
             }
             if (bDMXon())
             {
@@ -557,14 +552,14 @@ public partial class dorrivioWinEditMain : Window
     {
         if (dorrivioSetlist1.NumSongs >= 1)
         {
-            int num = ((Selector)dtgSetlist).SelectedIndex;
+            int iIndex = dtgSetlist.SelectedIndex;
             // Selection stops at the last song rather than wrapping. At the end the same song is
             // loaded again.
-            if (num < dorrivioSetlist1.NumSongs - 1)
+            if (iIndex < dorrivioSetlist1.NumSongs - 1)
             {
-                num++;
+                iIndex++;
             }
-            ((Selector)dtgSetlist).SelectedIndex = num;
+            dtgSetlist.SelectedIndex = iIndex;
             loadSelectedSetlistSong();
         }
     }
@@ -573,21 +568,21 @@ public partial class dorrivioWinEditMain : Window
     {
         if (dorrivioSetlist1.NumSongs >= 1)
         {
-            int num = ((Selector)dtgSetlist).SelectedIndex;
+            int iIndex = dtgSetlist.SelectedIndex;
             // Stops at the first song. With no selection (-1) the index stays -1 and the load
             // below returns without doing anything.
-            if (num > 0)
+            if (iIndex > 0)
             {
-                num--;
+                iIndex--;
             }
-            ((Selector)dtgSetlist).SelectedIndex = num;
+            dtgSetlist.SelectedIndex = iIndex;
             loadSelectedSetlistSong();
         }
     }
 
     private void chkSetlistAutoFitText_Click(object sender, RoutedEventArgs e)
     {
-        if (((ToggleButton)chkSetlistAutoFitText).IsChecked == true)
+        if (chkSetlistAutoFitText.IsChecked == true)
         {
             dorrivioSetlist1.AutoFitTextToWidth = true;
         }
@@ -599,7 +594,7 @@ public partial class dorrivioWinEditMain : Window
 
     private void chkSetlistInvertTextColors_Click(object sender, RoutedEventArgs e)
     {
-        if (((ToggleButton)chkSetlistInvertTextColors).IsChecked == true)
+        if (chkSetlistInvertTextColors.IsChecked == true)
         {
             dorrivioSetlist1.InvertTextColors = true;
         }
@@ -656,27 +651,27 @@ public partial class dorrivioWinEditMain : Window
         }
         // Start in the current set list's folder with its name. Otherwise use the user folder,
         // then the application folder, and name the file after the set list.
-        OpenFileDialog val = new OpenFileDialog();
-        val.Filter = "BTW Setlist files (*.bsl)|*.bsl";
+        OpenFileDialog openFileDialog = new OpenFileDialog();
+        openFileDialog.Filter = dorrivioBTWConstants.BTWSetlistFileExtFilter;
         try
         {
             if (File.Exists(dorrivioSetlist1.SetlistFilename))
             {
-                val.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory!.FullName;
+                openFileDialog.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory!.FullName;
                 string Filename = Path.GetFileNameWithoutExtension(dorrivioSetlist1.SetlistFilename);
-                val.FileName = Filename + ".bsl";
+                openFileDialog.FileName = Filename + dorrivioBTWConstants.BTWSetlistFileExt;
             }
             else
             {
                 if (Directory.Exists(AppConfig.BTWUserFolder))
                 {
-                    val.InitialDirectory = AppConfig.BTWUserFolder;
+                    openFileDialog.InitialDirectory = AppConfig.BTWUserFolder;
                 }
                 else
                 {
-                    val.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                    openFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 }
-                val.FileName = dorrivioSetlist1.SetlistName + ".bsl";
+                openFileDialog.FileName = dorrivioSetlist1.SetlistName + dorrivioBTWConstants.BTWSetlistFileExt;
             }
         }
         catch (Exception ex2)
@@ -685,13 +680,13 @@ public partial class dorrivioWinEditMain : Window
         }
         // State is reset only when a file is chosen and parses. A failed parse has already
         // replaced dorrivioSetlist1 with an empty list inside loadSetlistFile.
-        if (((CommonDialog)val).ShowDialog() == true && loadSetlistFile(((FileDialog)val).FileName))
+        if (openFileDialog.ShowDialog() == true && loadSetlistFile(openFileDialog.FileName))
         {
             ReloadSetlist_All();
             SetlistSaveNeeded(bSaveNeeded: false);
             undoMode = dorrivioUndoMode.None;
-            ((HeaderedItemsControl)mnuUndo).Header = "Undo";
-            ((UIElement)mnuUndo).IsEnabled = false;
+            mnuUndo.Header = "Undo";
+            mnuUndo.IsEnabled = false;
             // A list that still has the default name takes its title from the file it was loaded
             // from, when one can be read.
             if (dorrivioSetlist1.SetlistName == "New Setlist")
@@ -700,9 +695,9 @@ public partial class dorrivioWinEditMain : Window
                 if (SetlistTitle != "")
                 {
                     dorrivioSetlist1.SetlistName = SetlistTitle;
-                    ((UIElement)txtSetlistName).IsEnabled = false;
+                    txtSetlistName.IsEnabled = false;
                     txtSetlistName.Text = dorrivioSetlist1.SetlistName;
-                    ((UIElement)txtSetlistName).IsEnabled = true;
+                    txtSetlistName.IsEnabled = true;
                 }
             }
             updateFilePaths();
@@ -763,27 +758,26 @@ public partial class dorrivioWinEditMain : Window
         {
             saveSetlistAs();
         }
-        ((UIElement)txtSetlistName).IsEnabled = false;
+        txtSetlistName.IsEnabled = false;
         txtSetlistName.Text = dorrivioSetlist1.SetlistName;
-        ((UIElement)txtSetlistName).IsEnabled = true;
+        txtSetlistName.IsEnabled = true;
         updateFilePaths();
     }
 
     private void saveSetlistAs()
     {
-        SaveFileDialog val = new SaveFileDialog();
-        string text2 = (val.Filter = "BTW Setlist files (*.bsl)|*.bsl");
-        val.Filter = text2 + "|All files (*.*)|*.*";
-        val.FilterIndex = 1;
-        val.OverwritePrompt = true;
-        val.Title = "Save Setlist...";
+        SaveFileDialog saveFileDialog = new SaveFileDialog();
+        saveFileDialog.Filter = dorrivioBTWConstants.BTWSetlistFileExtFilter + "|All files (*.*)|*.*";
+        saveFileDialog.FilterIndex = 1;
+        saveFileDialog.OverwritePrompt = true;
+        saveFileDialog.Title = "Save Setlist...";
         if (File.Exists(dorrivioSetlist1.SetlistFilename))
         {
             try
             {
-                val.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory!.FullName;
+                saveFileDialog.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory!.FullName;
                 string Filename = Path.GetFileNameWithoutExtension(dorrivioSetlist1.SetlistFilename);
-                val.FileName = Filename + ".bsl";
+                saveFileDialog.FileName = Filename + dorrivioBTWConstants.BTWSetlistFileExt;
             }
             catch (Exception ex2)
             {
@@ -792,11 +786,11 @@ public partial class dorrivioWinEditMain : Window
         }
         else if (Directory.Exists(AppConfig.BTWUserFolder))
         {
-            val.InitialDirectory = AppConfig.BTWUserFolder;
+            saveFileDialog.InitialDirectory = AppConfig.BTWUserFolder;
         }
         else
         {
-            val.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            saveFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
         }
         // The name from the box, including any trailing '*', is stored as the set list name here,
         // even if the dialog is then cancelled.
@@ -812,22 +806,21 @@ public partial class dorrivioWinEditMain : Window
         {
             Filename2 = txtSetlistName.Text.Substring(0, txtSetlistName.Text.Length - 1);
         }
-        val.FileName = Filename2 + ".bsl";
-        bool? flag = ((CommonDialog)val).ShowDialog();
-        if (!flag.GetValueOrDefault())
+        saveFileDialog.FileName = Filename2 + dorrivioBTWConstants.BTWSetlistFileExt;
+        if (saveFileDialog.ShowDialog() != true)
         {
             return;
         }
-        string filename = ((FileDialog)val).FileName;
+        string filename = saveFileDialog.FileName;
         saveSetlist(filename);
         // After a save the title read back from the file replaces the name, if one is returned.
         string setlistTitle = getSetlistTitle(filename);
         if (setlistTitle != "")
         {
             dorrivioSetlist1.SetlistName = setlistTitle;
-            ((UIElement)txtSetlistName).IsEnabled = false;
+            txtSetlistName.IsEnabled = false;
             txtSetlistName.Text = dorrivioSetlist1.SetlistName;
-            ((UIElement)txtSetlistName).IsEnabled = true;
+            txtSetlistName.IsEnabled = true;
         }
     }
 
@@ -849,8 +842,8 @@ public partial class dorrivioWinEditMain : Window
         // set-list change can be undone.
         setlistUndo = new dorrivioSetlist(dorrivioSetlist1);
         undoMode = dorrivioUndoMode.Setlist;
-        ((HeaderedItemsControl)mnuUndo).Header = "Undo Set List Change";
-        ((UIElement)mnuUndo).IsEnabled = true;
+        mnuUndo.Header = "Undo Set List Change";
+        mnuUndo.IsEnabled = true;
         dorrivioSetlist1 = setList;
         ReloadSetlist_All();
         // Any change made through here marks the set list as needing a save.

@@ -63,7 +63,7 @@ namespace BackingTrackWorkstation
         private void saveBTWSongAs()
         {
             SaveFileDialog sf = new SaveFileDialog();
-            var sFilter = "BTW Song files (*.bts)|*.bts";
+            var sFilter = dorrivioBTWConstants.BTWSongFileExtFilter;
             sFilter += "|All files (*.*)|*.*";
             sf.Filter = sFilter;
             sf.FilterIndex = 1;
@@ -78,7 +78,7 @@ namespace BackingTrackWorkstation
                 {
                     sf.InitialDirectory = new FileInfo(dorrivioSong1.SongDataFilename).Directory.FullName;
                     var song_name = Path.GetFileNameWithoutExtension(dorrivioSong1.SongDataFilename);
-                    sf.FileName = song_name + ".bts";
+                    sf.FileName = song_name + dorrivioBTWConstants.BTWSongFileExt;
                 }
                 catch (Exception exception)
                 {
@@ -97,7 +97,7 @@ namespace BackingTrackWorkstation
                     sf.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 }
                     
-                sf.FileName = dorrivioSong1.SongName + ".bts";
+                sf.FileName = dorrivioSong1.SongName + dorrivioBTWConstants.BTWSongFileExt;
             }
 
             if (sf.ShowDialog() == true)
@@ -308,7 +308,7 @@ namespace BackingTrackWorkstation
 
 
             OpenFileDialog of = new OpenFileDialog();
-            of.Filter = "BTW Song files (*.bts)|*.bts";
+            of.Filter = dorrivioBTWConstants.BTWSongFileExtFilter;
 
 
             try
@@ -319,7 +319,7 @@ namespace BackingTrackWorkstation
                 {
                     of.InitialDirectory = new FileInfo(dorrivioSong1.SongDataFilename).Directory.FullName;
                     var song_name = Path.GetFileNameWithoutExtension(dorrivioSong1.SongDataFilename);
-                    of.FileName = song_name + ".bts";
+                    of.FileName = song_name + dorrivioBTWConstants.BTWSongFileExt;
                 }
                 else
                 {
@@ -333,7 +333,7 @@ namespace BackingTrackWorkstation
                         of.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     }
 
-                    of.FileName = dorrivioSong1.SongName + ".bts";
+                    of.FileName = dorrivioSong1.SongName + dorrivioBTWConstants.BTWSongFileExt;
 
                 }
             }
