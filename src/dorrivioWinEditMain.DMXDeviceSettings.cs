@@ -332,7 +332,7 @@ namespace BackingTrackWorkstation
 
             SaveFileDialog dlg = new SaveFileDialog();
 
-            string sFilter = ("DMX Device Settings files (*.dds)|*.dds");
+            string sFilter = dorrivioBTWConstants.DMXDeviceSettingsFileExtFilter;
             {
                 sFilter += "|All files (*.*)|*.*";
             }
@@ -350,7 +350,7 @@ namespace BackingTrackWorkstation
                     // device type as the file name. A path error is only reported, and the dialog
                     // still opens.
                     dlg.InitialDirectory = new FileInfo(AppConfig.DMX.DMXDevice[iSelectedDevice].sSettingsFilename).Directory.FullName;
-                    dlg.FileName = AppConfig.DMX.DMXDevice[iSelectedDevice].sType + ".dds";
+                    dlg.FileName = AppConfig.DMX.DMXDevice[iSelectedDevice].sType + dorrivioBTWConstants.DMXDeviceSettingsFileExt;
                 }
                 catch (Exception ex)
                 {
@@ -369,7 +369,7 @@ namespace BackingTrackWorkstation
                 }
                 // With no existing file, the stored settings name itself is offered, with .dds
                 // added.
-                dlg.FileName = AppConfig.DMX.DMXDevice[iSelectedDevice].sSettingsFilename + ".dds";
+                dlg.FileName = AppConfig.DMX.DMXDevice[iSelectedDevice].sSettingsFilename + dorrivioBTWConstants.DMXDeviceSettingsFileExt;
             }
 
             bool? Result = dlg.ShowDialog();
@@ -427,7 +427,7 @@ namespace BackingTrackWorkstation
             OpenFileDialog dlg = new OpenFileDialog();
 
             // Set filter for file extension and default file extension 
-            string sFilter = ("DMX Device Settings files (*.dds)|*.dds");
+            string sFilter = dorrivioBTWConstants.DMXDeviceSettingsFileExtFilter;
             {
                 sFilter += "|All files (*.*)|*.*";
             }
@@ -461,7 +461,7 @@ namespace BackingTrackWorkstation
                 {
                     dlg.InitialDirectory = new FileInfo(AppConfig.DMX.DMXDevice[iSelectedDevice].sSettingsFilename).Directory.FullName;
                     string sTmpFilename = Path.GetFileNameWithoutExtension(AppConfig.DMX.DMXDevice[iSelectedDevice].sSettingsFilename);
-                    dlg.FileName = sTmpFilename + ".dds";
+                    dlg.FileName = sTmpFilename + dorrivioBTWConstants.DMXDeviceSettingsFileExt;
                 }
                 else
                 {
@@ -473,7 +473,7 @@ namespace BackingTrackWorkstation
                     {
                         dlg.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     }
-                    dlg.FileName = AppConfig.DMX.DMXDevice[iSelectedDevice].sSettingsFilename + ".dds";
+                    dlg.FileName = AppConfig.DMX.DMXDevice[iSelectedDevice].sSettingsFilename + dorrivioBTWConstants.DMXDeviceSettingsFileExt;
                 }
             }
             catch (Exception ex)
@@ -584,7 +584,7 @@ namespace BackingTrackWorkstation
 
             SaveFileDialog dlg = new SaveFileDialog();
 
-            string sFilter = ("DMX Device Preset files (*.dps)|*.dps");
+            string sFilter = dorrivioBTWConstants.DMXPresetFileExtFilter;
             {
                 sFilter += "|All files (*.*)|*.*";
             }
@@ -599,7 +599,7 @@ namespace BackingTrackWorkstation
                 {
                     dlg.InitialDirectory = new FileInfo(dorrivioDMXScene1.Preset[iSelectedDevice].sFilename).Directory.FullName;
                     string sTmpFilename = dorrivioDMXScene1.Preset[iSelectedDevice].sFilename;
-                    dlg.FileName = sTmpFilename + ".dps";
+                    dlg.FileName = sTmpFilename + dorrivioBTWConstants.DMXPresetFileExt;
                 }
                 catch (Exception ex)
                 {
@@ -616,14 +616,14 @@ namespace BackingTrackWorkstation
                 {
                     dlg.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 }
-                dlg.FileName = dorrivioDMXScene1.Preset[iSelectedDevice].sFilename + ".dps";
+                dlg.FileName = dorrivioDMXScene1.Preset[iSelectedDevice].sFilename + dorrivioBTWConstants.DMXPresetFileExt;
             }
 
             // The suggested name is "<type>_<preset name>.dps", or "<type>__NewPreset.dps" when
             // the preset has no name. This overrides the FileName set above.
             string sNamePart = "_NewPreset";
             if (dorrivioDMXScene1.Preset[iSelectedDevice].sName != "") sNamePart = dorrivioDMXScene1.Preset[iSelectedDevice].sName;
-            dlg.FileName = AppConfig.DMX.DMXDevice[iSelectedDevice].sType + "_" + sNamePart + ".dps";
+            dlg.FileName = AppConfig.DMX.DMXDevice[iSelectedDevice].sType + "_" + sNamePart + dorrivioBTWConstants.DMXPresetFileExt;
 
             bool? Result = dlg.ShowDialog();
             if (Result != true)
@@ -672,7 +672,7 @@ namespace BackingTrackWorkstation
             OpenFileDialog dlg = new OpenFileDialog();
 
             // Set filter for file extension and default file extension 
-            string sFilter = ("DMX Device Preset files (*.dps)|*.dps");
+            string sFilter = dorrivioBTWConstants.DMXPresetFileExtFilter;
             {
                 sFilter += "|All files (*.*)|*.*";
             }
@@ -688,7 +688,7 @@ namespace BackingTrackWorkstation
                 {
                     dlg.InitialDirectory = new FileInfo(dorrivioDMXScene1.Preset[iSelectedDevice].sFilename).Directory.FullName;
                     string sTmpFilename = Path.GetFileNameWithoutExtension(dorrivioDMXScene1.Preset[iSelectedDevice].sFilename);
-                    dlg.FileName = sTmpFilename + ".dps";
+                    dlg.FileName = sTmpFilename + dorrivioBTWConstants.DMXPresetFileExt;
                 }
                 else
                 {
@@ -700,7 +700,7 @@ namespace BackingTrackWorkstation
                     {
                         dlg.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     }
-                    dlg.FileName = dorrivioDMXScene1.Preset[iSelectedDevice].sFilename + ".dps";
+                    dlg.FileName = dorrivioDMXScene1.Preset[iSelectedDevice].sFilename + dorrivioBTWConstants.DMXPresetFileExt;
                 }
             }
             catch (Exception ex)
@@ -771,15 +771,15 @@ namespace BackingTrackWorkstation
             // is read, so a bad channel setting cannot index past the array.
             if (AppConfig.DMX.DMXDevice[iDeviceIndex].iRChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
             {
-                tmpColor.R = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iRChannel];
+                tmpColor.R = dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iRChannel];
             }
             if (AppConfig.DMX.DMXDevice[iDeviceIndex].iGChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
             {
-                tmpColor.G = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iGChannel];
+                tmpColor.G = dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iGChannel];
             }
             if (AppConfig.DMX.DMXDevice[iDeviceIndex].iBChannel < AppConfig.DMX.DMXDevice[iDeviceIndex].iNumChannels)
             {
-                tmpColor.B = (byte)dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iBChannel];
+                tmpColor.B = dorrivioDMXScene1.Preset[iDeviceIndex].DMXValue[AppConfig.DMX.DMXDevice[iDeviceIndex].iBChannel];
             }
             return tmpColor;
         }

@@ -55,7 +55,7 @@ namespace BackingTrackWorkstation
 
                 // One beat step in seconds at the song tempo. It is converted to pixels the same
                 // way as the start time, so markers land on the same scale as the cursor.
-                double dDMXKeyFrameBeatSeconds = dorrivioSong1.DMXKeyFrameList.KeyFrames[i].DMXSequence.SceneLength.GetBeatSeconds((double)dorrivioSong1.Tempo);
+                double dDMXKeyFrameBeatSeconds = dorrivioSong1.DMXKeyFrameList.KeyFrames[i].DMXSequence.SceneLength.GetBeatSeconds(dorrivioSong1.Tempo);
                 double xBeat = (dDMXKeyFrameBeatSeconds / tsAudioLength.TotalSeconds) * (imgWaveform.ActualWidth * audioWaveformXScale);
 
                 // The last key frame runs to the end of the audio. Every other one runs until the
@@ -117,7 +117,7 @@ namespace BackingTrackWorkstation
         {
             int iSteps;
             // The cast to int truncates toward zero, so a partial final beat is not counted.
-            iSteps = (int)((seqEndTime.TotalSeconds - dorrivioDMXSeq1.StartTime.TotalSeconds) / dorrivioDMXSeq1.SceneLength.GetBeatSeconds((double)dorrivioSong1.Tempo));
+            iSteps = (int)((seqEndTime.TotalSeconds - dorrivioDMXSeq1.StartTime.TotalSeconds) / dorrivioDMXSeq1.SceneLength.GetBeatSeconds(dorrivioSong1.Tempo));
             iSteps = iSteps + 1;
 
             if (dorrivioDMXSeq1.bRepeat == false && dorrivioDMXSeq1.iNumScenes < iSteps)
@@ -634,7 +634,7 @@ namespace BackingTrackWorkstation
 
             OpenFileDialog dlg = new OpenFileDialog();
 
-            string sFilters = "DMX Sequence files (*.dsq)|*.dsq";
+            string sFilters = dorrivioBTWConstants.DMXSequenceFileExtFilter;
             sFilters += "|All files (*.*)|*.*";
             dlg.Filter = sFilters;
             dlg.FilterIndex = 1;
@@ -647,7 +647,7 @@ namespace BackingTrackWorkstation
                 {
                     dlg.InitialDirectory = (new FileInfo(dorrivioDMXKeyframe1.DMXSequence.sFilename)).Directory.FullName;
                     string sBaseFile = System.IO.Path.GetFileNameWithoutExtension(dorrivioDMXKeyframe1.DMXSequence.sFilename);
-                    dlg.FileName = sBaseFile + ".dsq";
+                    dlg.FileName = sBaseFile + dorrivioBTWConstants.DMXSequenceFileExt;
 
                 }
                 catch (Exception E)

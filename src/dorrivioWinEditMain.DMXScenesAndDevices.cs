@@ -13,7 +13,7 @@ namespace BackingTrackWorkstation
         {
             SaveFileDialog sfd = new SaveFileDialog();
 
-            string strFilter = "DMX Scene files (*.dsn)|*.dsn";
+            string strFilter = dorrivioBTWConstants.DMXSceneFileExtFilter;
             strFilter += "|All files (*.*)|*.*";
 
             sfd.Filter = strFilter;
@@ -29,7 +29,7 @@ namespace BackingTrackWorkstation
                 {
                     sfd.InitialDirectory = new FileInfo(dorrivioDMXScene1.sFilename).Directory.FullName;
                     string s = dorrivioDMXScene1.sName;
-                    sfd.FileName = s + ".dsn";
+                    sfd.FileName = s + dorrivioBTWConstants.DMXSceneFileExt;
                 }
                 catch (Exception ex)
                 {
@@ -58,7 +58,7 @@ namespace BackingTrackWorkstation
             }
             // This replaces the file name set above from the scene's existing file, leaving only
             // that file's folder in use.
-            sfd.FileName = sSceneName + ".dsn";
+            sfd.FileName = sSceneName + dorrivioBTWConstants.DMXSceneFileExt;
 
             var bResult = sfd.ShowDialog();
             if (bResult != true)
@@ -103,7 +103,7 @@ namespace BackingTrackWorkstation
 
             OpenFileDialog ofd = new OpenFileDialog();
 
-            string strFilter = "DMX Scene files (*.dsn)|*.dsn";
+            string strFilter = dorrivioBTWConstants.DMXSceneFileExtFilter;
             strFilter += "|All files (*.*)|*.*";
 
             ofd.Filter = strFilter;
@@ -116,7 +116,7 @@ namespace BackingTrackWorkstation
                 {
                     ofd.InitialDirectory = new FileInfo(dorrivioDMXScene1.sFilename).Directory.FullName;
                     string s = Path.GetFileNameWithoutExtension(dorrivioDMXScene1.sFilename);
-                    ofd.FileName = s + ".dsn";
+                    ofd.FileName = s + dorrivioBTWConstants.DMXSceneFileExt;
                 }
                 else
                 {
@@ -128,7 +128,7 @@ namespace BackingTrackWorkstation
                     {
                         ofd.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     }
-                    ofd.FileName = dorrivioDMXScene1.sFilename + ".dsn";
+                    ofd.FileName = dorrivioDMXScene1.sFilename + dorrivioBTWConstants.DMXSceneFileExt;
                 }
             }
             catch (Exception ex)

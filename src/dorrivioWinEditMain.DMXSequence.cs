@@ -24,7 +24,7 @@ namespace BackingTrackWorkstation
             Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
             // Filter to include DMX sequence files and all other files
 
-            string f = "DMX Sequence files (*.dsq)|*.dsq";
+            string f = dorrivioBTWConstants.DMXSequenceFileExtFilter;
             f += "|All files (*.*)|*.*";
             saveFileDialog.Filter = f;
             saveFileDialog.FilterIndex = 1;                 // index is 1-based
@@ -37,7 +37,7 @@ namespace BackingTrackWorkstation
                 {
                     saveFileDialog.InitialDirectory = new System.IO.FileInfo(dorrivioDMXSeq1.sFilename).Directory.FullName;
                     string vtFilename = dorrivioDMXSeq1.sName;
-                    saveFileDialog.FileName = vtFilename + ".dsq";
+                    saveFileDialog.FileName = vtFilename + dorrivioBTWConstants.DMXSequenceFileExt;
                 }
 
                 catch (Exception e)
@@ -53,7 +53,7 @@ namespace BackingTrackWorkstation
                 saveFileDialog.InitialDirectory = AppConfig.BTWDMXSequenceFolder;
 
                 string vtFilename = dorrivioDMXSeq1.sName;
-                saveFileDialog.FileName = vtFilename + ".dsq";
+                saveFileDialog.FileName = vtFilename + dorrivioBTWConstants.DMXSequenceFileExt;
             }
 
             string fileInfoName = "NewSequence";
@@ -74,7 +74,7 @@ namespace BackingTrackWorkstation
             }
             // This overrides the FileName set in the branches above, so the suggested name always
             // comes from the name logic, not from the stored file.
-            saveFileDialog.FileName = fileInfoName + ".dsq";
+            saveFileDialog.FileName = fileInfoName + dorrivioBTWConstants.DMXSequenceFileExt;
 
             // Process presentation dialog box and retrieve filename selected
             // Note: in WPF, Show method returns nullable bool? instead of bool as with WinForms
@@ -211,7 +211,7 @@ namespace BackingTrackWorkstation
 
             // select DMX Scene file
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
-            string f = "DMX Scene files (*.dsn)|*.dsn";
+            string f = dorrivioBTWConstants.DMXSceneFileExtFilter;
             f += "|All files (*.*)|*.*";
             openFileDialog.Filter = f;
             openFileDialog.FilterIndex = 1;                 // index is 1-based
@@ -795,7 +795,7 @@ namespace BackingTrackWorkstation
         private bool loadSequence()
         {
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
-            string f = "DMX Sequence files (*.dsq)|*.dsq";
+            string f = dorrivioBTWConstants.DMXSequenceFileExtFilter;
             f += "|All files (*.*)|*.*";
             openFileDialog.Filter = f;
             openFileDialog.FilterIndex = 1;                 // index is 1-based
@@ -809,7 +809,7 @@ namespace BackingTrackWorkstation
                 {
                     openFileDialog.InitialDirectory = new System.IO.FileInfo(dorrivioDMXKeyframe1.DMXSequence.sFilename).Directory.FullName;
                     string seqFilename = System.IO.Path.GetFileNameWithoutExtension(dorrivioDMXKeyframe1.DMXSequence.sFilename);
-                    openFileDialog.FileName = seqFilename + ".dsq";
+                    openFileDialog.FileName = seqFilename + dorrivioBTWConstants.DMXSequenceFileExt;
                 }
 
                 catch (Exception e1)
@@ -1129,7 +1129,7 @@ namespace BackingTrackWorkstation
         private void mnuLoadDMXSeq_Click(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
-            string f = "DMX Sequence files (*.dsq)|*.dsq";
+            string f = dorrivioBTWConstants.DMXSequenceFileExtFilter;
             f += "|All files (*.*)|*.*";
             openFileDialog.Filter = f;
             openFileDialog.FilterIndex = 1;

@@ -596,7 +596,7 @@ namespace BackingTrackWorkstation
         private void SaveVenueDMXSettingsAs()
         {
             var saveFileDialog = new SaveFileDialog();
-            string sFilter = "DMX Venue Settings files (*.dvu)|*.dvu";
+            string sFilter = dorrivioBTWConstants.DMXVenueSettingsFileExtFilter;
             sFilter = sFilter + "|All files (*.*)|*.*";
             saveFileDialog.Filter = sFilter;
             saveFileDialog.FilterIndex = 1;
@@ -608,7 +608,7 @@ namespace BackingTrackWorkstation
                 {
                     saveFileDialog.InitialDirectory = new FileInfo(AppConfig.DMX.sSettingsFilename).Directory.FullName;
                     string fName = Path.GetFileNameWithoutExtension(AppConfig.DMX.sSettingsFilename);
-                    saveFileDialog.FileName = fName + ".dvu";
+                    saveFileDialog.FileName = fName + dorrivioBTWConstants.DMXVenueSettingsFileExt;
                 }
                 catch (Exception ex)
                 {
@@ -624,7 +624,7 @@ namespace BackingTrackWorkstation
 
                 // Here sSettingsFilename names no existing file, so it is used only as a suggested
                 // file name.
-                saveFileDialog.FileName = AppConfig.DMX.sSettingsFilename + ".dvu";
+                saveFileDialog.FileName = AppConfig.DMX.sSettingsFilename + dorrivioBTWConstants.DMXVenueSettingsFileExt;
             }
             if (saveFileDialog.ShowDialog() == true)
             {
@@ -654,7 +654,7 @@ namespace BackingTrackWorkstation
         private void LoadVenueDMXSettings()
         {
             var openFileDialog = new OpenFileDialog();
-            string sFilter = "DMX Venue Settings files (*.dvu)|*.dvu";
+            string sFilter = dorrivioBTWConstants.DMXVenueSettingsFileExtFilter;
             sFilter = sFilter + "|All files (*.*)|*.*";
             openFileDialog.Filter = sFilter;
             openFileDialog.FilterIndex = 1;
@@ -667,7 +667,7 @@ namespace BackingTrackWorkstation
                 {
                     openFileDialog.InitialDirectory = new FileInfo(AppConfig.DMX.sSettingsFilename).Directory.FullName;
                     string fName = Path.GetFileNameWithoutExtension(AppConfig.DMX.sSettingsFilename);
-                    openFileDialog.FileName = fName + ".dvu";
+                    openFileDialog.FileName = fName + dorrivioBTWConstants.DMXVenueSettingsFileExt;
                 }
                 else
                 {
@@ -676,7 +676,7 @@ namespace BackingTrackWorkstation
                     else
                     { openFileDialog.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory; }
 
-                    openFileDialog.FileName = AppConfig.DMX.sSettingsFilename + ".dvu";
+                    openFileDialog.FileName = AppConfig.DMX.sSettingsFilename + dorrivioBTWConstants.DMXVenueSettingsFileExt;
                 }
             }
             catch (Exception ex)
