@@ -823,19 +823,19 @@ namespace BackingTrackWorkstation
         private void updateAutoAddedTextKeyFrames()
         {
 
-            FlowDocument vrftDoc;
+            FlowDocument rtfDocument;
 
 
             if (AppConfig.IsRTFPopOutWindowShownEM)
             {
-                vrftDoc= dorrivioWinEditRTFPopOut1.rtfBox1.Document;
+                rtfDocument= dorrivioWinEditRTFPopOut1.rtfBox1.Document;
             }
             else
             {
-                vrftDoc = rtfBox1.Document;
+                rtfDocument = rtfBox1.Document;
             }
 
-            if (vrftDoc.Blocks.Count < 2)
+            if (rtfDocument.Blocks.Count < 2)
             {
                 return;
             }
@@ -857,8 +857,8 @@ namespace BackingTrackWorkstation
             // the song length on the last line is created.
             if (dorrivioSong1.TextKeyFrameList.NumKeyFrames < 2)
             {
-                string tmpLineText =GetRTFLine(vrftDoc.Blocks.Count - 1);
-                dorrivioSong1.TextKeyFrameList.AddKeyFrame(new dorrivioTextKeyFrame(dorrivioSong1.SongLength, vrftDoc.Blocks.Count - 1, true, tmpLineText, false));
+                string tmpLineText =GetRTFLine(rtfDocument.Blocks.Count - 1);
+                dorrivioSong1.TextKeyFrameList.AddKeyFrame(new dorrivioTextKeyFrame(dorrivioSong1.SongLength, rtfDocument.Blocks.Count - 1, true, tmpLineText, false));
                 ResetTextKeyFrameList();
                 return;
             }
@@ -866,7 +866,7 @@ namespace BackingTrackWorkstation
 
             if (dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].IsAutoAddedKeyframe)
             {
-                dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineNumber = vrftDoc.Blocks.Count - 1;
+                dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineNumber = rtfDocument.Blocks.Count - 1;
                 dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].StartTime = dorrivioSong1.SongLength;
                 dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineText = GetRTFLine(dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineNumber);
             }

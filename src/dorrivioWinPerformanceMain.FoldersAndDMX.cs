@@ -1010,7 +1010,7 @@ namespace BackingTrackWorkstation
 
 
             // Set filter for file extension and default file extension
-            string filterString = "DMX Venue Settings files (*.dvu)|*.dvu";
+            string filterString = dorrivioBTWConstants.DMXVenueSettingsFileExtFilter;
             filterString += "|All files (*.*)|*.*";
 
             dialog.Filter = filterString;
@@ -1028,7 +1028,7 @@ namespace BackingTrackWorkstation
                 {
                     dialog.InitialDirectory = new FileInfo(AppConfig.DMX.sSettingsFilename).Directory!.FullName;
                     var filenameOnly = Path.GetFileNameWithoutExtension(AppConfig.DMX.sSettingsFilename);
-                    dialog.FileName = filenameOnly + ".dvu";
+                    dialog.FileName = filenameOnly + dorrivioBTWConstants.DMXVenueSettingsFileExt;
                 }
                 else
                 {
@@ -1047,7 +1047,7 @@ namespace BackingTrackWorkstation
 
                     // With no existing file the stored value is used as a bare name, so ".dvu" is
                     // appended here.
-                    dialog.FileName = AppConfig.DMX.sSettingsFilename + ".dvu";
+                    dialog.FileName = AppConfig.DMX.sSettingsFilename + dorrivioBTWConstants.DMXVenueSettingsFileExt;
 
                 }
 

@@ -43,7 +43,7 @@ namespace BackingTrackWorkstation
                 }
             }
             OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
-            openFileDialog1.Filter = "BTW Setlist files (*.bsl)|*.bsl";
+            openFileDialog1.Filter = dorrivioBTWConstants.BTWSetlistFileExtFilter;
 
             // A failure while setting up the initial directory only shows a message. The dialog
             // still opens with its default settings.
@@ -53,7 +53,7 @@ namespace BackingTrackWorkstation
                 {
                     openFileDialog1.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory.FullName;
                     String filename = System.IO.Path.GetFileNameWithoutExtension(dorrivioSetlist1.SetlistFilename);
-                    openFileDialog1.FileName = filename + ".bsl";
+                    openFileDialog1.FileName = filename + dorrivioBTWConstants.BTWSetlistFileExt;
                 }
                 else
                 {
@@ -65,7 +65,7 @@ namespace BackingTrackWorkstation
                     {
                         openFileDialog1.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     }
-                    openFileDialog1.FileName = dorrivioSetlist1.SetlistName + ".bsl";
+                    openFileDialog1.FileName = dorrivioSetlist1.SetlistName + dorrivioBTWConstants.BTWSetlistFileExt;
                 }
             }
             catch (Exception e2)
@@ -200,7 +200,7 @@ namespace BackingTrackWorkstation
         private void saveSetlistAs()
         {
             SaveFileDialog Save_File_Dialog = new Microsoft.Win32.SaveFileDialog();
-            String sFilter = "BTW Setlist files (*.bsl)|*.bsl";
+            String sFilter = dorrivioBTWConstants.BTWSetlistFileExtFilter;
             sFilter += "|All files (*.*)|*.*";
             Save_File_Dialog.Filter = sFilter;
             Save_File_Dialog.FilterIndex = 1;
@@ -213,7 +213,7 @@ namespace BackingTrackWorkstation
                 {
                     Save_File_Dialog.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory.FullName;
                     String file = System.IO.Path.GetFileNameWithoutExtension(dorrivioSetlist1.SetlistFilename);
-                    Save_File_Dialog.FileName = file + ".bsl";
+                    Save_File_Dialog.FileName = file + dorrivioBTWConstants.BTWSetlistFileExt;
                 }
                 catch (Exception e2)
                 {
@@ -238,7 +238,7 @@ namespace BackingTrackWorkstation
                 {
                     dorrivioSetlist1.SetlistName = txtSetlistName.Text;
                 }
-                Save_File_Dialog.FileName = dorrivioSetlist1.SetlistName  + ".bsl";
+                Save_File_Dialog.FileName = dorrivioSetlist1.SetlistName  + dorrivioBTWConstants.BTWSetlistFileExt;
             }
 
             bool? Result = Save_File_Dialog.ShowDialog();
@@ -328,7 +328,7 @@ namespace BackingTrackWorkstation
             int sel = dtgSetlist.SelectedIndex;
             OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
 
-            openFileDialog1.Filter       = "BTW Song files (*.bts)|*.bts";
+            openFileDialog1.Filter       = dorrivioBTWConstants.BTWSongFileExtFilter;
             openFileDialog1.Multiselect  = true;
 
             try
@@ -337,7 +337,7 @@ namespace BackingTrackWorkstation
                 {
                     openFileDialog1.InitialDirectory = new FileInfo(dorrivioSong1.SongDataFilename).Directory.FullName;
                     String file = System.IO.Path.GetFileNameWithoutExtension(dorrivioSong1.SongDataFilename);
-                    openFileDialog1.FileName = file + ".bts";
+                    openFileDialog1.FileName = file + dorrivioBTWConstants.BTWSongFileExt;
                 }
                 else
                 {
@@ -349,7 +349,7 @@ namespace BackingTrackWorkstation
                     {
                         openFileDialog1.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                     }
-                    openFileDialog1.FileName = dorrivioSong1.SongName + ".bts";
+                    openFileDialog1.FileName = dorrivioSong1.SongName + dorrivioBTWConstants.BTWSongFileExt;
                 }
             }
             catch (Exception e2)

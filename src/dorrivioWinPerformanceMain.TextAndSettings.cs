@@ -594,7 +594,7 @@ namespace BackingTrackWorkstation
             StopPlayback();
 
             OpenFileDialog openFileDialog1 = new OpenFileDialog();
-            openFileDialog1.Filter = "App Config files (*.cfg)|*.cfg";
+            openFileDialog1.Filter = dorrivioBTWConstants.AppConfigFileExtFilter;
 
             try
             {
@@ -669,7 +669,7 @@ namespace BackingTrackWorkstation
         {
             // File Save Dialog
             SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-            string myFilter = "App Config files (*.cfg)|*.cfg";
+            string myFilter = dorrivioBTWConstants.AppConfigFileExtFilter;
             saveFileDialog1.Filter = myFilter;
             saveFileDialog1.FilterIndex = 1;
             saveFileDialog1.OverwritePrompt = true;
@@ -682,7 +682,7 @@ namespace BackingTrackWorkstation
                 {
                     saveFileDialog1.InitialDirectory = new FileInfo(AppConfig.Filename).Directory.FullName;
                     string sBaseName = System.IO.Path.GetFileNameWithoutExtension(AppConfig.Filename);
-                    saveFileDialog1.FileName = sBaseName + ".cfg";
+                    saveFileDialog1.FileName = sBaseName + dorrivioBTWConstants.AppConfigFileExt;
                 }
                 catch (Exception ex)
                 {
@@ -701,7 +701,7 @@ namespace BackingTrackWorkstation
                     saveFileDialog1.InitialDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 }
                 // A new config file is named after the current song by default.
-                saveFileDialog1.FileName = dorrivioSong1.SongName + ".cfg";
+                saveFileDialog1.FileName = dorrivioSong1.SongName + dorrivioBTWConstants.AppConfigFileExt;
             }
 
             bool? fResults = saveFileDialog1.ShowDialog();

@@ -1638,9 +1638,9 @@ namespace BackingTrackWorkstation
         // first line, and the last is pinned to the song length and the final line.
         private void updateAutoAddedTextKeyFrames()
         {
-            FlowDocument vrftDoc = rtfBox1.Document;
+            FlowDocument rtfDocument = rtfBox1.Document;
 
-            if (vrftDoc.Blocks.Count < 2)
+            if (rtfDocument.Blocks.Count < 2)
             {
                 return;
             }
@@ -1657,15 +1657,15 @@ namespace BackingTrackWorkstation
 
             if (dorrivioSong1.TextKeyFrameList.NumKeyFrames < 2)
             {
-                string tmpLineText = GetRTFLine(vrftDoc.Blocks.Count - 1);
-                dorrivioSong1.TextKeyFrameList.AddKeyFrame(new dorrivioTextKeyFrame(dorrivioSong1.SongLength, vrftDoc.Blocks.Count - 1, true, tmpLineText, false));
+                string tmpLineText = GetRTFLine(rtfDocument.Blocks.Count - 1);
+                dorrivioSong1.TextKeyFrameList.AddKeyFrame(new dorrivioTextKeyFrame(dorrivioSong1.SongLength, rtfDocument.Blocks.Count - 1, true, tmpLineText, false));
                 return;
             }
             int lastKeyFrame = dorrivioSong1.TextKeyFrameList.NumKeyFrames - 1;
 
             if (dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].IsAutoAddedKeyframe)
             {
-                dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineNumber = vrftDoc.Blocks.Count - 1;
+                dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineNumber = rtfDocument.Blocks.Count - 1;
                 dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].StartTime = dorrivioSong1.SongLength;
                 dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineText = GetRTFLine(dorrivioSong1.TextKeyFrameList.KeyFrames[lastKeyFrame].LineNumber);
             }

@@ -279,8 +279,7 @@ namespace BackingTrackWorkstation {
             if (!this.IsVisible) {
                 return true;
             }
-            Boolean bRet1 = loadRTF(filename);
-            return bRet1;
+            return loadRTF(filename);
         }
 
         private Boolean loadRTF(string filename) {
