@@ -299,19 +299,19 @@ namespace BackingTrackWorkstation
 		{
 			try
 			{
-				string iden1 = reader.ReadString();
+				string sTag = reader.ReadString();
 
 				// Reading stops only at "EndSetlist"; an unknown tag is skipped without reading
 				// its value, so a new field would desynchronise older readers.
-				while (iden1 != "EndSetlist")
+				while (sTag != "EndSetlist")
 				{
-					if (iden1 == "SetlistName") SetlistName = reader.ReadString();
+					if (sTag == "SetlistName") SetlistName = reader.ReadString();
 
-					if (iden1 == "AutoFitTextToWidth") AutoFitTextToWidth = reader.ReadBoolean();
+					if (sTag == "AutoFitTextToWidth") AutoFitTextToWidth = reader.ReadBoolean();
 
-					if (iden1 == "InvertTextColors") InvertTextColors = reader.ReadBoolean();
+					if (sTag == "InvertTextColors") InvertTextColors = reader.ReadBoolean();
 
-					if (iden1 == "numSongs")
+					if (sTag == "numSongs")
 					{
 						// Song count and names are replaced together, keeping numSongs equal to
 						// the array length.
@@ -324,7 +324,7 @@ namespace BackingTrackWorkstation
 						}
 					}
 
-					iden1 = reader.ReadString();
+					sTag = reader.ReadString();
 				}
 				return true;
 			}
