@@ -154,7 +154,7 @@ namespace BackingTrackWorkstation
                 writer.Write("StartTime");
                 // Start time is stored as a double in seconds and rebuilt with
                 // TimeSpan.FromSeconds on read.
-                writer.Write((double)StartTime.TotalSeconds);
+                writer.Write(StartTime.TotalSeconds);
                 // The keyframe's time is pushed into the sequence before writing, so both saved
                 // times agree.
                 DMXSequence.StartTime = StartTime;

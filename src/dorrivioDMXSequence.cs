@@ -202,8 +202,8 @@ namespace BackingTrackWorkstation
 			}
 
 			dorrivioDMXScene outScene = new dorrivioDMXScene(Scene1);   // Create a copy to be sure there are no variable issues
-			double ptsc1 = (1.0 - transitionValue);
-			double ptsc2 = (transitionValue);
+			double ptsc1 = 1.0 - transitionValue;
+			double ptsc2 = transitionValue;
 			for (int i = 0; i < Scene1.iNumDevices; i++)    //Assumes both scenes have equal device number... for now
 			{
 				if (Scene2.iNumDevices > i)
@@ -212,8 +212,8 @@ namespace BackingTrackWorkstation
 					{
 						if (Scene2.Preset[i].iNumChannels > j)
 						{
-							double value1 = ((double)(Scene1.Preset[i].DMXValue[j])) * ptsc1;
-							double value2 = ((double)(Scene2.Preset[i].DMXValue[j])) * ptsc2;
+							double value1 = Scene1.Preset[i].DMXValue[j] * ptsc1;
+							double value2 = Scene2.Preset[i].DMXValue[j] * ptsc2;
 							outScene.Preset[i].DMXValue[j] = (byte)(value1 + value2);      //transition between two scenes
 						}
 					}
@@ -560,7 +560,7 @@ namespace BackingTrackWorkstation
 				writer.Write((string)"StartTime");
 				// StartTime is stored as seconds in a double and rebuilt with TimeSpan.FromSeconds
 				// when read.
-				writer.Write((double)(StartTime.TotalSeconds));
+				writer.Write(StartTime.TotalSeconds);
 
 				writer.Write((string)"SceneLength");
 				if (SceneLength.WriteData(ref writer) == false)   //save beat value
