@@ -1,9 +1,7 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Navigation;
-using System.Windows.Threading;
 
 namespace BackingTrackWorkstation
 {
@@ -23,9 +21,9 @@ namespace BackingTrackWorkstation
             // Disabled first so a second click cannot open another performance window before this
             // one closes.
             cmdPerformanceModeSingleScreen.IsEnabled = false;
-            dorrivioWinPerformanceMain winPerfromance = new dorrivioWinPerformanceMain();
+            dorrivioWinPerformanceMain winPerformance = new dorrivioWinPerformanceMain();
             Close();
-            winPerfromance.Show();
+            winPerformance.Show();
         }
 
         private void cmdEditMode_Click(object sender, RoutedEventArgs e)

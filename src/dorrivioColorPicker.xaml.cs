@@ -408,16 +408,16 @@ namespace BackingTrackWorkstation
       // Text that does not parse, including an empty box or a number too large for Int32, leaves
       // _color as it was. Parsed values are clamped: "300" becomes 255 and "-5" becomes 0. The box
       // still shows the typed text until focus leaves.
-      if (Int32.TryParse(this.txtR.Text, out int ITemp))
+      if (Int32.TryParse(this.txtR.Text, out int iTemp))
       {
-        ITemp = ITemp < 0 ? 0 : ITemp;
-        ITemp = ITemp > 255 ? 255 : ITemp;
+        iTemp = iTemp < 0 ? 0 : iTemp;
+        iTemp = iTemp > 255 ? 255 : iTemp;
 
-        this._color.R = (byte)ITemp;
+        this._color.R = (byte)iTemp;
 
         // Update slider without triggering ValueChanged
         this.sldR.IsEnabled = false;
-        this.sldR.Value = ITemp;
+        this.sldR.Value = iTemp;
         this.sldR.IsEnabled = true;
 
         // Update color preview
@@ -443,16 +443,16 @@ namespace BackingTrackWorkstation
       if (!txtG.IsEnabled)
         return;
 
-      if (Int32.TryParse(this.txtG.Text, out int ITemp))
+      if (Int32.TryParse(this.txtG.Text, out int iTemp))
       {
-        ITemp = ITemp < 0 ? 0 : ITemp;
-        ITemp = ITemp > 255 ? 255 : ITemp;
+        iTemp = iTemp < 0 ? 0 : iTemp;
+        iTemp = iTemp > 255 ? 255 : iTemp;
 
-        this._color.G = (byte)ITemp;
+        this._color.G = (byte)iTemp;
 
         // Update slider without triggering ValueChanged
         this.sldG.IsEnabled = false;
-        this.sldG.Value = ITemp;
+        this.sldG.Value = iTemp;
         this.sldG.IsEnabled = true;
 
         // Update color preview
@@ -474,16 +474,16 @@ namespace BackingTrackWorkstation
       if (!txtB.IsEnabled)
         return;
 
-      if (Int32.TryParse(this.txtB.Text, out int ITemp))
+      if (Int32.TryParse(this.txtB.Text, out int iTemp))
       {
-        ITemp = ITemp < 0 ? 0 : ITemp;
-        ITemp = ITemp > 255 ? 255 : ITemp;
+        iTemp = iTemp < 0 ? 0 : iTemp;
+        iTemp = iTemp > 255 ? 255 : iTemp;
 
-        this._color.B = (byte)ITemp;
+        this._color.B = (byte)iTemp;
 
         // Update slider without triggering ValueChanged
         this.sldB.IsEnabled = false;
-        this.sldB.Value = ITemp;
+        this.sldB.Value = iTemp;
         this.sldB.IsEnabled = true;
 
         // Update color preview

@@ -8,7 +8,7 @@ using System.Windows.Navigation;
 namespace BackingTrackWorkstation
 {
     /// <summary>
-    /// Interaction logic for dtcwinappinfo.xaml
+    /// Interaction logic for dorrivioWinAppInfo.xaml
     /// </summary>
     public partial class dorrivioWinAppInfo : Window
     {
