@@ -1,8 +1,6 @@
-using BackingTrackWorkstation;
 using Microsoft.Win32;
 using System;
 using System.Windows;
-using System.Windows.Media;
 
 namespace BackingTrackWorkstation
 {

@@ -1,11 +1,7 @@
 using System;
 using System.IO;
 using System.Windows;
-using System.Windows.Ink;
 using System.Windows.Media;
-using NAudio.Midi;
-using NAudio.Wave;
-using System.Windows.Media.Animation;
 
 namespace BackingTrackWorkstation
 {
