@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using FTD2XX_NET;
 using System.Threading;
 
 namespace BackingTrackWorkstation

@@ -1,6 +1,4 @@
-using NAudio.Wave;
 using System;
-using System.ComponentModel.Design;
 using System.IO;
 using System.Windows;
 

@@ -1,8 +1,3 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Threading;
-using SharpDX.DirectInput;
-
 namespace BackingTrackWorkstation
 {
     public enum dorrivioGamepadButton

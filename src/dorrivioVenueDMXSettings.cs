@@ -1,11 +1,6 @@
-using Microsoft.Win32;
 using System;
 using System.IO;
-using System.Linq;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace BackingTrackWorkstation
 {
