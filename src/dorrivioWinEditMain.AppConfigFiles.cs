@@ -1,9 +1,7 @@
-using BackingTrackWorkstation;
 using Microsoft.Win32;
 using System;
 using System.IO;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace BackingTrackWorkstation
 {

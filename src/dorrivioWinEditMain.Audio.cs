@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,11 +8,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 
 using System.IO;
-
-using NAudio;
 using NAudio.Wave;
-using NAudio.Utils;
-using NAudio.Wave.SampleProviders;
 
 namespace BackingTrackWorkstation
 {

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
@@ -10,7 +8,6 @@ using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using RichTextBox = System.Windows.Controls.RichTextBox;
 using MessageBox = System.Windows.MessageBox;
 using NAudio.Wave;
-using NAudio.Wave.SampleProviders;
 
 namespace BackingTrackWorkstation;
 

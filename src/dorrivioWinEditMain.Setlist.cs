@@ -1,13 +1,9 @@
 using Microsoft.Win32;
-using NAudio.Wave;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
-using System.Linq;
-using System.Windows.Threading;
 using System.Windows.Media;
-using System.Collections.Generic;
 using System.Threading;
 
 namespace BackingTrackWorkstation

@@ -1,15 +1,10 @@
-using BackingTrackWorkstation;
 using Microsoft.Win32;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Effects;
 namespace BackingTrackWorkstation;
 public partial class dorrivioWinEditMain : Window
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Xml.Serialization;
 using Microsoft.Win32;
 using NAudio.Wave;
 using Path = System.IO.Path;

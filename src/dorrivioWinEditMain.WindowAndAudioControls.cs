@@ -1,22 +1,13 @@
-using FTD2XX_NET;
-using Microsoft.Win32;
 using NAudio.Wave;
 using System;
-using System.CodeDom;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Shapes;
-using System.Xml.Linq;
 
 namespace BackingTrackWorkstation
 {
