@@ -1,21 +1,10 @@
 using System.Linq;
-using System.Windows.Input;
 using System.Windows.Shapes;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using FTD2XX_NET;
-using SharpDX.DirectInput;
-using NAudio.Wave;
-using Microsoft.Win32;
 using System.IO;
-using System.Windows.Controls.Primitives;
-using SharpDX.Multimedia;
 using System.Windows.Documents;
-using System.Windows.Media.Media3D;
-using System.Windows.Automation;
-using System.Net.WebSockets;
-using System.Collections.Concurrent;
 
 namespace BackingTrackWorkstation
 {

@@ -1,10 +1,6 @@
-using FTD2XX_NET;
-using NAudio.Dsp;
-using NAudio.Wave;
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Versioning;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

@@ -1,6 +1,4 @@
-using BackingTrackWorkstation;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using System.Windows;

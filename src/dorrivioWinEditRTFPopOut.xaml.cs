@@ -1,6 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows;
