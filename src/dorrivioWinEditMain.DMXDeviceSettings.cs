@@ -3,14 +3,8 @@ using Path = System.IO.Path;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Threading;
 using System.IO;
-using System.Windows.Controls.Primitives;
-using NAudio.Wave;
 using System.Windows.Media;
-using Point = System.Windows.Point;
-using System.Windows.Media.Media3D;
-using NAudio.CoreAudioApi;
 
 namespace BackingTrackWorkstation
 {

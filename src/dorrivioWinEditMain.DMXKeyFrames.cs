@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Microsoft.Win32;
 using NAudio.Wave;
-using System.Xml.Linq;
 
 namespace BackingTrackWorkstation
 {

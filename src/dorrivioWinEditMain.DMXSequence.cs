@@ -1,18 +1,7 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using System.Reflection.Metadata;
-using System.Runtime.InteropServices.ObjectiveC;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Input;
-using System.Windows.Shapes;
-using System.Windows.Threading;
-using Microsoft.Win32;
-using NAudio.Wave;
 
 namespace BackingTrackWorkstation
 {

@@ -1,15 +1,10 @@
 using Microsoft.Win32;
 using System;
-using System.CodeDom;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
-using System.Windows.Media.Media3D;
-using System.Windows.Threading;
 
 namespace BackingTrackWorkstation
 {
