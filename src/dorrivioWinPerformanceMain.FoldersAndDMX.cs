@@ -1,20 +1,9 @@
-using Microsoft.Win32;
-using NAudio.Wave;
 using System;
-using System.Configuration;
-using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Resources;
-using System.Windows.Threading;
-using System.Xml.Serialization;
-
-
-using static BackingTrackWorkstation.dorrivioWinPerformanceMain;
 
 
 

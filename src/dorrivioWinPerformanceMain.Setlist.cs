@@ -1,14 +1,8 @@
 using System;
 using System.IO;
-using System.Collections.Generic;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Media;
-using System.Windows.Shapes;
-using System.Windows.Interop;
-using System.Windows.Threading;
 using Microsoft.Win32;
 using NAudio.Wave;
 

@@ -6,8 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using System.Windows.Threading;
-using System.Windows.Media.Animation;
 using System.IO;
 using Microsoft.Win32;
 

@@ -1,18 +1,11 @@
 using NAudio.Wave;
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Ink;  
-using System.Windows.Shapes;
 using System.Windows.Threading;
 
 using static BackingTrackWorkstation.dorrivioWinEditMain;
