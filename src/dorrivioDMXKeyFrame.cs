@@ -386,7 +386,7 @@ namespace BackingTrackWorkstation
                 // The count comes first, then each frame's block, then the end tag. ReadData
                 // depends on this order.
                 writer.Write("numKeyFrames");
-                writer.Write((Int32)numKeyFrames);
+                writer.Write(numKeyFrames);
                 for (int i = 0; i < numKeyFrames; i++)
                 {
                     if (!KeyFrames[i].WriteData(ref writer))

@@ -469,7 +469,7 @@ namespace BackingTrackWorkstation
 			{
 				writer = new BinaryWriter(System.IO.File.Open(Filename, FileMode.Create));
 
-				writer.Write((string)"DMXSequence");     //header,  check file type in Load
+				writer.Write("DMXSequence");     //header,  check file type in Load
 				sFilename = Filename;     //Update the sequence file name with what was saved
 
 				if (WriteData(ref writer) == false)
@@ -477,7 +477,7 @@ namespace BackingTrackWorkstation
 					return false;  //something didnt work in data save
 				}
 
-				writer.Write((string)"eof");
+				writer.Write("eof");
 				writer.Close();
 				return true;
 			}
@@ -541,26 +541,24 @@ namespace BackingTrackWorkstation
 		{
 			try
 			{
-				writer.Write((string)"sName");
-				writer.Write((string)sName);
-				writer.Write((string)"sFilename");
-				writer.Write((string)sFilename);
-				int tmpval = (int)Transition;
-				writer.Write((string)"Transition");
-				writer.Write((int)tmpval);
-				int tmpval2 = (int)TransitionOut;
-				writer.Write((string)"TransitionOut");
-				writer.Write((int)tmpval2);
-				writer.Write((string)"bRepeat");
-				writer.Write((bool)bRepeat);
-				writer.Write((string)"Tempo");
-				writer.Write((double)Tempo);
-				writer.Write((string)"StartTime");
+				writer.Write("sName");
+				writer.Write(sName);
+				writer.Write("sFilename");
+				writer.Write(sFilename);
+				writer.Write("Transition");
+				writer.Write((int)Transition);
+				writer.Write("TransitionOut");
+				writer.Write((int)TransitionOut);
+				writer.Write("bRepeat");
+				writer.Write(bRepeat);
+				writer.Write("Tempo");
+				writer.Write(Tempo);
+				writer.Write("StartTime");
 				// StartTime is stored as seconds in a double and rebuilt with TimeSpan.FromSeconds
 				// when read.
 				writer.Write(StartTime.TotalSeconds);
 
-				writer.Write((string)"SceneLength");
+				writer.Write("SceneLength");
 				if (SceneLength.WriteData(ref writer) == false)   //save beat value
 				{
 					return false;
@@ -568,8 +566,8 @@ namespace BackingTrackWorkstation
 
 				// The count must come straight before the scenes, because ReadData reads that many
 				// scenes right after this tag.
-				writer.Write((string)"iNumScenes");
-				writer.Write((int)iNumScenes);
+				writer.Write("iNumScenes");
+				writer.Write(iNumScenes);
 				for (int i = 0; i < iNumScenes; i++)    // Save the Scenes here, save all scenes then return to sequence end if all completes
 				{
 					if (SceneList[i].WriteData(ref writer) == false)
@@ -578,7 +576,7 @@ namespace BackingTrackWorkstation
 					}
 				}
 
-				writer.Write((string)"EndDMXSequence");    // Use this check in end of Read
+				writer.Write("EndDMXSequence");    // Use this check in end of Read
 
 				// If here then all is good in write
 				return true;

@@ -542,25 +542,25 @@ namespace BackingTrackWorkstation
 		{
 			try 
 			{
-				writer.Write((string)"deviceName");
-				writer.Write((string)deviceName);
-				writer.Write((string)"deviceProductName");
-				writer.Write((string)deviceProductName);
-				writer.Write((string)"deviceGuid");
-				writer.Write((string)deviceGuid.ToString());
-				writer.Write((string)"deviceProductGuid");
-				writer.Write((string)deviceProductGuid.ToString());
+				writer.Write("deviceName");
+				writer.Write(deviceName);
+				writer.Write("deviceProductName");
+				writer.Write(deviceProductName);
+				writer.Write("deviceGuid");
+				writer.Write(deviceGuid.ToString());
+				writer.Write("deviceProductGuid");
+				writer.Write(deviceProductGuid.ToString());
 				
 				// ReadData sizes buttonIndex from this count, and the enum-indexed slots assume at
 				// least 4.
-				writer.Write((string)"iNumUserButtons");
-				writer.Write((int) iNumUserButtons);
+				writer.Write("iNumUserButtons");
+				writer.Write(iNumUserButtons);
 				for(int i=0; i< iNumUserButtons; i++)
 				{
-					writer.Write((int) buttonIndex[i]);
+					writer.Write(buttonIndex[i]);
 				}
 				
-				writer.Write((string)"EndJoystick");    // Use this check in end of Read
+				writer.Write("EndJoystick");    // Use this check in end of Read
 
 				// If here then all is good in write
 				return true;
