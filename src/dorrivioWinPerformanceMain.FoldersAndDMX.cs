@@ -18,14 +18,12 @@ namespace BackingTrackWorkstation
         private void txtSettingsMaxFontSize_KeyUp(object sender, KeyEventArgs e)
         {
 
-            var strBrightness = txtSettingsMaxFontSize.Text;
-
             // Every key release re-validates the whole text, so a valid value applies as soon as
             // it is typed; Enter only matters when the text is out of range or not a number.
-            if (Double.TryParse(strBrightness, out double fontHeight) && fontHeight >= AppConfig.MinFontHeight && fontHeight <= 500)
+            if (Double.TryParse(txtSettingsMaxFontSize.Text, out double fontHeight) && fontHeight >= AppConfig.MinFontHeight && fontHeight <= 500)
             {
 
-                AppConfig!.MaxFontHeight = fontHeight;
+                AppConfig.MaxFontHeight = fontHeight;
                 ApplyAppConfig_FontSizeLimits();
 
                 return;
@@ -278,7 +276,7 @@ namespace BackingTrackWorkstation
 
                 // The box takes whole percent 0 to 100 while the config stores a fraction 0.0 to
                 // 1.0, so 75 is stored as 0.75.
-                AppConfig!.DMX!.DMXBrightness = Brightness / 100.0;
+                AppConfig.DMX.DMXBrightness = Brightness / 100.0;
                 // The slider is disabled around this write so its ValueChanged handler returns
                 // early and does not write the text box back while the user is typing.
                 sldSettingsDMXBrightness.IsEnabled = false;
@@ -296,7 +294,7 @@ namespace BackingTrackWorkstation
 
                 txtSettingsDMXBrightness.IsEnabled = false;
                 // Truncation back to whole percent drops fractions, so a stored 0.755 shows as 75.
-                txtSettingsDMXBrightness.Text = ((Int32)(AppConfig.DMX!.DMXBrightness * 100)).ToString();
+                txtSettingsDMXBrightness.Text = ((Int32)(AppConfig.DMX.DMXBrightness * 100)).ToString();
                 txtSettingsDMXBrightness.IsEnabled = true;
 
             }
@@ -315,10 +313,10 @@ namespace BackingTrackWorkstation
                 return;
             }
 
-            AppConfig!.DMX!.DMXBrightness = sldSettingsDMXBrightness.Value / 100.0;
+            AppConfig.DMX.DMXBrightness = sldSettingsDMXBrightness.Value / 100.0;
             txtSettingsDMXBrightness.IsEnabled = false;
             // The cast truncates, so a slider at 42.9 is stored as 0.429 but shown as 42.
-            int iVal = (Int32)(AppConfig!.DMX!.DMXBrightness * 100);
+            int iVal = (Int32)(AppConfig.DMX.DMXBrightness * 100);
             txtSettingsDMXBrightness.Text = iVal.ToString();
             txtSettingsDMXBrightness.IsEnabled = true;
             ShowScene();
@@ -356,7 +354,7 @@ namespace BackingTrackWorkstation
             sldSettingsDMXBrightness.Value = Brightness * 100;
             int iVal = (Int32)(Brightness * 100);
             txtSettingsDMXBrightness.Text = iVal.ToString();
-            AppConfig!.DMX!.DMXBrightness = Brightness;
+            AppConfig.DMX.DMXBrightness = Brightness;
 
             sldSettingsDMXBrightness.IsEnabled = true;
             txtSettingsDMXBrightness.IsEnabled = true;
@@ -396,7 +394,7 @@ namespace BackingTrackWorkstation
             if (!dorrivioDMX1.Init())
             {
                 chkDMXOn.IsChecked = false;
-                AppConfig.DMX!.bEnabled = false;
+                AppConfig.DMX.bEnabled = false;
                 enableDMXInput();
                 return false;
             }
@@ -409,7 +407,7 @@ namespace BackingTrackWorkstation
             // checkbox and refresh button.
             if (numDevs < 1)
             {
-                AppConfig.DMX!.bEnabled = false;
+                AppConfig.DMX.bEnabled = false;
                 chkDMXOn.IsChecked = false;
                 chkDMXOn.IsEnabled = true;
                 btnDMXListRefresh.IsEnabled = true;
@@ -426,18 +424,18 @@ namespace BackingTrackWorkstation
 
             // A stored name of "None" means no controller was chosen yet, so the first device
             // found is taken with the OPEN_DMX type.
-            if (AppConfig.DMX!.sControllerName == "None")
+            if (AppConfig.DMX.sControllerName == "None")
             {
 
                 cmbDMXController.SelectedIndex = 0;
 
-                AppConfig.DMX!.iControllerIndex = 0;
-                AppConfig.DMX!.sControllerName = (String)cmbDMXController.Items[0];
-                AppConfig.DMX!.ControllerType = dorrivioDMX.DMX_TYPE.OPEN_DMX;
+                AppConfig.DMX.iControllerIndex = 0;
+                AppConfig.DMX.sControllerName = (String)cmbDMXController.Items[0];
+                AppConfig.DMX.ControllerType = dorrivioDMX.DMX_TYPE.OPEN_DMX;
 
             }
 
-            AppConfig.DMX!.bEnabled = true;
+            AppConfig.DMX.bEnabled = true;
 
             // The driver is closed after listing; startDMX opens it again when lighting is
             // switched on.
@@ -463,12 +461,12 @@ namespace BackingTrackWorkstation
 
 
             // we already have what we want
-            if (AppConfig!.DMX!.iControllerIndex < cmbDMXController.Items.Count &&
-                AppConfig!.DMX!.sControllerName == (String)cmbDMXController.Items[AppConfig!.DMX!.iControllerIndex])
+            if (AppConfig.DMX.iControllerIndex < cmbDMXController.Items.Count &&
+                AppConfig.DMX.sControllerName == (String)cmbDMXController.Items[AppConfig.DMX.iControllerIndex])
             {
 
-                cmbDMXController.SelectedIndex = AppConfig!.DMX!.iControllerIndex;
-                cmbDMXControllerType.SelectedItem = AppConfig!.DMX!.ControllerType;
+                cmbDMXController.SelectedIndex = AppConfig.DMX.iControllerIndex;
+                cmbDMXControllerType.SelectedItem = AppConfig.DMX.ControllerType;
 
                 enableDMXInput();
 
@@ -485,14 +483,14 @@ namespace BackingTrackWorkstation
 
                 cmbDMXController.SelectedIndex = 0;
 
-                AppConfig!.DMX!.iControllerIndex = 0;
-                AppConfig!.DMX!.sControllerName = (String)cmbDMXController.Items[0];
-                cmbDMXControllerType.SelectedItem = AppConfig!.DMX!.ControllerType;
+                AppConfig.DMX.iControllerIndex = 0;
+                AppConfig.DMX.sControllerName = (String)cmbDMXController.Items[0];
+                cmbDMXControllerType.SelectedItem = AppConfig.DMX.ControllerType;
 
             }
 
 
-            if (AppConfig!.DMX!.bEnabled)
+            if (AppConfig.DMX.bEnabled)
             {
 
                 MessageBox.Show("DMX Controller Configuration has changed. Please check DMX settings.");
@@ -562,61 +560,61 @@ namespace BackingTrackWorkstation
 
             // Any speed not in the list falls back to 20, which sits at index 5 of the list built
             // in initSignalSpeedComboBox.
-            AppConfig!.DMX!.iSignalSpeed = 20;
+            AppConfig.DMX.iSignalSpeed = 20;
             cmbDMXSignalSpeed.SelectedIndex = 5;
 
             // Each index below must match the order the items are added in
             // initSignalSpeedComboBox; reordering that list needs these indexes changed too.
             if (iSpeed == 60)
             {
-                AppConfig!.DMX!.iSignalSpeed = 60;
+                AppConfig.DMX.iSignalSpeed = 60;
                 cmbDMXSignalSpeed.SelectedIndex = 0;
             }
 
             if (iSpeed == 50)
             {
-                AppConfig!.DMX!.iSignalSpeed = 50;
+                AppConfig.DMX.iSignalSpeed = 50;
                 cmbDMXSignalSpeed.SelectedIndex = 1;
             }
 
             if (iSpeed == 40)
             {
-                AppConfig!.DMX!.iSignalSpeed = 40;
+                AppConfig.DMX.iSignalSpeed = 40;
                 cmbDMXSignalSpeed.SelectedIndex = 2;
             }
 
             if (iSpeed == 30)
             {
-                AppConfig!.DMX!.iSignalSpeed = 30;
+                AppConfig.DMX.iSignalSpeed = 30;
                 cmbDMXSignalSpeed.SelectedIndex = 3;
             }
 
             if (iSpeed == 24)
             {
-                AppConfig!.DMX!.iSignalSpeed = 24;
+                AppConfig.DMX.iSignalSpeed = 24;
                 cmbDMXSignalSpeed.SelectedIndex = 4;
             }
 
             if (iSpeed == 18)
             {
-                AppConfig!.DMX!.iSignalSpeed = 18;
+                AppConfig.DMX.iSignalSpeed = 18;
                 cmbDMXSignalSpeed.SelectedIndex = 6;
             }
 
             if (iSpeed == 16)
             {
-                AppConfig!.DMX!.iSignalSpeed = 16;
+                AppConfig.DMX.iSignalSpeed = 16;
                 cmbDMXSignalSpeed.SelectedIndex = 7;
             }
 
             if (iSpeed == 12)
             {
-                AppConfig!.DMX!.iSignalSpeed = 12;
+                AppConfig.DMX.iSignalSpeed = 12;
                 cmbDMXSignalSpeed.SelectedIndex = 8;
             }
 
 
-            dorrivioDMX1.SetSignalSpeed(AppConfig!.DMX!.iSignalSpeed);
+            dorrivioDMX1.SetSignalSpeed(AppConfig.DMX.iSignalSpeed);
             cmbDMXSignalSpeed.IsEnabled = true;
 
         } // setSignalSpeed
@@ -650,8 +648,8 @@ namespace BackingTrackWorkstation
             }
 
 
-            dorrivioDMX1.SetDMXType((dorrivioDMX.DMX_TYPE)AppConfig!.DMX!.ControllerType);
-            dorrivioDMX1.SetSignalSpeed(AppConfig!.DMX!.iSignalSpeed);
+            dorrivioDMX1.SetDMXType((dorrivioDMX.DMX_TYPE)AppConfig.DMX.ControllerType);
+            dorrivioDMX1.SetSignalSpeed(AppConfig.DMX.iSignalSpeed);
 
             // The blackout state is set before StartDMX so the first frames already follow the
             // checkbox.
@@ -665,7 +663,7 @@ namespace BackingTrackWorkstation
             }
 
 
-            if (!dorrivioDMX1.StartDMX(AppConfig!.DMX!.iControllerIndex))
+            if (!dorrivioDMX1.StartDMX(AppConfig.DMX.iControllerIndex))
             {
                 dorrivioDMX1.Close();
                 MessageBox.Show("Could not start DMX controller: " + cmbDMXController.SelectedItem.ToString());
@@ -689,7 +687,7 @@ namespace BackingTrackWorkstation
             cmbDMXControllerType.IsEnabled = true;
 
 
-            AppConfig!.DMX!.bDMXon = true;
+            AppConfig.DMX.bDMXon = true;
 
             ShowDefaultScene();
 
@@ -726,7 +724,7 @@ namespace BackingTrackWorkstation
                 return;
             }
 
-            AppConfig!.DMX!.DefaultDMXScene?.ShowScene(dorrivioDMX1, AppConfig!.DMX);
+            AppConfig.DMX.DefaultDMXScene?.ShowScene(dorrivioDMX1, AppConfig.DMX);
 
 
 
@@ -761,7 +759,7 @@ namespace BackingTrackWorkstation
             }
 
             stopDMX();
-            AppConfig!.DMX!.bDMXon = false;
+            AppConfig.DMX.bDMXon = false;
 
         } // ChkDMXOn_unchecked
 
@@ -774,11 +772,11 @@ namespace BackingTrackWorkstation
                 return;
             }
 
-            AppConfig!.DMX!.iControllerIndex = cmbDMXController.SelectedIndex;
-            AppConfig!.DMX!.sControllerName = (String)cmbDMXController.SelectedItem;
+            AppConfig.DMX.iControllerIndex = cmbDMXController.SelectedIndex;
+            AppConfig.DMX.sControllerName = (String)cmbDMXController.SelectedItem;
             // The type box's current selection is stored with the controller; if that selection is
             // null this unboxing cast throws.
-            AppConfig!.DMX!.ControllerType = (dorrivioDMX.DMX_TYPE)cmbDMXControllerType.SelectedItem;
+            AppConfig.DMX.ControllerType = (dorrivioDMX.DMX_TYPE)cmbDMXControllerType.SelectedItem;
 
 
         } // CmbDMXController_SelectionChanged
@@ -800,7 +798,7 @@ namespace BackingTrackWorkstation
                 return;
             }
 
-            AppConfig!.DMX!.ControllerType = (dorrivioDMX.DMX_TYPE)cmbDMXControllerType.SelectedItem;
+            AppConfig.DMX.ControllerType = (dorrivioDMX.DMX_TYPE)cmbDMXControllerType.SelectedItem;
 
         } // cmmbDMXControllerType_SelectionChanged
 
@@ -965,7 +963,7 @@ namespace BackingTrackWorkstation
 
             // Items are added as boxed Int32 values, so this unboxing cast must match that type.
             Int32 iSpeed = (Int32)cmbDMXSignalSpeed.SelectedItem;
-            AppConfig!.DMX!.iSignalSpeed = iSpeed;
+            AppConfig.DMX.iSignalSpeed = iSpeed;
             dorrivioDMX1.SetSignalSpeed(iSpeed);
 
         } // CmbDMXSignalSpeed_SelectionChanged
@@ -1015,7 +1013,7 @@ namespace BackingTrackWorkstation
                 // folder or the application folder is used.
                 if (File.Exists(AppConfig.DMX.sSettingsFilename))
                 {
-                    dialog.InitialDirectory = new FileInfo(AppConfig.DMX.sSettingsFilename).Directory!.FullName;
+                    dialog.InitialDirectory = new FileInfo(AppConfig.DMX.sSettingsFilename).Directory.FullName;
                     var filenameOnly = Path.GetFileNameWithoutExtension(AppConfig.DMX.sSettingsFilename);
                     dialog.FileName = filenameOnly + dorrivioBTWConstants.DMXVenueSettingsFileExt;
                 }
@@ -1108,7 +1106,7 @@ namespace BackingTrackWorkstation
             setDMXBrightness(AppConfig.DMX.DMXBrightness);
 
             txtDMXSceneName.IsEnabled = false;
-            txtDMXSceneName.Text = AppConfig.DMX.DefaultDMXScene!.sName;
+            txtDMXSceneName.Text = AppConfig.DMX.DefaultDMXScene.sName;
             txtDMXSceneName.IsEnabled = true;
 
             // Disabling around the text writes keeps change handlers that check IsEnabled from
