@@ -593,7 +593,7 @@ namespace BackingTrackWorkstation
             // position.
             dorrivioDMXSeq1.StartTime = TimeSpan.Zero;
 
-            seqStopwatch!.Reset();
+            seqStopwatch.Reset();
             seqStopwatch.Start();
             seqCurrentTime = seqStopwatch.Elapsed;
             // The timer fires once per DMX signal period. For example, a signal speed of 40 gives

@@ -23,7 +23,7 @@ public partial class dorrivioWinEditMain : Window
             {
                 // The directory lookup may throw on a malformed path. The error is shown, and the
                 // dialog then opens without a preset folder or name.
-                saveFileDialog.InitialDirectory = new FileInfo(AppConfig.Filename).Directory!.FullName;
+                saveFileDialog.InitialDirectory = new FileInfo(AppConfig.Filename).Directory.FullName;
                 string Filename = Path.GetFileNameWithoutExtension(AppConfig.Filename);
                 saveFileDialog.FileName = Filename + dorrivioBTWConstants.AppConfigFileExt;
             }
@@ -526,7 +526,7 @@ public partial class dorrivioWinEditMain : Window
         if (AutoloadBTWSongFile(dorrivioSetlist1.SongDataFilenames[selectedIndex]))
         {
             updateSongInfo_All();
-            SongSaveNeeded(bSaveNeeded: false);
+            SongSaveNeeded(false);
             undoMode = dorrivioUndoMode.None;
             mnuUndo.Header = "Undo";
             mnuUndo.IsEnabled = false;
@@ -652,7 +652,7 @@ public partial class dorrivioWinEditMain : Window
         {
             if (File.Exists(dorrivioSetlist1.SetlistFilename))
             {
-                openFileDialog.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory!.FullName;
+                openFileDialog.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory.FullName;
                 string Filename = Path.GetFileNameWithoutExtension(dorrivioSetlist1.SetlistFilename);
                 openFileDialog.FileName = Filename + dorrivioBTWConstants.BTWSetlistFileExt;
             }
@@ -678,7 +678,7 @@ public partial class dorrivioWinEditMain : Window
         if (openFileDialog.ShowDialog() == true && loadSetlistFile(openFileDialog.FileName))
         {
             ReloadSetlist_All();
-            SetlistSaveNeeded(bSaveNeeded: false);
+            SetlistSaveNeeded(false);
             undoMode = dorrivioUndoMode.None;
             mnuUndo.Header = "Undo";
             mnuUndo.IsEnabled = false;
@@ -770,7 +770,7 @@ public partial class dorrivioWinEditMain : Window
         {
             try
             {
-                saveFileDialog.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory!.FullName;
+                saveFileDialog.InitialDirectory = new FileInfo(dorrivioSetlist1.SetlistFilename).Directory.FullName;
                 string Filename = Path.GetFileNameWithoutExtension(dorrivioSetlist1.SetlistFilename);
                 saveFileDialog.FileName = Filename + dorrivioBTWConstants.BTWSetlistFileExt;
             }
@@ -825,7 +825,7 @@ public partial class dorrivioWinEditMain : Window
         // keeps the old path and the pending-changes state.
         if (dorrivioSetlist1.Save(filename))
         {
-            SetlistSaveNeeded(bSaveNeeded: false);
+            SetlistSaveNeeded(false);
             dorrivioSetlist1.SetlistFilename = filename;
             MessageBox.Show(dorrivioSetlist1.SetlistName + " saved successfully.");
         }
@@ -842,6 +842,6 @@ public partial class dorrivioWinEditMain : Window
         dorrivioSetlist1 = setList;
         ReloadSetlist_All();
         // Any change made through here marks the set list as needing a save.
-        SetlistSaveNeeded(bSaveNeeded: true);
+        SetlistSaveNeeded(true);
     }
 }
