@@ -444,7 +444,7 @@ namespace BackingTrackWorkstation
                 StopPlayback();
 
                 MessageBox.Show("***CHECK AUDIO DEVICES***  Error Message Detail: " + ex.Message, "AUDIO PLAYBACK ERROR");
-                // Clears the scrub flag so a failed Play does not leave StartPlayback or StartScub
+                // Clears the scrub flag so a failed Play does not leave StartPlayback or StartScrub
                 // waiting on it forever.
                 isScrubbing = false;  // abort whatever scrubbing cycle might be running
             }
@@ -583,7 +583,7 @@ namespace BackingTrackWorkstation
 
         }
 
-        public void StartScub()
+        public void StartScrub()
         {
             if (!playbackReady)
                 return;
@@ -1084,9 +1084,9 @@ namespace BackingTrackWorkstation
 
             // Blocks the UI thread until the scrub time has passed, so the short preview plays
             // before this handler returns.
-            StartScub();
+            StartScrub();
 
-            // StartScub plays forward for the scrub length, so the position is set again
+            // StartScrub plays forward for the scrub length, so the position is set again
             // afterwards to leave the playhead where the user clicked rather than where the scrub
             // ended.
             SetCurrentPlaybackPosition(newPlaybackPos);

@@ -851,7 +851,7 @@ namespace BackingTrackWorkstation
             TimeSpan newPosition = TimeSpan.FromSeconds((sldAudioScrub.Value / 100) * audioLength.TotalSeconds);
             SetCurrentPlaybackPosition(newPosition);
             updateAudioPos();
-            StartScub();
+            StartScrub();
             SetCurrentPlaybackPosition(newPosition);
             sldAudioScrub.IsEnabled = true;
         }
