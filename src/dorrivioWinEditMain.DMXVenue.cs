@@ -246,7 +246,7 @@ namespace BackingTrackWorkstation
             enumerateDMXControllers();
         }
 
-        private void disableDMXContolInput()
+        private void disableDMXControlInput()
         {
             btnResetDMXController.IsEnabled = false;
             chkDMXBlackout.IsEnabled = false;
@@ -319,7 +319,7 @@ namespace BackingTrackWorkstation
             // running.
             dorrivioDMX.DMX_TYPE CurrentType = dorrivioDMX1.GetDMXType();
             int CurrentDMXControllerIndex = dorrivioDMX1.GetFTDI_DeviceIndex();
-            disableDMXContolInput();
+            disableDMXControlInput();
             dorrivioDMX1.Close();
             // Failure paths return with output closed but the DMX checkbox still checked, so
             // bDMXon() stays true.
