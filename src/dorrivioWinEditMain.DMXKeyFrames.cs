@@ -781,13 +781,13 @@ namespace BackingTrackWorkstation
 
             // The first copied frame always goes at the current playback position, with no check
             // against the song length.
-            dorrivioDMXKeyFrame dtcdxmNew = new dorrivioDMXKeyFrame(copiedDMXKeyFrame[0]);
-            dtcdxmNew.StartTime = ts1;
-            dorrivioSong1.DMXKeyFrameList.AddKeyFrame(dtcdxmNew);
+            dorrivioDMXKeyFrame newDMXKeyFrame = new dorrivioDMXKeyFrame(copiedDMXKeyFrame[0]);
+            newDMXKeyFrame.StartTime = ts1;
+            dorrivioSong1.DMXKeyFrameList.AddKeyFrame(newDMXKeyFrame);
 
             for (int i = 1; i < copiedDMXKeyFrame.Length; i++)
             {
-                dtcdxmNew = new dorrivioDMXKeyFrame(copiedDMXKeyFrame[i]);
+                newDMXKeyFrame = new dorrivioDMXKeyFrame(copiedDMXKeyFrame[i]);
 
                 // Each later frame keeps its gap from the first copied frame. For example, frames
                 // copied at 10 s and 12.5 s and pasted at 40 s land at 40 s and 42.5 s.
@@ -799,8 +799,8 @@ namespace BackingTrackWorkstation
                 // are still pasted.
                 if (ts2 <= dorrivioSong1.SongLength)
                 {
-                    dtcdxmNew.StartTime = ts2;
-                    dorrivioSong1.DMXKeyFrameList.AddKeyFrame(dtcdxmNew);
+                    newDMXKeyFrame.StartTime = ts2;
+                    dorrivioSong1.DMXKeyFrameList.AddKeyFrame(newDMXKeyFrame);
                 }
             }
             ResetDMXKeyFrameList();
