@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using BackingTrackWorkstation;
 using Xunit;
 
 namespace BackingTrackWorkstation.Tests

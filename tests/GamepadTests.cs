@@ -1,12 +1,11 @@
 using System.Threading;
-using BackingTrackWorkstation;
 using SharpDX.DirectInput;
 using Xunit;
 
 namespace BackingTrackWorkstation.Tests
 {
     /// <summary>
-    /// The gamepad job: a held footswitch button reaches the program as one latched press.
+    /// A held footswitch button reaches the program as one latched press.
     /// </summary>
     public class GamepadTests
     {

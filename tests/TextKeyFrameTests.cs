@@ -1,5 +1,4 @@
 using System;
-using BackingTrackWorkstation;
 using Xunit;
 
 namespace BackingTrackWorkstation.Tests
