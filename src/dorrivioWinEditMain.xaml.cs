@@ -102,7 +102,7 @@ namespace BackingTrackWorkstation
         Line RTFCurrentLineBottom = new Line();
         #endregion
 
-        #region Editor VDKeyframe variables
+        #region Editor Text KeyFrame variables
         dorrivioTextKeyFrameInfo[] TextKeyFrameInfoList;
         bool isTextKeyFrameListUpdating;
 
