@@ -315,7 +315,7 @@ namespace BackingTrackWorkstation
             dorrivioDMXDefaultSceneUndo = new dorrivioDMXScene(AppConfig.DMX);
 
         }
-        #endregion Con$tructor
+        #endregion Constructor
 
         //------------------------------------------------
         //  Events functions section
